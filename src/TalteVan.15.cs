@@ -975,7 +975,8 @@ namespace TalteVan {
 				if(p_options[5] == 0 && !g_popup_show)
 				{
 					game_OpenHintInfoScreen();
-					g_saveHintHelpShown = true;
+					p_options[5] = 1;
+					cyrerio_saveOptions();
 				}
 			}
 			if (g_widescreen) {

@@ -1034,7 +1034,7 @@ namespace TalteVan
 
         public void xbla_AwardAchievement(CyrerioString achievementKey)
         {
-            this.debug_text(new CyrerioString("AwardAchievement: " + achievementKey));
+            this.debug_text(new CyrerioString("AwardAchievement: " + achievementKey.toString()));
 
             if ((null == achievementKey) || (achievementKey.length() == 0))
                 return;
