@@ -34,13 +34,21 @@ namespace TalteVan.Tests
 				EraseStore();
 			Guide.SimulateTrialMode = trial;
 			host = new Game1();
+			host.IsFixedTimeStep = false;
 			game = host.game;
+		}
+
+		// Each frame moves the game's clock on by one frame at 30 a second, without waiting for it.
+		public void Frame()
+		{
+			game.p_startTimeMS -= 333333;
+			host.RunOneFrame();
 		}
 
 		public void Frames(int n)
 		{
 			for(int i = 0; i < n && !game.p_exitrunko; i++)
-				host.RunOneFrame();
+				Frame();
 		}
 
 		public bool RunUntil(Func<bool> done, int maxFrames = 3000)
@@ -49,7 +57,7 @@ namespace TalteVan.Tests
 			{
 				if(done())
 					return true;
-				host.RunOneFrame();
+				Frame();
 			}
 			return done();
 		}
