@@ -11,7 +11,7 @@ namespace TalteVan.Tests
 	/// Runs the real host, Game1, one frame at a time, with a clean save store, and drives it as the
 	/// window does: taps through mrp_multitouch_*, Back through mrp_keyPressed(0).
 	/// </summary>
-	public class Harness : IDisposable
+	public partial class Harness : IDisposable
 	{
 		public Game1 host;
 		public TalteVan game;
@@ -79,6 +79,20 @@ namespace TalteVan.Tests
 			Frames(2);
 			game.mrp_multitouch_release(1, game.p_xna_getCurrentMS());
 			Frames(2);
+		}
+
+		// Taps the middle of the menu button that stands for menu element elementId.
+		public void TapElement(int elementId)
+		{
+			foreach(TalteVan.GuiElement el in game.p_eg_elementContainer)
+			{
+				if(el != null && !el.removed && el.h == 73 && game.eg_getUser(el.handle, 1) == elementId)
+				{
+					Tap(game.eg_getElementScreenX(el.handle) + el.w / 2, game.eg_getElementScreenY(el.handle) + el.h / 2);
+					return;
+				}
+			}
+			Assert.Fail("no button for element " + elementId + " in menu " + TopMenu);
 		}
 
 		public void Back()
