@@ -1001,7 +1001,7 @@ public partial class TalteVan
                 if((sbyte)(soundValue > 0 ? 1 : 0) != 0 && g_previousSoundValue == 0)
                 {
                     debug_text("music restarted via optionNotify()");
-                    sfx_stopAll();
+                    sfx_stop(4);
                     if((int)p_options[14] == 1)
                         p_playSound(4, 200, 0);
                 }
