@@ -245,7 +245,8 @@ image_idx = [36, 37, 38, 39, 40, 41, 28, 42, 43, 44, 45, 46, 47, 48, 49, 74, 75,
 # turned half a circle for directions 3..5 (pairs 18..23 double as the dropper's frames).
 dials = [x for t in range(6) for d in range(6) for x in (1017 + 3 * t + d % 3, 2 if d >= 3 else 0)]
 thresholds = [500 * (k + 1) + 50 * k * k for k in range(40)]
-trophies = list(range(1, 16))
+# g_trophyIds: the 15 trophies synced with the achievements (trophy_setOptionIfAchieved, titles 140 + n)
+trophies = [4, 5, 6, 10, 14, 21, 34, 39, 40, 42, 43, 44, 45, 46, 47]
 b0 = b''.join(struct.pack('>%di' % len(a), *a) for a in
               (highscores, image_idx, dials, tutorial_map, chain_map, thresholds, trophies))
 assert len(b0) == 1788

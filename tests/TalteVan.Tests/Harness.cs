@@ -36,6 +36,8 @@ namespace TalteVan.Tests
 			host = new Game1();
 			host.IsFixedTimeStep = false;
 			game = host.game;
+			// The same boards every run.
+			typeof(TalteVan).GetField("rand_randomi", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(game, new Random(1));
 		}
 
 		// Each frame moves the game's clock on by one frame at 30 a second, without waiting for it.

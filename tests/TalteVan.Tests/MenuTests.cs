@@ -104,13 +104,13 @@ namespace TalteVan.Tests
 			{
 				h.ToMainMenu();
 				h.Open(24, 21);
-				Assert.Equal(h.Text(91), h.game.p_tb_text.toString());
+				Assert.Equal(h.Text(94), h.game.p_tb_text.toString());
 				h.TapKind(1014);
 				Assert.True(h.RunUntil(() => h.game.sweeper_currentPage() == 1, 100));
-				Assert.Equal(h.Text(92), h.game.p_tb_text.toString());
+				Assert.Equal(h.Text(95), h.game.p_tb_text.toString());
 				h.TapKind(1013);
 				Assert.True(h.RunUntil(() => h.game.sweeper_currentPage() == 0, 100));
-				Assert.Equal(h.Text(91), h.game.p_tb_text.toString());
+				Assert.Equal(h.Text(94), h.game.p_tb_text.toString());
 			}
 		}
 
