@@ -85,22 +85,6 @@ namespace TalteVan.Tests
 			Assert.True(RunUntil(() => AtMenu(menuId), 100), "element " + elementId + " did not open menu " + menuId + " but " + TopMenu);
 		}
 
-		// Starts a beginner game in the full game as a player does, with the tutorial switched off
-		// in the options first (else the first start of a mode runs the tutorial).
-		public void StartBeginnerGame()
-		{
-			ToMainMenu();
-			Open(2, 1);
-			TapMenuItem(37);
-			Back();
-			Assert.True(RunUntil(() => AtMenu(0), 100));
-			Open(1, 22);
-			Open(48, 24);
-			TapMenuItem(40);
-			Assert.True(RunUntil(() => game.p_inGame && game.p_gameDisplay && game.gameData != null, 1000), "the game did not start");
-			Frames(10);
-		}
-
 		public void TapPause()
 		{
 			Tap(game.g_pauseX - 35, game.g_pauseY - 35);

@@ -25,34 +25,10 @@ namespace TalteVan.Tests
 			}
 		}
 
-		// A tap during play, as Tap, with the frames run by Play.
-		public void TapInPlay(int x, int y)
-		{
-			game.mrp_multitouch_create(1, game.p_xna_getCurrentMS(), x, y);
-			Play(2);
-			game.mrp_multitouch_release(1, game.p_xna_getCurrentMS());
-			Play(2);
-		}
-
-		// Taps each popup away (a tap closes one once its input delay is over) until play runs.
+		// Taps each popup away (as PlayFrames does, once its input delay is over) until play runs.
 		public void ClosePopups(int maxFrames = 300)
 		{
-			for(int i = 0; i < maxFrames && game.g_popup_show; i += 10)
-			{
-				TapInPlay(240, 400);
-				Play(6);
-			}
-			Assert.False(game.g_popup_show, "a popup stayed open");
-		}
-
-		// Taps the middle of dial d where game_UpdateControlsPressed/RotateDialUnderPoint look
-		// for it (the board's layout: column * 84 across, 101 a row, even columns 50 lower).
-		public void TapDial(int d)
-		{
-			TalteVan.DialObject dial = game.g_dialArray[d];
-			int x = game.g_boardCenX + dial.column * 84;
-			int y = game.g_boardMinY + (dial.row + 1) * 101 + 50 + ((dial.column & 1) == 0 ? 50 : 0);
-			TapInPlay(x, y);
+			Assert.True(PlayUntil(() => !game.g_popup_show, maxFrames), "a popup stayed open");
 		}
 
 		// Plays as a player who follows the board: once the dials have settled, it turns the dial
@@ -72,36 +48,13 @@ namespace TalteVan.Tests
 					int d = game.autoplay_FindDialToChange(false);
 					if(d != -1)
 					{
-						TapDial(d);
+						TapDrawnDial(d);
 						continue;
 					}
 				}
 				Play(4);
 			}
 			return false;
-		}
-
-		// Starts a game from the play menu's element (menu 22, or menu 24 for 40..42) as a player
-		// does, and waits until its board is up.
-		public void StartGame(int element)
-		{
-			if(!AtMenu(22))
-				Open(1, 22);
-			if(element >= 40 && element <= 42)
-				Open(48, 24);
-			TapMenuItem(element);
-			Assert.True(RunUntil(() => game.p_inGame && game.p_gameDisplay && game.gameData != null, 1000), "the game did not start");
-		}
-
-		// Pause, Quit in the in-game menu, yes to the question, back to the main menu.
-		public void QuitGame()
-		{
-			TapPause();
-			Assert.True(RunUntil(() => AtMenu(2), 100), "the in-game menu did not open");
-			TapMenuItem(11);
-			Frames(10);
-			TapKind(4);
-			Assert.True(RunUntil(() => AtMenu(0), 1000), "quitting did not reach the main menu");
 		}
 
 		// What a saved game must bring back: the mode, the progress and every dial.

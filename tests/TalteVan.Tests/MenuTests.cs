@@ -228,7 +228,8 @@ namespace TalteVan.Tests
 		{
 			using(Harness h = new Harness(true, false))
 			{
-				h.StartBeginnerGame();
+				h.ToMainMenu();
+				h.StartMode(40);
 				TalteVan.GameDataObject game = h.game.gameData;
 				h.TapPause();
 				Assert.True(h.RunUntil(() => h.AtMenu(2), 100));
@@ -250,7 +251,8 @@ namespace TalteVan.Tests
 		{
 			using(Harness h = new Harness(true, false))
 			{
-				h.StartBeginnerGame();
+				h.ToMainMenu();
+				h.StartMode(40);
 				h.Back();
 				Assert.True(h.RunUntil(() => h.AtMenu(2), 100));
 				h.TapMenuItem(11);
@@ -274,7 +276,8 @@ namespace TalteVan.Tests
 		{
 			using(Harness h = new Harness(true, false))
 			{
-				h.StartBeginnerGame();
+				h.ToMainMenu();
+				h.StartMode(40);
 				h.Back();
 				Assert.True(h.RunUntil(() => h.AtMenu(2), 100));
 				h.TapMenuItem(11);

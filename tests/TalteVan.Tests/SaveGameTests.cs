@@ -20,7 +20,7 @@ namespace TalteVan.Tests
 				h.Back();
 				Assert.True(h.RunUntil(() => h.AtMenu(0), 100));
 				Assert.Equal(-1, h.MenuButton(0));
-				h.StartGame(41);
+				h.StartMode(41);
 				// The first game shows the hint help once, as soon as the hint button is drawn.
 				Assert.True(h.RunUntil(() => h.PopupShows(231), 300), "the hint help did not show");
 				Assert.Equal(1, h.SavedOptions()[5]);

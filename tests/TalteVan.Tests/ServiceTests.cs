@@ -37,7 +37,7 @@ namespace TalteVan.Tests
 			using(Harness h = new Harness(false, false))
 			{
 				h.ToMainMenu();
-				h.StartGame(47);
+				h.StartMode(47);
 				Assert.Equal(5, h.game.gameData.storyStage);
 				h.ClosePopups();
 				PassStage(h);
@@ -85,8 +85,7 @@ namespace TalteVan.Tests
 			using(Harness h = new Harness())
 			{
 				h.ToMainMenu();
-				h.game.p_options[16] = 1;
-				h.StartGame(44);
+				h.StartMode(44);
 				Assert.True(h.game.gameData.inDemoMode);
 				h.ClosePopups();
 				// Stage 5, as Continue Story sets it up from a saved stage of 5 (12.cs:1402-1415),
