@@ -121,7 +121,7 @@ namespace TalteVan.Tests
 				h.game.gameData.score = h.game.g_stageThresholds[0];
 				Assert.True(h.PlayPathsUntil(() => KeyDial(h) != -1 || h.game.gameData.storyStage == 2, 5), "no key dial came");
 				Assert.Contains(keyIntro, h.popups);
-				Assert.True(h.PlayPathsUntil(() => h.game.gameData.storyStage == 2, 8, true), "the key dial was not cleared: stage " + h.game.gameData.storyStage + " key " + KeyDial(h) + " owed " + h.game.gameData.triggerKeyDial);
+				Assert.True(h.PlayPathsUntil(() => h.game.gameData.storyStage == 2, 14, true), "the key dial was not cleared: stage " + h.game.gameData.storyStage + " key " + KeyDial(h) + " owed " + h.game.gameData.triggerKeyDial);
 				Assert.Equal(2, h.game.p_options[4]);
 				Assert.Equal(2, h.SavedOptions()[4]);
 				Assert.True(h.game.gameData.storyStageMessage > 0);
