@@ -507,6 +507,9 @@ public partial class TalteVan
             {
             case 208: 
                 g_inTutorial = true;
+                g_gameMode = 210;
+                g_modeAfterTutorial = 210;
+                g_inSingleDropperMode = false;
                 g_continueGame = false;
                 p_em_gotoGame = true;
                 break;

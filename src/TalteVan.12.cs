@@ -826,7 +826,7 @@ namespace TalteVan
             if ((g_gameMode != 213) && (g_droplitzStage == 8))
             {
 
-                if (g_gameMode == 210)
+                if ((g_gameMode == 210) || (g_gameMode == 209))
                 {
                     em_setSpecialStartMenu(25);
                 }

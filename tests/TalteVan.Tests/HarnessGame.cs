@@ -24,7 +24,15 @@ namespace TalteVan.Tests
 		{
 			if(tutorialDone)
 				game.p_options[16] = 1;
-			Open(1, 22);
+			if(MenuButton(1) == -1)
+			{
+				// After a quit game, play is element 30, which asks first; the player says yes.
+				TapMenuItem(30);
+				TapKind(4);
+				Assert.True(RunUntil(() => AtMenu(22), 100), "element 30 did not open menu 22 but " + TopMenu);
+			}
+			else
+				Open(1, 22);
 			if(element >= 40 && element <= 42)
 				Open(48, 24);
 			TapMenuItem(element);

@@ -209,9 +209,7 @@ namespace TalteVan.Tests
 				h.game.gameData.score = best;
 				h.game.gameData.ballsInPool = 0;
 				Assert.True(h.PlayUntil(() => h.game.gameData.gameOverDelay > 0, 900));
-				h.ToMenuAfterGame(27);
-				// The code writes single-dropper scores to table 0 (13.cs:1213-1215) though it then
-				// shows page 27, table 2 (12.cs:838-841).
+				h.ToMenuAfterGame(25);
 				Assert.Equal(best, h.PlayerBest(0));
 			}
 		}
@@ -274,6 +272,34 @@ namespace TalteVan.Tests
 				h.PlayFrames(10);
 				Assert.Equal(texts, h.popups.ToArray());
 				Assert.True(h.game.g_inTutorial);
+			}
+		}
+
+		[Fact]
+		public void TheTutorialAfterASingleDropperGamePlaysItsTwoPathStepWithBothDroppers()
+		{
+			using(Harness h = new Harness())
+			{
+				h.SkipIntro();
+				h.StartMode(52);
+				h.ToPlay();
+				h.Quit();
+				Assert.True(h.RunUntil(() => h.AtMenu(0), 300));
+				h.StartMode(51);
+				Assert.Equal(210, h.game.g_gameMode);
+				Assert.False(h.game.g_inSingleDropperMode);
+				h.ToPlay();
+				// The player taps the glowing dials of each step; text 248 follows the two paths.
+				string afterTwoPaths = h.Text(248);
+				for(int i = 0; i < 3000 && !h.popups.Contains(afterTwoPaths); i++)
+				{
+					h.PlayFrames(1);
+					int d = h.game.g_tutorialHighlightDial1 != -1 ? h.game.g_tutorialHighlightDial1 : h.game.g_tutorialHighlightDial2;
+					if(d != -1 && !h.game.g_popup_show && !h.game.gameData.areDialsMoving)
+						h.TapDrawnDial(d);
+				}
+				Assert.Contains(afterTwoPaths, h.popups);
+				Assert.False(h.game.g_inSingleDropperMode);
 			}
 		}
 	}
