@@ -104,7 +104,9 @@ namespace TalteVan.Tests
 		// Plays one path as a player following the hint does: taps the dial the game's own search
 		// (autoplay_FindDialToChange over the possible path of game_TestForImpossibleBoard) names
 		// until the path is made. Returns false when no path came within the given taps.
-		// With viaKeyDial the player aims for a path through the story's key dial instead.
+		// With viaKeyDial the player plans a path through the story's key dial instead (where none
+		// goes through it, any path, which changes the board) and turns the dials of that path
+		// until each opens to its planned neighbours.
 		public bool PlayPath(int maxTaps = 40, bool viaKeyDial = false)
 		{
 			for(int i = 0; i < maxTaps; i++)
@@ -112,14 +114,21 @@ namespace TalteVan.Tests
 				Settle();
 				if(game.gameData.pathComplete)
 					return true;
-				if(viaKeyDial && !PlanPathViaKeyDial())
+				bool planned = viaKeyDial && (PlanPath(true) || PlanPath(false));
+				if(viaKeyDial && !planned)
 				{
-					// No key dial or no way through it: the game's own marks again.
+					// No path at all: the game's own marks again.
 					game.gameData.testForImpossibleBoard = true;
 					Frame();
 					Settle();
 				}
-				int d = game.autoplay_FindDialToChange(false);
+				int d = planned ? Unjoined() : game.autoplay_FindDialToChange(false);
+				if(planned && d == -1)
+				{
+					// The planned path is joined; the game finds it once it tests the board.
+					Frames(2);
+					continue;
+				}
 				if(d == -1)
 					d = game.autoplay_FindDialToChange(true);
 				if(d == -1 && (i & 1) == 0)
@@ -174,12 +183,30 @@ namespace TalteVan.Tests
 		}
 
 		// Marks (as the hint's isInPossiblePath marks that PlayPath follows) a path from a dropper
-		// through the key dial down to a way out, searched as game_CanThisDialDoThis searches.
-		public bool PlanPathViaKeyDial()
+		// (viaKey: through the key dial) down to a way out, searched as game_CanThisDialDoThis
+		// searches.
+		public bool PlanPath(bool viaKey)
 		{
 			for(int d = 0; d < 30; d++)
+			{
 				game.g_dialArray[d].isInPossiblePath = false;
-			return Plan(1, 3, false) || (!game.g_inSingleDropperMode && Plan(3, 3, false));
+				planIn[d] = planOut[d] = -1;
+			}
+			return Plan(1, 3, !viaKey) || (!game.g_inSingleDropperMode && Plan(3, 3, !viaKey));
+		}
+
+		// The sides each dial of the planned path is entered and left by (-1 none).
+		int[] planIn = new int[30], planOut = new int[30];
+
+		// The first turning dial of the planned path that does not open to a planned neighbour.
+		int Unjoined()
+		{
+			for(int d = 5; d < 30; d++)
+			{
+				if((planIn[d] != -1 && !game.dial_IsValidPath(d, planIn[d])) || (planOut[d] != -1 && !game.dial_IsValidPath(d, planOut[d])))
+					return d;
+			}
+			return -1;
 		}
 
 		bool Plan(int dial, int direction, bool viaKey)
@@ -214,6 +241,11 @@ namespace TalteVan.Tests
 				break;
 			}
 			game.g_dialArray[dial].isInPossiblePath |= found;
+			if(found)
+			{
+				planOut[dial] = direction;
+				planIn[next] = game.Wrap(direction + 3);
+			}
 			return found;
 		}
 
