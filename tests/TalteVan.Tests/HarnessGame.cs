@@ -117,7 +117,7 @@ namespace TalteVan.Tests
 				bool planned = viaKeyDial && (PlanPath(true) || PlanPath(false));
 				if(viaKeyDial && !planned)
 				{
-					// No path at all: the game's own marks again.
+					// No path at all: the game's own marks, tested anew.
 					game.gameData.testForImpossibleBoard = true;
 					Frame();
 					Settle();
@@ -182,17 +182,13 @@ namespace TalteVan.Tests
 			}
 		}
 
-		// Marks (as the hint's isInPossiblePath marks that PlayPath follows) a path from a dropper
-		// (viaKey: through the key dial) down to a way out, searched as game_CanThisDialDoThis
-		// searches.
-		public bool PlanPath(bool viaKey)
+		// Plans a path from a dropper (throughKey: through the key dial) down to a way out,
+		// searched as game_CanThisDialDoThis searches.
+		public bool PlanPath(bool throughKey)
 		{
 			for(int d = 0; d < 30; d++)
-			{
-				game.g_dialArray[d].isInPossiblePath = false;
 				planIn[d] = planOut[d] = -1;
-			}
-			return Plan(1, 3, !viaKey) || (!game.g_inSingleDropperMode && Plan(3, 3, !viaKey));
+			return Plan(1, 3, !throughKey) || (!game.g_inSingleDropperMode && Plan(3, 3, !throughKey));
 		}
 
 		// The sides each dial of the planned path is entered and left by (-1 none).
@@ -223,11 +219,9 @@ namespace TalteVan.Tests
 			case 3:
 				// A one-sided dial ends a path but is not cleared by it when it is the key itself.
 				found = viaKey && !game.g_dialArray[next].isKeyDial;
-				game.g_dialArray[next].isInPossiblePath |= found;
 				break;
 			case 7:
 				found = viaKey && direction == 3;
-				game.g_dialArray[next].isInPossiblePath |= found;
 				break;
 			case 0:
 				found = Plan(next, direction, viaKey);
@@ -240,7 +234,6 @@ namespace TalteVan.Tests
 				found = Plan(next, direction, viaKey) || Plan(next, game.Wrap(direction + 1), viaKey) || Plan(next, game.Wrap(direction - 1), viaKey) || Plan(next, game.Wrap(direction + 2), viaKey) || Plan(next, game.Wrap(direction - 2), viaKey);
 				break;
 			}
-			game.g_dialArray[dial].isInPossiblePath |= found;
 			if(found)
 			{
 				planOut[dial] = direction;
