@@ -21,8 +21,8 @@ public partial class TalteVan {
             }
             else {
                 debug_text("no dial to change");
-                // The second search uses the same flag as the first.
-                num = autoplay_FindDialToChange(flag);
+                // The second search tries the other order.
+                num = autoplay_FindDialToChange(!flag);
                 if (num != -1) {
                     debug_text("moving to dial " + num);
                     autoplay_MoveToDial(num);

@@ -328,8 +328,7 @@ namespace TalteVan
 		
 		/// <summary>
 		/// Draws a 9-slice border from image ids firstImage..firstImage+7: corners 0, 2, 5, 7, top
-		/// edge 1, bottom edge 6, right edge 4. The left edge (3) is never drawn. Corner sizes are
-		/// taken from firstImage.
+		/// edge 1, bottom edge 6, left edge 3, right edge 4. Corner sizes are taken from firstImage.
 		/// </summary>
 		public void  gfx_paintImageBox(int x, int y, int w, int h, int firstImage)
 		{
@@ -356,8 +355,10 @@ namespace TalteVan
 			int middleHeight = this.gfx_getImageHeight(firstImage + 4);
 			for (i = y + edgeHeight; i < y + h - edgeHeight - middleHeight; i += middleHeight)
 			{
+				this.gfx_drawImage(firstImage + 3, x, i, 20, 0);
 				this.gfx_drawImage(firstImage + 4, x + w, i, 24, 0);
 			}
+			this.gfx_drawSubImage(firstImage + 3, x, i, 20, edgeWidth, y + h - edgeHeight - i, 0, 0);
 			this.gfx_drawSubImage(firstImage + 4, x + w, i, 24, edgeWidth, y + h - edgeHeight - i, 0, 0);
 		}
 		

@@ -147,6 +147,7 @@ namespace TalteVan
 					case 11:
 					case 12:
 					case 13:
+					case 14:
 						gfx_drawImage(73, 360, 100, 24, 0);
                         menu_DrawCharacter();
 						// For these menus g_menuTitle comes from emi_getTextBoxText, so that

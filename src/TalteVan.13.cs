@@ -748,7 +748,7 @@ namespace TalteVan
                                     {
                                         for (int k = 0; k < 3; k++)
                                         {
-                                            int num5 = i + (j + 1) * 5;
+                                            int num5 = i + (j + 1 + k) * 5;
                                             if (g_dialArray[num5].type != 0)
                                             {
                                                 flag = false;

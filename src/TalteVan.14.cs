@@ -715,7 +715,7 @@ namespace TalteVan
                 }
                 // The ripple runs down only while no story message or popup is showing; otherwise
                 // it is cancelled outright.
-                if (gameData.rippleTimer > 0 && gameData.storyStageMessage == 0 && !g_popup_show)
+                if (gameData.rippleTimer > 0 && gameData.storyStageMessage <= 0 && !g_popup_show)
                 {
                     gameData.rippleTimer = (short)(gameData.rippleTimer - (short)timedelta);
                 }

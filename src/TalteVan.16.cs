@@ -1174,7 +1174,7 @@ namespace TalteVan
                         p_playSound(13, 128, 1);
                         particles_TriggerFromBall(i, 2);
                         g_ballArray[i].inUse = false;
-                        if (g_ballArray[i].isBonus == true)
+                        if (isBonus == true)
                         {
                             ball_AddToBallPool();
                         }

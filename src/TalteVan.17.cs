@@ -216,7 +216,7 @@ namespace TalteVan
 			/// Unlike ==, this treats an empty string and null as different.
 			/// </summary>
 			public bool equals(CyrerioString another) {
-				return another!=null && this.str==another.str;
+				return !Object.Equals((object) another,(object) null) && this.str==another.str;
 			}
 
 			public bool equals(String another) {

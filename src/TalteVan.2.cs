@@ -305,8 +305,8 @@ namespace TalteVan
 					g = g * a / 0xFF;
 					r = r * a / 0xFF;
 
-					// Stored as ARGB in one uint.
-					newdata[i] = (a << 24) | (r << 16) | (g << 8) | b;
+					// Stored as ABGR in one uint, the texture's order, as the palettes are.
+					newdata[i] = (a << 24) | (b << 16) | (g << 8) | r;
 				}
 				
 				img.data = newdata;

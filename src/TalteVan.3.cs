@@ -188,9 +188,9 @@ public partial class TalteVan
 			for(int k=0; k<len; k++)
 				xnaCoords[k].TextureCoordinate =  Vector2.Zero;
 		}
-		// A strip of len vertices holds len-2 triangles, but only len/2 are drawn; with 4 vertices
-		// both counts are 2, while other lengths draw a different number of triangles.
-		xnagame.graphics.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>(PrimitiveType.TriangleStrip, xnaCoords, 0, (len>>1));
+		// A strip of len vertices holds len-2 triangles, none for two vertices or fewer.
+		if(len > 2)
+			xnagame.graphics.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>(PrimitiveType.TriangleStrip, xnaCoords, 0, (len-2));
 	}
 
 	// configuration

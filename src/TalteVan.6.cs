@@ -971,8 +971,12 @@ namespace TalteVan {
             gfx_setColor(0xAAAAAA);
             gfx_fillRect(x, y, w, h);
             gfx_setColor(0xFFFFFF);
-            // The full width is drawn grey first, then white up to the clamped scroll offset.
-            gfx_fillRect(x, y, eg_el_getData(handle, 0), h);
+            // The full size is drawn grey first, then white up to the clamped scroll offset along
+            // the slider's axis.
+            if (p_eg_getPriv(handle, 4) != 0)
+                gfx_fillRect(x, y, w, eg_el_getData(handle, 0));
+            else
+                gfx_fillRect(x, y, eg_el_getData(handle, 0), h);
         }
 
         public int eg_el_slider_getValue(int handle)

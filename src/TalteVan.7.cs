@@ -262,14 +262,14 @@ public partial class TalteVan
     }
 
     /// <summary>
-    /// Re-syncs from the options on every tick, so an option changed elsewhere shows up here. Only
-    /// -1 is skipped, while setValue writes back for any non-negative index.
+    /// Re-syncs from the options on every tick, so an option changed elsewhere shows up here. A
+    /// negative index means no option, as in add and setValue.
     /// </summary>
     public void p_eg_el_checkbox_logic(int handle)
     {
         int optionIndex = p_eg_getPriv(handle, 0);
 
-        if (optionIndex != -1)
+        if (optionIndex >= 0)
         {
             eg_el_checkbox_setValue(handle, p_options[optionIndex] != 0);
         }

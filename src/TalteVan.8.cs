@@ -787,7 +787,7 @@ namespace TalteVan
                 case 1:
                     return -1;
                 case 2:
-                    return el.scrollParams[0];
+                    return el.scrollParams[1];
                 case 3:
                     return value * snapSpacing;
                 default:

@@ -35,7 +35,7 @@ return((p_indexTable2[2569 +_p_em_getCurrentMenuIndex] & 32768) != 0);}public Ta
 {TalteVan.CyrerioString l_text;l_text = customization_getText();if(l_text != null)
 {return l_text;}}return p_em_currentMenuTextboxString;}public int em_getAmountOfVisibleElements (int menuId){int _p_em_getCurrentMenuIndex;_p_em_getCurrentMenuIndex = p_indexTable2[2733 +menuId];
 // Only menu types 0 and 5 list elements. Every other type reports zero visible elements.
-if(p_indexTable2[2569 +_p_em_getCurrentMenuIndex] != 5 && p_indexTable2[2569 +_p_em_getCurrentMenuIndex] != 0)return 0;int l_count;l_count = 0;for(int i = 3;i < p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)] + 3;i++)
+if((p_indexTable2[2569 +_p_em_getCurrentMenuIndex] & -32769) != 5 && (p_indexTable2[2569 +_p_em_getCurrentMenuIndex] & -32769) != 0)return 0;int l_count;l_count = 0;for(int i = 3;i < p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)] + 3;i++)
 {int l_id;l_id = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + i)];
 // Element records sit at 2763 + id * 4 as [type, option index, visibility, text index]. Visibility
 // 2 means hidden, so hidden ids and -1 slots are never counted.
@@ -155,7 +155,7 @@ while(Microsoft.Xna.Framework.GamerServices.Guide.IsVisible){System.Threading.Th
 p_em_initCurrentMenu();if(this.p_isUnlocked){customization_gameUnlocked();}}public void customization_init (){}public bool customization_isMakeSplash
  (int menuid){customization_menuid = menuid;return false;}public bool customization_isDrawSplash (int menuid){return false;}public TalteVan.CyrerioString
  customization_stripQuotes (TalteVan.CyrerioString url){for(int i = 0;i < url.length();i++){if(url.charAt(i) == '\"'){url = url.substring(0, i) 
-+ url.substring(i+1, url.length() -i-1);}}return url;}public void customization_paintSoftkeys (int back_text_index,int select_text_index){
++ url.substring(i+1, url.length());i--;}}return url;}public void customization_paintSoftkeys (int back_text_index,int select_text_index){
 // The painted flag is set before the fill-screen return. Soft-key taps are still handled in frames
 // where the labels are not drawn.
 p_em_softkeysPaintedInThisFrame = true;if(p_lb_fillScreen)return;gfx_setColor(0);if(select_text_index != -1)gfx_drawString(3

@@ -329,9 +329,8 @@ namespace TalteVan
 						
 						
 						tempY = (tempY<<13) / 800;
-						// Both coordinates must differ for the drop to be moved; a change on one
-						// axis alone leaves it where it is.
-						if(g_ballArray[i].targetX != temp && g_ballArray[i].targetY != tempY)
+						// The drop is moved when either coordinate of its target has changed.
+						if(g_ballArray[i].targetX != temp || g_ballArray[i].targetY != tempY)
 						{
 							g_ballArray[i].posX = temp;
 							g_ballArray[i].posY = tempY;

@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace TalteVan.Tests
@@ -25,6 +26,8 @@ namespace TalteVan.Tests
 					Assert.True(g.gfx_getImageHeight(t2[31 + f] + t2[30] - 1) > 0, "last glyph of font " + (f + 3));
 				for(int i = 0; i < 19; i++)
 					Assert.True(g.gfx_getImageWidth(g.g_imageIdx[i]) > 0, "inline image " + (i + 1));
+				// A pixel stored with 4 bytes (palette 255, RGBA) keeps its channels in the texture.
+				Assert.Equal(new Color(200, 16, 32, 255), new Color(g.p_getImage(new sbyte[] { -56, 16, 32, -1 }, 1, 1, 255).data[0]));
 				for(int i = 0; i < 15; i++)
 					Assert.InRange(g.g_trophyIds[i], 1, 50);
 				Assert.True(g.g_defaultHighscores[0] > g.g_defaultHighscores[7]);

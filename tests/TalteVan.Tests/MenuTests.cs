@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
 
@@ -78,6 +79,16 @@ namespace TalteVan.Tests
 				Assert.Equal(h.Text(54), h.game.p_tb_text.toString());
 				h.Back();
 				Assert.True(h.RunUntil(() => h.AtMenu(3), 100));
+				// The last help page, menu 14, is painted with its title over the background.
+				h.Open(53, 14);
+				Assert.Equal(h.Text(53).ToUpper(), h.game.g_menuTitle.toString());
+				TalteVan g = h.game;
+				Color[] page = h.Paint(() => g.emi_paint(14));
+				Color[] background = h.Paint(() => { g.gfx_setColorExt(-1, 18); g.horizGradient(0, 0, 480, 800, 29629, 65535, 0x40); });
+				int drawn = 0;
+				for(int i = (128 - g.gfx_getFontHeight(5)) * 480; i < 128 * 480; i++)
+					drawn += page[i] != background[i] ? 1 : 0;
+				Assert.True(drawn > 0, "no title on menu 14");
 			}
 		}
 

@@ -60,6 +60,8 @@ namespace TalteVan.Tests
 				Assert.Equal(3, h.game.hs_currentTable);
 				Assert.Equal(score, h.game.xbla_leaderboard_getScore(3, 0));
 				Assert.Equal(h.game.xbla_getPlayerId().toString(), h.game.xbla_leaderboard_getAlias(3, 0).toString());
+				// The player's row is found by equals, which holds for two empty names as well.
+				Assert.True(new TalteVan.CyrerioString("").equals(new TalteVan.CyrerioString("")));
 				h.Back();
 				h.Back();
 				h.Back();
