@@ -16,7 +16,7 @@ namespace TalteVan
             if (gameData.rippleTimer > 0 && // ripple animation 
                 (gameData.rippleTimer / 128) % animRate == ((128 - (g_dialArray[i].column + 2 + (g_dialArray[i].row + 2))) % animRate))
             {
-                gfx_drawImage(1002, (int)x, (int)(y), 3, 0);
+                gfx_drawImage(1002, x, y, 3, 0);
             }
             else
                 // highlight dials on a completed path
@@ -25,11 +25,11 @@ namespace TalteVan
                 {
                     if (g_dialArray[i].isKeyDial)
                     {
-                        gfx_drawImage(1003, (int)x, (int)(y), 3, 0);
+                        gfx_drawImage(1003, x, y, 3, 0);
                     }
                     else
                     {
-                        gfx_drawImage(999, (int)x, (int)(y), 3, 0);
+                        gfx_drawImage(999, x, y, 3, 0);
                     }
                 }
                 else
@@ -38,11 +38,11 @@ namespace TalteVan
                     {
                         if (g_dialArray[i].isKeyDial)
                         {
-                            gfx_drawImage(1002, (int)x, (int)(y), 3, 0);
+                            gfx_drawImage(1002, x, y, 3, 0);
                         }
                         else
                         {
-                            gfx_drawImage(1001, (int)x, (int)(y), 3, 0);
+                            gfx_drawImage(1001, x, y, 3, 0);
                         }
                     }
                     else
@@ -56,22 +56,22 @@ namespace TalteVan
                         {
                             if (g_dialArray[i].isKeyDial)
                             {
-                                gfx_drawImage(1002, (int)x, (int)(y), 3, 0);
+                                gfx_drawImage(1002, x, y, 3, 0);
                             }
                             else
                             {
-                                gfx_drawImage(1001, (int)x, (int)(y), 3, 0);
+                                gfx_drawImage(1001, x, y, 3, 0);
                             }
                         }
                         else
                         {
                             if (g_dialArray[i].isKeyDial)
                             {
-                                gfx_drawImage(1002, (int)x, (int)(y), 3, 0);
+                                gfx_drawImage(1002, x, y, 3, 0);
                             }
                             else
                             {
-                                gfx_drawImage(998, (int)x, (int)(y), 3, 0);
+                                gfx_drawImage(998, x, y, 3, 0);
                             }
                         }
         }
@@ -121,7 +121,7 @@ namespace TalteVan
             }
             if (image != -1)
             {
-                gfx_drawImage(image, (int)x, (int)(y), 3, anchor);
+                gfx_drawImage(image, x, y, 3, anchor);
             }
         }
 

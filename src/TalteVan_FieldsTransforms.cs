@@ -524,8 +524,8 @@ namespace TalteVan {
 		/// together.
 		/// </summary>
 		public void egfx_scaleAbout(int scale, int centerx, int centery){
-			p_egfx_coord_scaleAbout_f((float)scale * 1.5258789e-05f, (float)centerx, (float)centery);
-			p_egfx_pixel_scale_f((float)scale * 1.5258789e-05f);
+			p_egfx_coord_scaleAbout_f(scale * 1.5258789e-05f, centerx, centery);
+			p_egfx_pixel_scale_f(scale * 1.5258789e-05f);
 			return;
 		}
 		public void p_egfx_pixel_stretch_f(float scaleu, float scalev){
@@ -605,8 +605,8 @@ namespace TalteVan {
 		/// images turn with their positions.
 		/// </summary>
 		public void egfx_rotateAbout(int r16, int centerx, int centery){
-			p_egfx_coord_rotateAbout_f((float)r16 * 1.5258789e-05f, (float)centerx, (float)centery);
-			p_egfx_pixel_rotate_f((float)r16 * 1.5258789e-05f);
+			p_egfx_coord_rotateAbout_f(r16 * 1.5258789e-05f, centerx, centery);
+			p_egfx_pixel_rotate_f(r16 * 1.5258789e-05f);
 			return;
 		}
 		/// <summary>
@@ -661,7 +661,7 @@ namespace TalteVan {
 				palAmount = -1;
 			}
 			else {
-				palAmount = ((int)this.p_data_istream.buf[this.p_data_istream.pos - 1] & 255);
+				palAmount = (this.p_data_istream.buf[this.p_data_istream.pos - 1] & 255);
 			}
 			this.p_globalPalettes = new int[palAmount][];
 			for (int pal = 0; pal < palAmount; pal++) {
@@ -670,7 +670,7 @@ namespace TalteVan {
 					colorAmount = -1;
 				}
 				else {
-					colorAmount = ((int)this.p_data_istream.buf[this.p_data_istream.pos - 1] & 255);
+					colorAmount = (this.p_data_istream.buf[this.p_data_istream.pos - 1] & 255);
 				}
 				this.p_globalPalettes[pal] = new int[colorAmount];
 				// Colour 0 is never read from the data and stays 0, which is zero alpha, so index
@@ -684,7 +684,7 @@ namespace TalteVan {
 						// A big-endian 16-bit value, high byte first. The short cast sign-extends
 						// it, but only the low 16 bits are used below. A failed read gives -1,
 						// with all bits set, which becomes opaque white.
-						data16 = (short)(((int)this.p_data_istream.buf[this.p_data_istream.pos - 2] << 8) | ((int)this.p_data_istream.buf[this.p_data_istream.pos - 1] & 255));
+						data16 = (short)((this.p_data_istream.buf[this.p_data_istream.pos - 2] << 8) | (this.p_data_istream.buf[this.p_data_istream.pos - 1] & 255));
 					}
 					short data = (short)data16;
 					uint data_unsigned = (uint)data;
@@ -693,15 +693,15 @@ namespace TalteVan {
 					// and 16 becomes 128+4=132. For 6 bits, (v<<2)+(v>>4), so 63 becomes
 					// 252+3=255.
 					uint tmp1 = data_unsigned & 31U;
-					uint data32 = (uint)((byte)((int)(tmp1 << 3) + (int)(tmp1 >> 2)));
+					uint data32 = (byte)((int)(tmp1 << 3) + (int)(tmp1 >> 2));
 					// The low 5-bit field ends up in bits 16-23, the middle 6-bit field in bits
 					// 8-15, and the top 5-bit field in bits 0-7.
 					data32 <<= 8;
 					tmp1 = ((data_unsigned >> 5) & 63U);
-					data32 |= (uint)((byte)((int)(tmp1 << 2) + (int)(tmp1 >> 4)));
+					data32 |= (byte)((int)(tmp1 << 2) + (int)(tmp1 >> 4));
 					data32 <<= 8;
 					tmp1 = ((data_unsigned >> 11) & 31U);
-					data32 |= (uint)((byte)((int)(tmp1 << 3) + (int)(tmp1 >> 2)));
+					data32 |= (byte)((int)(tmp1 << 3) + (int)(tmp1 >> 2));
 					// OR with -16777216 (0xFF000000) sets alpha to 255, so every loaded colour is
 					// fully opaque.
 					this.p_globalPalettes[pal][color] = (int)data32 | -16777216;
@@ -721,7 +721,7 @@ namespace TalteVan {
 		public int getTransImageNum(int imageindex){
 			// Image numbers are translated through p_indexTable2 starting at entry 1366. The table
 			// must already be loaded, and imageindex must keep 1366 + imageindex inside it.
-			return (int)this.p_indexTable2[1366 + imageindex];
+			return this.p_indexTable2[1366 + imageindex];
 		}
 		public int gfx_getImageHeight(int imageindex){
 			// The size comes from the translated image, not from imageindex directly.

@@ -172,32 +172,32 @@ namespace TalteVan
                     // checked here.
                     if (dialUnder > 0)
                     {
-                        if (g_dialArray[dialUnder].type == 9 || abs((int)(g_dialArray[dialUnder].dropVelocity >> 10)) > 256 * timedelta)
+                        if (g_dialArray[dialUnder].type == 9 || abs(g_dialArray[dialUnder].dropVelocity >> 10) > 256 * timedelta)
                         {
                             killBall = true;
                         }
                     }
                     if (!killBall)
                     {
-                        if (g_dialArray[(int)g_ballArray[ballIndex].fromDial].type == 9 || g_dialArray[(int)g_ballArray[ballIndex].targetDial].type == 9)
+                        if (g_dialArray[g_ballArray[ballIndex].fromDial].type == 9 || g_dialArray[g_ballArray[ballIndex].targetDial].type == 9)
                         {
                             // Dial size in the 0..8192 board space: size in pixels scaled by
                             // 8192/480, e.g. 96 px gives (96 << 13) / 480 = 1638.
                             int dialSize = (dro_getDialSizeX() << 13) / 480;
-                            int fromX = (int)g_dialArray[(int)g_ballArray[ballIndex].fromDial].x - (dialSize >> 1);
-                            int fromY = (int)g_dialArray[(int)g_ballArray[ballIndex].fromDial].y - (dialSize >> 1);
-                            int targetX = (int)g_dialArray[(int)g_ballArray[ballIndex].targetDial].x - (dialSize >> 1);
-                            int targetY = (int)g_dialArray[(int)g_ballArray[ballIndex].targetDial].y - (dialSize >> 1);
-                            int deltaX = (int)g_ballArray[ballIndex].posX - fromX;
-                            int deltaY = (int)g_ballArray[ballIndex].posY - fromY;
+                            int fromX = g_dialArray[g_ballArray[ballIndex].fromDial].x - (dialSize >> 1);
+                            int fromY = g_dialArray[g_ballArray[ballIndex].fromDial].y - (dialSize >> 1);
+                            int targetX = g_dialArray[g_ballArray[ballIndex].targetDial].x - (dialSize >> 1);
+                            int targetY = g_dialArray[g_ballArray[ballIndex].targetDial].y - (dialSize >> 1);
+                            int deltaX = g_ballArray[ballIndex].posX - fromX;
+                            int deltaY = g_ballArray[ballIndex].posY - fromY;
                             // The offsets are widened by 16 bits before dist and narrowed again
                             // afterwards, so the distance keeps precision for small offsets;
                             // offsets beyond about ±32767 overflow the shift.
                             deltaX <<= 16;
                             deltaY <<= 16;
                             int fromDistance = dist(deltaX, deltaY) >> 16;
-                            deltaX = (int)g_ballArray[ballIndex].posX - targetX;
-                            deltaY = (int)g_ballArray[ballIndex].posY - targetY;
+                            deltaX = g_ballArray[ballIndex].posX - targetX;
+                            deltaY = g_ballArray[ballIndex].posY - targetY;
                             deltaX <<= 16;
                             deltaY <<= 16;
                             int targetDistance = dist(deltaX, deltaY) >> 16;
@@ -205,12 +205,12 @@ namespace TalteVan
                             // judged by the target dial.
                             if (fromDistance < targetDistance)
                             {
-                                if (g_dialArray[(int)g_ballArray[ballIndex].fromDial].type == 9)
+                                if (g_dialArray[g_ballArray[ballIndex].fromDial].type == 9)
                                 {
                                     killBall = true;
                                 }
                             }
-                            else if (g_dialArray[(int)g_ballArray[ballIndex].targetDial].type == 9)
+                            else if (g_dialArray[g_ballArray[ballIndex].targetDial].type == 9)
                             {
                                 killBall = true;
                             }
@@ -225,13 +225,13 @@ namespace TalteVan
                         {
                             gameData.statDroplitz++;
                             gameData.roundScore += 2;
-                            floatyscore_Add((int)g_ballArray[ballIndex].posX, (int)g_ballArray[ballIndex].posY, 2, true);
+                            floatyscore_Add(g_ballArray[ballIndex].posX, g_ballArray[ballIndex].posY, 2, true);
                         }
                         else
                         {
                             gameData.statDroplitz++;
                             gameData.roundScore++;
-                            floatyscore_Add((int)g_ballArray[ballIndex].posX, (int)g_ballArray[ballIndex].posY, 1, false);
+                            floatyscore_Add(g_ballArray[ballIndex].posX, g_ballArray[ballIndex].posY, 1, false);
                         }
                     }
                 }
@@ -942,7 +942,7 @@ namespace TalteVan
             {
                 for (int column = 0; column < g_columns; column++)
                 {
-                    int dialIndex = column + row * (int)g_columns;
+                    int dialIndex = column + row * g_columns;
                     object[] parts = new object[4];
                     parts[0] = "  ";
                     parts[1] = g_dialArray[dialIndex].type;
@@ -1146,7 +1146,7 @@ namespace TalteVan
             }
             // The pool area grows 29 px per ball shown; g_poolTapped blocks repeated taps for 1000
             // ms.
-            if (x > g_poolX && x < g_poolX + (int)gameData.ballsShownInPool * 29 && y < g_poolY + 70 && y > g_poolY && g_poolTapped <= 0)
+            if (x > g_poolX && x < g_poolX + gameData.ballsShownInPool * 29 && y < g_poolY + 70 && y > g_poolY && g_poolTapped <= 0)
             {
                 p_playSound(23, 128, 1);
                 g_poolTapped = 1000;

@@ -1031,11 +1031,11 @@ namespace TalteVan
         /// </summary>
         public void game_HandleStoryMode()
         {
-            if (gameData.storyDialStage < 0 || (int)gameData.storyDialStage >= g_stageThresholds.Length)
+            if (gameData.storyDialStage < 0 || gameData.storyDialStage >= g_stageThresholds.Length)
             {
                 return;
             }
-            int num = g_stageThresholds[(int)gameData.storyDialStage];
+            int num = g_stageThresholds[gameData.storyDialStage];
             if (gameData.score + gameData.roundScore <= num)
             {
                 return;

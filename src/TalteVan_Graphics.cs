@@ -189,8 +189,8 @@ namespace TalteVan
 							// t1 skips the gutter, and t2 is t1 plus the normalized size. For
 							// example, x=0, y=1, width 30 in a 512-wide texture gives u1=1/512 and
 							// u2=31/512.
-							subImg.t1 = new Vector2((float)(subImg.x+1) / (float)w, (float)(subImg.y+1) / (float)h);
-							subImg.t2 = new Vector2((float)subImg.width / (float)w, (float)subImg.height / (float)h);
+							subImg.t1 = new Vector2((subImg.x + 1) / (float)w, (subImg.y + 1) / (float)h);
+							subImg.t2 = new Vector2(subImg.width / (float)w, subImg.height / (float)h);
 							subImg.t2 = subImg.t2 + subImg.t1;
 
 							// Pixel data is dropped once uploaded. Clearing the subImages slot

@@ -1111,7 +1111,7 @@ namespace TalteVan
             for (int i = 0; i < 20; i++)
             {
                 returnvalue.append('\u0014');
-                returnvalue.append((int)(i + 1));
+                returnvalue.append(i + 1);
                 int curscore = (int)xbla_leaderboard_getScore(table, i);
                 // Empty slots are listed with only their number.
                 if (curscore <= 0)

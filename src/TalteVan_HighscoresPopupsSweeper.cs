@@ -37,7 +37,7 @@ namespace TalteVan
 		{
 			// The int is formatted as plain decimal digits without grouping, then grouped by the
 			// string overload.
-			return this.txt_addThousandSeparator_s((TalteVan.CyrerioString) string.Concat((System.Object) value), separator);
+			return this.txt_addThousandSeparator_s((TalteVan.CyrerioString) string.Concat(value), separator);
 		}
 		
 		public void  xbla_gameCallback_signedIn()
@@ -286,7 +286,7 @@ namespace TalteVan
 		/// </summary>
 		public TalteVan.CyrerioString leadingZero(int value, int len)
 		{
-			TalteVan.CyrerioString rs = (TalteVan.CyrerioString) string.Concat((System.Object) value);
+			TalteVan.CyrerioString rs = (TalteVan.CyrerioString) string.Concat(value);
 			for (; rs.length() < len; rs = (TalteVan.CyrerioString) "0" + rs)
 				;
 			return rs;

@@ -610,11 +610,11 @@ namespace TalteVan
 			if(this.p_isUnlocked)
 			{
 				// Full and trial versions start from different menu text entries.
-				this.customization_initialStartElementTextIndex = (short)194;
+				this.customization_initialStartElementTextIndex = 194;
 			}
 			else
 			{
-				this.customization_initialStartElementTextIndex = (short)23;
+				this.customization_initialStartElementTextIndex = 23;
 			}
 		}
 		
@@ -1148,7 +1148,7 @@ namespace TalteVan
 				// value slot at 2793 (element 7, slot 2).
 				this.p_options[0] = 1;
 				MediaPlayer.Stop();
-				this.p_indexTable2[2793] = (short)0;
+				this.p_indexTable2[2793] = 0;
 			}
 		}
 		

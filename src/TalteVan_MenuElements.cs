@@ -459,7 +459,7 @@ public partial class TalteVan
                 p_indexTable2[2877] = 2;
                 p_indexTable2[2861] = 0;
                 p_indexTable2[2881] = 2;
-                int levelOption = (int)p_options[4];
+                int levelOption = p_options[4];
                 debug_text("=====level = " + levelOption);
                 // A saved level from 1 to 40 switches the visibility of these four entries the
                 // other way. Any other level, including 0 and negative values, keeps the first
@@ -658,7 +658,7 @@ public partial class TalteVan
                 for(; i < count; i++)
                 {
                     int visibleMenuElement = em_getVisibleMenuElement(5, i);
-                    TalteVan.CyrerioString label = p_allTexts[(int)p_indexTable2[(2763 + ((visibleMenuElement * 4) + 3))]];
+                    TalteVan.CyrerioString label = p_allTexts[p_indexTable2[(2763 + ((visibleMenuElement * 4) + 3))]];
                     debug_text("LANGUAGE SELECT - adding button for " + label);
                     int buttonID = eg_addButton(13, frameID, label, 0, dy, 480, 73);
                     eg_setUser(buttonID, 1, visibleMenuElement);
@@ -980,7 +980,7 @@ public partial class TalteVan
             debug_text("emi_optionNotify");
             // Option 14 controls this sound channel. Every option change stops sounds 4 and 5, and
             // restarts 4 when option 14 is 1.
-            if((sbyte)p_options[14] == 1)
+            if(p_options[14] == 1)
             {
                 sfx_stop(4);
                 sfx_stop(5);
@@ -990,9 +990,9 @@ public partial class TalteVan
                 sfx_stop(4);
                 sfx_stop(5);
             }
-            if((int)optionIndex == 0)
+            if(optionIndex == 0)
             {
-                int soundValue = (int)p_options[(int)optionIndex];
+                int soundValue = p_options[optionIndex];
                 debug_text("emi_optionNotify: sound? -" + (p_options[0] != 0) + " soundValue:" + soundValue + " g_previousSoundValue:" + g_previousSoundValue);
                 // During play, the game display is not shown. Turning sound on then only plays cue
                 // 7.
@@ -1005,7 +1005,7 @@ public partial class TalteVan
                 {
                     debug_text("music restarted via optionNotify()");
                     sfx_stop(4);
-                    if((int)p_options[14] == 1)
+                    if(p_options[14] == 1)
                         p_playSound(4, 200, 0);
                 }
                 // Turning sound off stops everything and clears key state. The last line stores
@@ -1022,7 +1022,7 @@ public partial class TalteVan
         public void game_showNotify()
         {
             debug_text("game_showNotify");
-            if((sbyte)g_previousSoundValue > 0)
+            if(g_previousSoundValue > 0)
                 g_restartMusic = true;
         }
 
@@ -1086,8 +1086,8 @@ public partial class TalteVan
                 int btnMaxY = 354;
                 if(btnY + 73 > btnMaxY)
                     btnY = btnMaxY - 73;
-                int handle = eg_addButton(4, g_menuFrame, p_allTexts[(int)3], 0, btnY, menuWidth, 73);
-                eg_addButton(3, g_menuFrame, p_allTexts[(int)4], 0, btnMaxY, menuWidth, 73);
+                int handle = eg_addButton(4, g_menuFrame, p_allTexts[3], 0, btnY, menuWidth, 73);
+                eg_addButton(3, g_menuFrame, p_allTexts[4], 0, btnMaxY, menuWidth, 73);
                 eg_setAttribute(handle, 128, true);
                 int textY = 217;
                 int scale = gfx_getFontHeight(5);

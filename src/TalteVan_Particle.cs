@@ -642,10 +642,10 @@ namespace TalteVan
 						
 						egfx_rotateAbout((g_particleArray[i].life * g_particleArray[i].spin) & 0xFFFF, screenX, screenY);
 						
-						egfx_scaleAbout((int)g_particleArray[i].fpScale, screenX, screenY);
+						egfx_scaleAbout(g_particleArray[i].fpScale, screenX, screenY);
 						// Alpha fades from 512 down to 0 over the life before the clamp; shifting
 						// it 24 places it in the top byte of the ARGB value.
-						alpha = (int)((g_particleArray[i].life * 512)/g_particleArray[i].maxLife);
+						alpha = (g_particleArray[i].life * 512) / g_particleArray[i].maxLife;
 						if(alpha > g_particleArray[i].Alpha)
 						{
 							alpha = g_particleArray[i].Alpha;
@@ -653,7 +653,7 @@ namespace TalteVan
 
 						if(g_particleArray[i].type == 10)
 						{
-							alpha = (int)g_particleArray[i].Alpha;
+							alpha = g_particleArray[i].Alpha;
 						}
 						
 						
@@ -661,7 +661,7 @@ namespace TalteVan
 						red = g_particleArray[i].Red;
 						green = g_particleArray[i].Green;
 						blue = g_particleArray[i].Blue;
-						gfx_setColorExt((int)(alpha | red | green | blue), 18);
+						gfx_setColorExt(alpha | red | green | blue, 18);
 						frame = 0;
 						switch(g_particleArray[i].type)
 						{
@@ -779,7 +779,7 @@ namespace TalteVan
 
 					egfx_rotateAbout((g_particleArray[i].life * g_particleArray[i].spin) & 0xFFFF, screenX, screenY);
 
-					alpha = (int)((g_particleArray[i].life * 512)/g_particleArray[i].maxLife);
+					alpha = (g_particleArray[i].life * 512) / g_particleArray[i].maxLife;
 					if(alpha > g_particleArray[i].Alpha)
 					{
 						alpha = g_particleArray[i].Alpha;
@@ -789,8 +789,8 @@ namespace TalteVan
 					green = g_particleArray[i].Green;
 					blue = g_particleArray[i].Blue;
 
-					gfx_setColorExt((int)(alpha | red | green | blue), 18);
-					egfx_scaleAbout((int)g_particleArray[i].fpScale, screenX, screenY);
+					gfx_setColorExt(alpha | red | green | blue, 18);
+					egfx_scaleAbout(g_particleArray[i].fpScale, screenX, screenY);
 					
 					switch(g_particleArray[i].type)
 					{

@@ -718,7 +718,7 @@ namespace TalteVan
                     if (index < p_xbla_Leaderboards[leaderboardId].Reader.Entries.Count)
                     {
                         Microsoft.Xna.Framework.GamerServices.LeaderboardEntry entry =
-                            p_xbla_Leaderboards[leaderboardId].Reader.Entries[(System.Int32)index];
+                            p_xbla_Leaderboards[leaderboardId].Reader.Entries[index];
 
                         return new CyrerioString(entry.Gamer.Gamertag);
                     }
@@ -741,7 +741,7 @@ namespace TalteVan
                     {
                         lock (p_xbla_Leaderboards[leaderboardId])
                         {
-                            Microsoft.Xna.Framework.GamerServices.LeaderboardEntry entry = p_xbla_Leaderboards[leaderboardId].Reader.Entries[(System.Int32)index];
+                            Microsoft.Xna.Framework.GamerServices.LeaderboardEntry entry = p_xbla_Leaderboards[leaderboardId].Reader.Entries[index];
                             return entry.Columns.GetValueInt32("BestScore");
                         }
                     }

@@ -155,8 +155,8 @@ public partial class TalteVan {
             // Rows 1 to 4 of the grid (indices columns to 5*columns-1) are made non-removable for
             // this stage, while row 0 keeps its state.
             for (int i = 1; i < 5; i++) {
-                for (int j = 0; j < (int)this.g_columns; j++) {
-                    int k = j + i * (int)this.g_columns;
+                for (int j = 0; j < g_columns; j++) {
+                    int k = j + i * g_columns;
                     this.g_dialArray[k].canRemove = false;
                 }
             }
@@ -426,10 +426,10 @@ public partial class TalteVan {
     }
     public void tutorial_ClearHighlights() {
         for (int i = 0; i < 6; i++) {
-            for (int j = 0; j < (int)this.g_columns; j++) {
+            for (int j = 0; j < g_columns; j++) {
                 // This clears all 6 rows, and it also makes every dial non-removable. Stages that
                 // want removable dials must set canRemove again afterwards.
-                int num = j + i * (int)this.g_columns;
+                int num = j + i * g_columns;
                 this.g_dialArray[num].highlightForTutorial = false;
                 this.g_dialArray[num].canRemove = false;
             }

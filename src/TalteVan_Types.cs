@@ -70,7 +70,7 @@ namespace TalteVan
 				if (this.pos > this.limit)
 				{
 					System.IO.Stream s = this.stream;
-					s.Seek((long) (this.pos - this.limit), System.IO.SeekOrigin.Current);
+					s.Seek(this.pos - this.limit, System.IO.SeekOrigin.Current);
 					this.pos = this.limit;
 				}
 				// Now append new data to the buffer
@@ -164,16 +164,16 @@ namespace TalteVan
 			/// compared ordinally.
 			/// </summary>
 			public static bool operator ==(CyrerioString a, CyrerioString b) {
-				if (Object.Equals((object) a,(object) null)||0==a.length()) {
-					if (Object.Equals((object) b,(object) null)||0==b.length()) {
+				if (Object.Equals(a, null) ||0==a.length()) {
+					if (Object.Equals(b, null) ||0==b.length()) {
 						return true;
 					}
 					return false;
 				}
-				if (Object.Equals((object) b,(object) null)||0==b.length()) {
+				if (Object.Equals(b, null) ||0==b.length()) {
 					return false;
 				}
-				if (Object.Equals((Object) a.str,(Object) b.str)) {
+				if (Object.Equals(a.str, b.str)) {
 					return true;
 				}
 				return false;
@@ -216,7 +216,7 @@ namespace TalteVan
 			/// Unlike ==, this treats an empty string and null as different.
 			/// </summary>
 			public bool equals(CyrerioString another) {
-				return !Object.Equals((object) another,(object) null) && this.str==another.str;
+				return !Object.Equals(another, null) && this.str==another.str;
 			}
 
 			public bool equals(String another) {
@@ -403,7 +403,7 @@ namespace TalteVan
 				// Rounded to an even size so the PCM block holds whole 16-bit samples.
 				byte[] buffaud = new byte[(length * 5 + 1) & ~0x1];
 				this.stream.Read(buffaud, buffaud.Length - length, length);
-				this.adpcmstate = Sound.decodeadpcm(buffaud, buffaud.Length - length, buffaud, 0, (int) length, this.adpcmstate);
+				this.adpcmstate = Sound.decodeadpcm(buffaud, buffaud.Length - length, buffaud, 0, length, this.adpcmstate);
 				return buffaud;
 			}
 			
@@ -453,7 +453,7 @@ namespace TalteVan
 				}
 				// The length is cut to an even byte count so no half sample reaches SoundEffect.
 				dataoffset = dataoffset & ~0x1;
-				byte[] data = br.ReadBytes((int) dataoffset);
+				byte[] data = br.ReadBytes(dataoffset);
 				this.mBufferSize = data.Length;
 				return data;
 			}
@@ -651,7 +651,7 @@ namespace TalteVan
 				}
 				// Clears bits 16 to 23 so the stored state holds only the index and the 16-bit
 				// sample for the next call.
-				return state & ~unchecked((int)0xff0000);
+				return state & ~unchecked(0xff0000);
 			}
 		}
 		
