@@ -196,7 +196,7 @@ public partial class TalteVan
 	// configuration
 	public void p_loadOptions()
 	{
-		p_options = cyrerio_loadData((CyrerioString)"ropt");
+		p_options = cyrerio_loadData("ropt");
 		// Stored options of any size other than 17 bytes are thrown away and replaced by defaults,
 		// so changing the option layout resets saved settings.
 		if(p_options == null || p_options.Length != 17)
@@ -211,12 +211,12 @@ public partial class TalteVan
 				p_options[i] = 0;
 			}
 			p_options[0] = 1;
-			debug_text((CyrerioString)"soundoption index: ");
+			debug_text("soundoption index: ");
 			p_options[1] = 1;
-			debug_text((CyrerioString)("vibraoption index: " + 1));
+			debug_text("vibraoption index: " + 1);
 			p_options[3] = -1;
 			game_resetOptions();
-			debug_text((CyrerioString)("options size: " + 17));
+			debug_text("options size: " + 17);
 		}
 		// The phone's UI language always overwrites option 3 here, even when options were loaded
 		// from storage.
@@ -224,7 +224,7 @@ public partial class TalteVan
 	}
 	public void cyrerio_saveOptions()
 	{
-		cyrerio_saveData((CyrerioString)"ropt",p_options);
+		cyrerio_saveData("ropt",p_options);
 	}
 	public void p_freeIndexTables()
 	{
@@ -236,7 +236,7 @@ public partial class TalteVan
 	{
 		// Frees any open stream first; p_bi_free always returns null, so a new input for "i" is
 		// always created.
-		this.p_data_istream = null == p_bi_free(this.p_data_istream) ? data_createFileInput((CyrerioString)"i", 0) : null;
+		this.p_data_istream = null == p_bi_free(this.p_data_istream) ? data_createFileInput("i", 0) : null;
 		this.p_indexTable1 = new sbyte[3902];
 		bi_getBytes(this.p_data_istream, this.p_indexTable1, 0, 3902);
 		this.p_indexTable2 = new short[4303];
@@ -316,7 +316,7 @@ public partial class TalteVan
 			if(!p_em_selectLanguageActive)
 				gfx_drawString(0, p_allTexts[2], dynamic_X_RES/2, dynamic_Y_RES/2, 33);
 			else
-				gfx_drawString(0, (CyrerioString)"Orientation not supported", dynamic_X_RES/2, dynamic_Y_RES/2, 33);
+				gfx_drawString(0, "Orientation not supported", dynamic_X_RES/2, dynamic_Y_RES/2, 33);
 			if(!p_inDisabledOrientation)
 			{
 				p_inDisabledOrientation = true;
@@ -340,8 +340,8 @@ public partial class TalteVan
 		if(!mainTextLoaded)
 			return;
 
-		cyrerio_setSoftkeyText1((CyrerioString)(" "));
-		cyrerio_setSoftkeyText2((CyrerioString)(" "));
+		cyrerio_setSoftkeyText1(" ");
+		cyrerio_setSoftkeyText2(" ");
 		if(p_mainGroupsLoaded)
 		{
 			game_loadingCallback(callerId, objectId);
@@ -428,7 +428,7 @@ public partial class TalteVan
 	}
 	public CyrerioString bi_getString(ByteInput bi)
 	{
-		CyrerioString result = (CyrerioString)"";
+		CyrerioString result = "";
 		// Strings carry a 2-byte big-endian byte length followed by modified UTF-8, the same
 		// layout be_writeString produces. The whole body must fit in the buffer at once, or null
 		// is returned.
@@ -597,7 +597,7 @@ public partial class TalteVan
 		{
 			bytetable = new sbyte[filesize];
 		}
-		p_data_istream = null == p_bi_free(p_data_istream) ? data_createFileInput((CyrerioString)("b" + group), filepos) : null;
+		p_data_istream = null == p_bi_free(p_data_istream) ? data_createFileInput("b" + group, filepos) : null;
 		bi_getBytes(p_data_istream, bytetable, 0, filesize);
 		p_data_istream = p_bi_free(p_data_istream);
 		return bytetable;
@@ -608,7 +608,7 @@ public partial class TalteVan
 		{
 			inttable = new int[filesize >> 2];
 		}
-		p_data_istream = null == p_bi_free(p_data_istream) ? data_createFileInput((CyrerioString)("b" + group), filepos) : null;
+		p_data_istream = null == p_bi_free(p_data_istream) ? data_createFileInput("b" + group, filepos) : null;
 		for(int i = 0; i < filesize >> 2; ++i)
 		{
 			inttable[i] = (p_data_istream.pos += 4) <= p_data_istream.limit || p_bi_fillbuf_rev(p_data_istream, 4) ? p_data_istream.buf[p_data_istream.pos - 4] << 24 | (p_data_istream.buf[p_data_istream.pos - 3] & 255) << 16 | (p_data_istream.buf[p_data_istream.pos - 2] & 255) << 8 | p_data_istream.buf[p_data_istream.pos - 1] & 255 : -1;
@@ -622,7 +622,7 @@ public partial class TalteVan
 		{
 			shorttable = new short[filesize >> 1];
 		}
-		p_data_istream = null == p_bi_free(p_data_istream) ? data_createFileInput((CyrerioString)("b" + group), filepos) : null;
+		p_data_istream = null == p_bi_free(p_data_istream) ? data_createFileInput("b" + group, filepos) : null;
 		for(int i = 0; i < filesize >> 1; ++i)
 		{
 			shorttable[i] = (short)((p_data_istream.pos += 2) <= p_data_istream.limit || p_bi_fillbuf_rev(p_data_istream, 2) ? (short)(p_data_istream.buf[p_data_istream.pos - 2] << 8 | p_data_istream.buf[p_data_istream.pos - 1] & 255) : -1);
@@ -764,7 +764,7 @@ public partial class TalteVan
 
 	public void txt_unloadGroup(int groupIndex)
 	{
-		debug_text((CyrerioString)("unload text group: " + groupIndex));
+		debug_text("unload text group: " + groupIndex);
 		// Entries from 1351 onward in p_indexTable2 hold each group's first text index, and the
 		// next entry marks the end of the group.
 		for(int i = this.p_indexTable2[1351 + groupIndex]; i < this.p_indexTable2[1351 + (groupIndex + 1)]; ++i)
@@ -773,17 +773,17 @@ public partial class TalteVan
 
 	public void txt_loadGroup(int groupIndex)
 	{
-		debug_text((CyrerioString)("load text group: " + groupIndex));
+		debug_text("load text group: " + groupIndex);
 		if(this.p_allTexts[this.p_indexTable2[1351 + groupIndex]] != null)
 		{
-			debug_text((CyrerioString)("textgroup already loaded " + groupIndex + ". not p_loading"));
+			debug_text("textgroup already loaded " + groupIndex + ". not p_loading");
 			return;
 		}
 		try
 		{
 			// Offsets in p_indexTable3 are laid out as four groups per language, so language L,
 			// group g sits at g + L*4.
-			this.p_data_istream = null == p_bi_free(this.p_data_istream) ? data_createFileInput((CyrerioString)"l", this.p_indexTable3[groupIndex + this.p_options[3] * 4]) : null;
+			this.p_data_istream = null == p_bi_free(this.p_data_istream) ? data_createFileInput("l", this.p_indexTable3[groupIndex + this.p_options[3] * 4]) : null;
 			for(int i = this.p_indexTable2[1351 + groupIndex]; i < this.p_indexTable2[1351 + (groupIndex + 1)]; ++i)
 			{
 				this.p_allTexts[i] = bi_getString(this.p_data_istream);
@@ -799,7 +799,7 @@ public partial class TalteVan
 
 	public CyrerioString txt_stringParam(CyrerioString s, CyrerioString p1, int n)
 	{
-		CyrerioString p_id = (CyrerioString)("%" + n);
+		CyrerioString p_id = "%" + n;
 		int p_index = s.indexOf(p_id);
 		if(p_index == -1)
 		{
@@ -820,7 +820,7 @@ public partial class TalteVan
 	// Keypressing events
 	public void cyrerio_resetKeys()
 	{
-		debug_text((CyrerioString)"cyrerio_resetKeys()");
+		debug_text("cyrerio_resetKeys()");
 		p_keyCounter = 0;
 		for(int i=0; i<80; i++)
 		{
@@ -942,7 +942,7 @@ public partial class TalteVan
 			{
 				return p_keys[gameKeyCode];
 			}
-			debug_text((CyrerioString)"ERROR cyrerio_isKey(int gameKeyCode) out of bounds");
+			debug_text("ERROR cyrerio_isKey(int gameKeyCode) out of bounds");
 		}
 		return false;
 	}

@@ -653,7 +653,7 @@ namespace TalteVan {
 				return;
 			}
 			// A new input on the data named "p" is opened only when p_bi_free returns null.
-			this.p_data_istream = ((p_bi_free(this.p_data_istream) != null) ? null : data_createFileInput((CyrerioString)"p", 0));
+			this.p_data_istream = ((p_bi_free(this.p_data_istream) != null) ? null : data_createFileInput("p", 0));
 			int palAmount;
 			// Reading pattern: advance pos first, refill the buffer if pos is past limit, then
 			// take the byte just behind pos. If the refill fails, the value is -1.

@@ -17,7 +17,7 @@ namespace TalteVan
         {
             p_loadGlobalPalettes();
 			
-			debug_text((CyrerioString)("gfx_loadGroup " + index));
+			debug_text("gfx_loadGroup " + index);
 			// Groups are stored as consecutive runs in p_indexTable2, so group n spans from entry
 			// n up to (but not including) entry n+1.
 			int startImg = p_indexTable2[1356 + index];
@@ -27,7 +27,7 @@ namespace TalteVan
 			{
 				// The stream is opened only when p_bi_free returns null for the previous stream.
 				// Data for group n comes from the file named "g" followed by n.
-				p_data_istream = p_bi_free(p_data_istream) == null ? data_createFileInput((CyrerioString)("g" + index), 0) : null;
+				p_data_istream = p_bi_free(p_data_istream) == null ? data_createFileInput("g" + index, 0) : null;
 				for (int i = 0; i < countImg; i++)
 				{
                     cyrerio_loading(2, startImg);
