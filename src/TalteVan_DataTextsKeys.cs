@@ -87,8 +87,8 @@ public partial class TalteVan
 			for(int i=0; i<len; i++)
 			{
 				Color c = new Color();
-				UInt32 unpremult = 0;
-				UInt32 si = (UInt32)colors[i];
+				UInt32 argb = 0;
+				UInt32 src = (UInt32)colors[i];
 				// if transforming tex and coloring -- color modulates tex
 				if(texcoords != null)
 				{
@@ -96,50 +96,50 @@ public partial class TalteVan
 					{
 						case 18:
                             // colors are unpremult, but xna premults colors, so we must premult here
-							UInt32 alpha = (si>>24 & 0xFF)+1;
+							UInt32 alpha = (src>>24 & 0xFF)+1;
 							// Premultiplies RGB by alpha: each 8-bit channel is multiplied by
 							// (alpha+1) and shifted down 8 bits, and the 0xFF0000 OR-ed into the
 							// shifted word keeps the alpha byte itself. Example: alpha 0x80 gives
 							// factor 129, so red 0xFF becomes 0xFF*129>>8 = 0x80.
-							unpremult = ((si & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((si >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
+							argb = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
 						break;
 						case 17:
-							unpremult = si;
+							argb = src;
 						break;
 						default:
 							// Any other blend mode with texture coordinates draws with opaque
 							// white, so the texture shows unmodulated.
-							unpremult = unchecked((uint)~0);
+							argb = unchecked((uint)~0);
 						break;
 					}
 				} else
 				switch(p_blendmode)
 				{
 					case 0:
-						unpremult = si | 0xFF000000;
+						argb = src | 0xFF000000;
 					break;
 					case 2:
-						UInt32 alpha = (si>>24 & 0xFF)+1;
-						unpremult = ((si & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((si >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
+						UInt32 alpha = (src>>24 & 0xFF)+1;
+						argb = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
 					break;
 					case 1:
-						unpremult = si;
+						argb = src;
 					break;
 					case 18:
-						alpha = (si>>24 & 0xFF)+1;
-						unpremult = ((si & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((si >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
+						alpha = (src>>24 & 0xFF)+1;
+						argb = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
 					break;
 					case 17:
-						unpremult = si;
+						argb = src;
 					break;
 					case 3:
 						// Inverts the RGB bytes and keeps alpha 0xFF; for example 0x00FF0000
 						// becomes 0xFF00FFFF before the channel swap.
-						unpremult = unchecked((uint)~0) - (si & 0xFFFFFF);
+						argb = unchecked((uint)~0) - (src & 0xFFFFFF);
 					break;
 				}			
 				
-				c.PackedValue = unpremult;
+				c.PackedValue = argb;
 				// swap red and blue channels
 				c.PackedValue ^= (((c.PackedValue       & 0xFF) ^ (c.PackedValue >> 16 & 0xFF)) << 16) ^ (((c.PackedValue       & 0xFF) ^ (c.PackedValue >> 16 & 0xFF)));
 				xnaCoords[i].Color = c;
@@ -157,9 +157,9 @@ public partial class TalteVan
 		
 			// The image index goes through getTransImageNum before the lookup, so the caller's
 			// index is not always the slot in p_allImages.
-			int qi = getTransImageNum(imageindex);
-			Image i = p_allImages[qi];
-			xnagame.graphics.GraphicsDevice.Textures[0] = i.tex;
+			int slot = getTransImageNum(imageindex);
+			Image image = p_allImages[slot];
+			xnagame.graphics.GraphicsDevice.Textures[0] = image.tex;
 			if(texcoords == null) 
 			{
 				for(int k=0; k<len; k++)
@@ -167,10 +167,10 @@ public partial class TalteVan
 			} 
 			else 
 			{
-				float x = i.t1.X;
-				float y = i.t1.Y;
-				float xsiz = (i.t2.X-x);
-				float ysiz = (i.t2.Y-y);
+				float x = image.t1.X;
+				float y = image.t1.Y;
+				float xsiz = (image.t2.X-x);
+				float ysiz = (image.t2.Y-y);
 				int ip = 0;
 				for(int k=0; k<len; k++)
 				{
@@ -284,13 +284,13 @@ public partial class TalteVan
 					int strwidth = gfx_stringWidth(0, p_allTexts[20]+(CyrerioString)"...");
 					strwidth += strwidth >> 2;
 					int strheight = gfx_getFontHeight(0);
-					int centerheight = 400 - (strheight >> 1) - strheight;
+					int boxTop = 400 - (strheight >> 1) - strheight;
 					gfx_setColor(0);
-					gfx_fillRect(240 - (strwidth >> 1)-1, centerheight+2, strwidth, strheight*2);
+					gfx_fillRect(240 - (strwidth >> 1)-1, boxTop+2, strwidth, strheight*2);
 					gfx_setColor(0x777777);
-					gfx_fillRect(240 - (strwidth >> 1), centerheight, strwidth, strheight*2);
+					gfx_fillRect(240 - (strwidth >> 1), boxTop, strwidth, strheight*2);
 					gfx_setColor(0xffffff);
-					gfx_drawRect(240 - (strwidth >> 1), centerheight, strwidth, strheight*2);
+					gfx_drawRect(240 - (strwidth >> 1), boxTop, strwidth, strheight*2);
 					gfx_drawString(0, loadingString,  240 - (gfx_stringWidth(0, p_allTexts[20]+(CyrerioString)"...") >> 1), 400, 36);
 					p_lb_fillScreen = false;
 				}
@@ -713,10 +713,10 @@ public partial class TalteVan
 		// Closing the writer closes the MemoryStream too; ToArray still works on a closed
 		// MemoryStream. Writing after this point fails until be_newArray runs.
 		this.p_binaryWriter.Close();
-		byte[] temp = ((MemoryStream)this.p_binaryWriter.BaseStream).ToArray();
-		sbyte[] temp2 = new sbyte[temp.Length];
-		Buffer.BlockCopy(temp, 0, temp2, 0, temp.Length);
-		return temp2;
+		byte[] bytes = ((MemoryStream)this.p_binaryWriter.BaseStream).ToArray();
+		sbyte[] result = new sbyte[bytes.Length];
+		Buffer.BlockCopy(bytes, 0, result, 0, bytes.Length);
+		return result;
 	}
 	public void be_close()
 	{
@@ -799,13 +799,13 @@ public partial class TalteVan
 
 	public CyrerioString txt_stringParam(CyrerioString s, CyrerioString p1, int n)
 	{
-		CyrerioString p_id = "%" + n;
-		int p_index = s.indexOf(p_id);
-		if(p_index == -1)
+		CyrerioString placeholder = "%" + n;
+		int index = s.indexOf(placeholder);
+		if(index == -1)
 		{
 			return s;
 		}
-		CyrerioString new_s = s.substring(0, p_index) + p1 + s.substring(p_index + p_id.length(), s.length());
+		CyrerioString new_s = s.substring(0, index) + p1 + s.substring(index + placeholder.length(), s.length());
 		return new_s;
 	}
 	public CyrerioString txt_stringParam(CyrerioString s, CyrerioString[] strings)

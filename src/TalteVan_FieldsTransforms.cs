@@ -544,14 +544,14 @@ namespace TalteVan {
 		public void p_egfx_pixel_linearTransform_f(float Xu, float Yu, float Xv, float Yv){
 			// The old values are copied first because each new field is built from all four old
 			// ones. Updating in place would mix new and old values.
-			float raw_u = TransformXu;
-			float raw_v = TransformYu;
-			float raw_x = TransformXv;
-			float raw_y = TransformYv;
-			TransformXu = (Xu * raw_u) + (Yu * raw_x);
-			TransformYu = (Xu * raw_v) + (Yu * raw_y);
-			TransformXv = (Xv * raw_u) + (Yv * raw_x);
-			TransformYv = (Xv * raw_v) + (Yv * raw_y);
+			float oldXu = TransformXu;
+			float oldYu = TransformYu;
+			float oldXv = TransformXv;
+			float oldYv = TransformYv;
+			TransformXu = (Xu * oldXu) + (Yu * oldXv);
+			TransformYu = (Xu * oldYu) + (Yu * oldYv);
+			TransformXv = (Xv * oldXu) + (Yv * oldXv);
+			TransformYv = (Xv * oldYu) + (Yv * oldYv);
 			p_tf_invdet1 = 1.0f / ((TransformXx * TransformYy) - (TransformYx * TransformXy));
 			p_tf_invdet2 = 1.0f / ((TransformXu * TransformYv) - (TransformYu * TransformXv));
 			p_tf_xu = 1.0f + ((((TransformXu - TransformXx) * TransformYy) - ((TransformYu - TransformYx) * TransformXy)) * p_tf_invdet1);
@@ -564,23 +564,23 @@ namespace TalteVan {
 			// IEEERemainder folds the angle to [-0.5, 0.5] of a turn before converting to radians,
 			// which keeps the argument to Sin and Cos small for large turn counts.
 			// 6.2831853071795862 is 2*pi.
-			double sinx = (float)Math.Sin((Math.IEEERemainder((double)revolutions, 1.0) * 6.2831853071795862));
-			float cox = (float)Math.Cos((Math.IEEERemainder((double)revolutions, 1.0) * 6.2831853071795862));
+			double sin = (float)Math.Sin((Math.IEEERemainder((double)revolutions, 1.0) * 6.2831853071795862));
+			float cos = (float)Math.Cos((Math.IEEERemainder((double)revolutions, 1.0) * 6.2831853071795862));
 			// The matrix (cos, sin, -sin, cos) is a plain rotation, so it keeps the pixel
 			// determinant unchanged.
-			p_egfx_pixel_linearTransform_f(cox, (float)sinx, -(float)sinx, cox);
+			p_egfx_pixel_linearTransform_f(cos, (float)sin, -(float)sin, cos);
 			return;
 		}
 		public void p_egfx_coord_linearTransform_f(float Xx, float Yx, float Xy, float Yy){
 			// The old values are copied for the same reason as in p_egfx_pixel_linearTransform_f.
-			float raw_x = TransformXx;
-			float raw_y = TransformYx;
-			float raw_u = TransformXy;
-			float raw_v = TransformYy;
-			TransformXx = (Xx * raw_x) + (Yx * raw_u);
-			TransformYx = (Xx * raw_y) + (Yx * raw_v);
-			TransformXy = (Xy * raw_x) + (Yy * raw_u);
-			TransformYy = (Xy * raw_y) + (Yy * raw_v);
+			float oldXx = TransformXx;
+			float oldYx = TransformYx;
+			float oldXy = TransformXy;
+			float oldYy = TransformYy;
+			TransformXx = (Xx * oldXx) + (Yx * oldXy);
+			TransformYx = (Xx * oldYx) + (Yx * oldYy);
+			TransformXy = (Xy * oldXx) + (Yy * oldXy);
+			TransformYy = (Xy * oldYx) + (Yy * oldYy);
 			p_tf_invdet1 = 1.0f / ((TransformXx * TransformYy) - (TransformYx * TransformXy));
 			p_tf_invdet2 = 1.0f / ((TransformXu * TransformYv) - (TransformYu * TransformXv));
 			p_tf_xu = 1.0f + ((((TransformXu - TransformXx) * TransformYy) - ((TransformYu - TransformYx) * TransformXy)) * p_tf_invdet1);
@@ -590,12 +590,12 @@ namespace TalteVan {
 			return;
 		}
 		public void p_egfx_coord_rotateAbout_f(float revolutions, float centerx, float centery){
-			double sinx = (float)Math.Sin((Math.IEEERemainder((double)revolutions, 1.0) * 6.2831853071795862));
-			float cox = (float)Math.Cos((Math.IEEERemainder((double)revolutions, 1.0) * 6.2831853071795862));
+			double sin = (float)Math.Sin((Math.IEEERemainder((double)revolutions, 1.0) * 6.2831853071795862));
+			float cos = (float)Math.Cos((Math.IEEERemainder((double)revolutions, 1.0) * 6.2831853071795862));
 			// Same move, transform and move back order as p_egfx_coord_scaleAbout_f, so the centre
 			// point stays put while the axes rotate around it.
 			p_egfx_coord_move_f(centerx, centery);
-			p_egfx_coord_linearTransform_f(cox, (float)sinx, -(float)sinx, cox);
+			p_egfx_coord_linearTransform_f(cos, (float)sin, -(float)sin, cos);
 			p_egfx_coord_move_f(-centerx, -centery);
 			return;
 		}
@@ -692,16 +692,16 @@ namespace TalteVan {
 					// top bits in the low end: for 5 bits, (v<<3)+(v>>2), so 31 becomes 248+7=255
 					// and 16 becomes 128+4=132. For 6 bits, (v<<2)+(v>>4), so 63 becomes
 					// 252+3=255.
-					uint tmp1 = data_unsigned & 31U;
-					uint data32 = (byte)((int)(tmp1 << 3) + (int)(tmp1 >> 2));
+					uint field = data_unsigned & 31U;
+					uint data32 = (byte)((int)(field << 3) + (int)(field >> 2));
 					// The low 5-bit field ends up in bits 16-23, the middle 6-bit field in bits
 					// 8-15, and the top 5-bit field in bits 0-7.
 					data32 <<= 8;
-					tmp1 = ((data_unsigned >> 5) & 63U);
-					data32 |= (byte)((int)(tmp1 << 2) + (int)(tmp1 >> 4));
+					field = ((data_unsigned >> 5) & 63U);
+					data32 |= (byte)((int)(field << 2) + (int)(field >> 4));
 					data32 <<= 8;
-					tmp1 = ((data_unsigned >> 11) & 31U);
-					data32 |= (byte)((int)(tmp1 << 3) + (int)(tmp1 >> 2));
+					field = ((data_unsigned >> 11) & 31U);
+					data32 |= (byte)((int)(field << 3) + (int)(field >> 2));
 					// OR with -16777216 (0xFF000000) sets alpha to 255, so every loaded colour is
 					// fully opaque.
 					this.p_globalPalettes[pal][color] = (int)data32 | -16777216;

@@ -51,7 +51,7 @@ namespace TalteVan
 
 			// Stays false while any image failed to fit. The loop then builds another texture for
 			// the images left in subImages.
-			bool checkbit = false;
+			bool allPlaced = false;
 			do
 			{
 				int w = 0;
@@ -76,7 +76,7 @@ namespace TalteVan
 							X = widthTable[Y];
 							if(X < limit)
 							{
-								bool checkscan = false;
+								bool blocked = false;
 								// The image fits at X only if all H rows from Y have the same free
 								// X. Otherwise the scan jumps to the first mismatching row.
 								for (int j = 1; j < H; j++)
@@ -85,12 +85,12 @@ namespace TalteVan
 									if ((nextY >= 2046) || (widthTable[nextY] != X))
 									{
 										Y = nextY;
-										checkscan = true;
+										blocked = true;
 										break;
 									}
 								}
 
-								if (checkscan)
+								if (blocked)
 								{
 									continue;
 								}
@@ -98,7 +98,7 @@ namespace TalteVan
 								subImg.x = X;
 								subImg.y = Y;
 								// Marks the image as placed in this pass. Unplaced images leave
-								// checkbit false and wait for the next texture.
+								// allPlaced false and wait for the next texture.
 								subImg.gp = true;
 
 								X += W;
@@ -134,12 +134,12 @@ namespace TalteVan
 			
 				Texture2D texture = new Texture2D(xnagame.graphics.GraphicsDevice, w, h);
 			    
-				uint[] backdata2 = new uint[] { uint.MaxValue, uint.MaxValue, uint.MaxValue, uint.MaxValue };
+				uint[] white = new uint[] { uint.MaxValue, uint.MaxValue, uint.MaxValue, uint.MaxValue };
 				// Writes opaque white into the bottom-right 2x2 texels, the corner that a texture
 				// coordinate of (1,1) samples.
-				texture.SetData<uint>(0, new Rectangle(w - 2, h - 2, 2, 2), backdata2, 0, 4);
+				texture.SetData<uint>(0, new Rectangle(w - 2, h - 2, 2, 2), white, 0, 4);
 								
-				checkbit = true;
+				allPlaced = true;
 				
 				for (int i = 0; i < subImages.Length; i++)
                 {
@@ -201,11 +201,11 @@ namespace TalteVan
 						}
                         else
                         {
-                            checkbit = false;
+                            allPlaced = false;
                         }
                     }
                 }
-            } while (!checkbit);
+            } while (!allPlaced);
         
 			
 			GC.Collect();
@@ -338,7 +338,7 @@ namespace TalteVan
 		public void gfx_drawImageTiled(int imageindex, int x, int y, int width, int height, int align, int trans)
 		{
 			imageindex = getTransImageNum(imageindex);
-            Texture2D img = p_allImages[imageindex].tex;
+            Texture2D texture = p_allImages[imageindex].tex;
 			Image img_info = p_allImages[imageindex];
 
 			if(width <= 0)
@@ -353,7 +353,7 @@ namespace TalteVan
 			
 
             // Source rectangle skips the one-texel gutter around the packed image.
-            Rectangle r = new Rectangle(img_info.x+1, img_info.y+1, img_info.width, img_info.height);
+            Rectangle source = new Rectangle(img_info.x+1, img_info.y+1, img_info.width, img_info.height);
 
             float rot = 0f;
 			SpriteEffects effect = SpriteEffects.None;
@@ -403,7 +403,7 @@ namespace TalteVan
 			// LinearWrap sampling is set for this draw. The batch is started and ended around the
 			// single sprite.
 			xnagame.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, SamplerState.LinearWrap, DepthStencilState.Default, xnagame.rasterizerState);
-			xnagame.spriteBatch.Draw(img, dest, r, Microsoft.Xna.Framework.Color.White, rot, Vector2.Zero, effect, 0);
+			xnagame.spriteBatch.Draw(texture, dest, source, Microsoft.Xna.Framework.Color.White, rot, Vector2.Zero, effect, 0);
 			xnagame.spriteBatch.End();
 
 		}

@@ -350,15 +350,15 @@ namespace TalteVan
 					if (c >= (char)23 && c <= (char)25)
 					{
 						int j = i + 1;
-						int num = 0;
+						int code = 0;
 						while (j < len && text.charAt(j) != ':')
 						{
-							num = num * 10 + (text.charAt(j) - '0');
+							code = code * 10 + (text.charAt(j) - '0');
 							j++;
 						}
 						if (c == (char)25)
 						{
-							int size = tbi_getImageSize(id, num);
+							int size = tbi_getImageSize(id, code);
 							int iw = size >> 16;
 							int ih = size & 65535;
 							if (x + iw > w && content)
@@ -373,7 +373,7 @@ namespace TalteVan
 							}
 							if (p_tb_imageCount < 20)
 							{
-								p_tb_images[p_tb_imageCount * 4] = (short)num;
+								p_tb_images[p_tb_imageCount * 4] = (short)code;
 								p_tb_images[p_tb_imageCount * 4 + 1] = (short)iw;
 								p_tb_images[p_tb_imageCount * 4 + 2] = (short)ih;
 								p_tb_images[p_tb_imageCount * 4 + 3] = (short)p_tb_realLineCount;
@@ -397,12 +397,12 @@ namespace TalteVan
 							}
 							if (c == (char)23)
 							{
-								curFont = tbi_getFont(id, num);
+								curFont = tbi_getFont(id, code);
 								f = curFont;
 							}
 							else
 							{
-								curColour = num + 1;
+								curColour = code + 1;
 							}
 						}
 						i = j + 1;

@@ -12,11 +12,11 @@ namespace TalteVan
 		{
 			public int CompareTo(object obj)
 			{
-				TalteVan.Image i1= obj as TalteVan.Image;
-				if (i1 != null)
+				TalteVan.Image other= obj as TalteVan.Image;
+				if (other != null)
 				{
 					// The operands are reversed so that a sort puts the taller image first.
-					return i1.height - this.height;
+					return other.height - this.height;
 				}
 				else
 				{
@@ -79,10 +79,10 @@ namespace TalteVan
 				this.pos = 0;
 				// Reads only into the free tail. Stream.Read may return fewer bytes than asked, so
 				// limit grows only by the count actually read.
-				byte[] b = new byte[this.buf.Length - this.limit];
-				int c = this.stream.Read(b, 0, b.Length);
-				System.Buffer.BlockCopy(b, 0, this.buf, this.limit, c);
-				this.limit += c;
+				byte[] incoming = new byte[this.buf.Length - this.limit];
+				int read = this.stream.Read(incoming, 0, incoming.Length);
+				System.Buffer.BlockCopy(incoming, 0, this.buf, this.limit, read);
+				this.limit += read;
 			}
 			
 			public override TalteVan.ByteInput close()
@@ -327,10 +327,10 @@ namespace TalteVan
 			// Loading screen: a ring of eight dots turns about the point (240,600), and the title
 			// is added once the main groups are loaded.
 			this.horizGradient(0, 0, 480, 800, 29629, 65535, 64);
-			int c = 60;
+			int radius = 60;
 			int px = 0;
 			int py = 0;
-			int s = 15;
+			int dotSize = 15;
 			int col = 0;
 			for (int i = 0; i < 8; i++)
 			{
@@ -339,12 +339,12 @@ namespace TalteVan
 				col = ((255 * (8 - i)) / 8);
 				col = 16776960 | col;
 				// sinTbl has 512 steps per turn, with 128 as a quarter turn for the cosine. Its
-				// values are scaled by 1<<14, so >>14 leaves a radius of c pixels. Each dot sits
+				// values are scaled by 1<<14, so >>14 puts each dot radius pixels out. Each dot sits
 				// 32 steps (1/16 turn) behind the one before it.
-				px = (this.sinTbl[((this.smoothtime >> 2) + i * 32) % 512] * c) >> 14;
-				py = (this.sinTbl[((this.smoothtime >> 2) + i * 32 + 128) % 512] * c) >> 14;
+				px = (this.sinTbl[((this.smoothtime >> 2) + i * 32) % 512] * radius) >> 14;
+				py = (this.sinTbl[((this.smoothtime >> 2) + i * 32 + 128) % 512] * radius) >> 14;
 				this.gfx_setColor(col);
-				this.gfx_fillArc(240 + px, 600 + py, s, s, 0, 360);
+				this.gfx_fillArc(240 + px, 600 + py, dotSize, dotSize, 0, 360);
 			}
 			// The title text may not be loaded yet, so only the spinner is drawn until it is.
 			if (!this.p_mainGroupsLoaded)
@@ -442,18 +442,18 @@ namespace TalteVan
 					br.ReadBytes(extralen);
 				}
 				int datamarker = br.ReadInt32();
-				int dataoffset = br.ReadInt32();
+				int chunkSize = br.ReadInt32();
 				// This is the little-endian tag "data". Every other chunk is skipped by its stated
 				// size.
 				while (datamarker != 0x61746164)
 				{
-					br.ReadBytes(dataoffset);
+					br.ReadBytes(chunkSize);
 					datamarker = br.ReadInt32();
-					dataoffset = br.ReadInt32();
+					chunkSize = br.ReadInt32();
 				}
 				// The length is cut to an even byte count so no half sample reaches SoundEffect.
-				dataoffset = dataoffset & ~0x1;
-				byte[] data = br.ReadBytes(dataoffset);
+				chunkSize = chunkSize & ~0x1;
+				byte[] data = br.ReadBytes(chunkSize);
 				this.mBufferSize = data.Length;
 				return data;
 			}
