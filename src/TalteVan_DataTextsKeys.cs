@@ -805,8 +805,7 @@ public partial class TalteVan
 		{
 			return s;
 		}
-		CyrerioString new_s = s.substring(0, index) + p1 + s.substring(index + placeholder.length(), s.length());
-		return new_s;
+		return s.substring(0, index) + p1 + s.substring(index + placeholder.length(), s.length());
 	}
 	public CyrerioString txt_stringParam(CyrerioString s, CyrerioString[] strings)
 	{

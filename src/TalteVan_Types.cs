@@ -69,8 +69,7 @@ namespace TalteVan
 				// moved forward by that gap, and the window is then empty.
 				if (this.pos > this.limit)
 				{
-					System.IO.Stream s = this.stream;
-					s.Seek(this.pos - this.limit, System.IO.SeekOrigin.Current);
+					this.stream.Seek(this.pos - this.limit, System.IO.SeekOrigin.Current);
 					this.pos = this.limit;
 				}
 				// Now append new data to the buffer
