@@ -529,7 +529,7 @@ namespace TalteVan
 		/// <summary>
 		/// Adds one item to p_tb_stuff; false when the table (300 items) is full.
 		/// </summary>
-		public bool p_tb_addStuff(int type, int a, int b, int x, int fontColour)
+		public bool p_tb_addStuff(int type, int startOrImage, int end, int x, int fontColour)
 		{
 			if (p_tb_stuffCount >= 300)
 			{
@@ -537,8 +537,8 @@ namespace TalteVan
 			}
 			int s = p_tb_stuffCount * 6;
 			p_tb_stuff[s] = (short)type;
-			p_tb_stuff[s + 1] = (short)a;
-			p_tb_stuff[s + 2] = (short)b;
+			p_tb_stuff[s + 1] = (short)startOrImage;
+			p_tb_stuff[s + 2] = (short)end;
 			p_tb_stuff[s + 3] = (short)x;
 			p_tb_stuff[s + 4] = 0;
 			p_tb_stuff[s + 5] = (short)fontColour;

@@ -126,10 +126,10 @@ namespace TalteVan
 			/// A count of zero or less, or a range that does not fit, gives an empty string instead
 			/// of an exception.
 			/// </summary>
-			public CyrerioString(char[] a, int s, int e) {
+			public CyrerioString(char[] chars, int start, int count) {
 				try {
-					if (0<e) {
-						this.str=new String(a,s,e);
+					if (0<count) {
+						this.str=new String(chars,start,count);
 					} else {
 						this.str=String.Empty;
 					}
