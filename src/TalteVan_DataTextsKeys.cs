@@ -174,11 +174,11 @@ public partial class TalteVan
 				int ip = 0;
 				for(int k=0; k<len; k++)
 				{
-					int xx = texcoords[ip++];
-					int yy = texcoords[ip++];
+					int u = texcoords[ip++];
+					int v = texcoords[ip++];
 					// Texture coordinates are 16-bit fixed point, and 1.5258789e-5 is 1/65536;
 					// 32768 maps halfway between the image's t1 and t2 in its texture.
-					xnaCoords[k].TextureCoordinate = new Vector2(x+xx*1.5258789e-5f*xsiz, y+yy*1.5258789e-5f*ysiz);
+					xnaCoords[k].TextureCoordinate = new Vector2(x+u*1.5258789e-5f*xsiz, y+v*1.5258789e-5f*ysiz);
 				}
 			}
 		}
