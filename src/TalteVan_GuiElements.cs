@@ -189,7 +189,7 @@ public partial class TalteVan
     /// </summary>
     public void eg_el_slider_setValue(int handle, int value)
     {
-        debug_text((CyrerioString)("Set slider value: " + p_eg_el_slider_getValueFromScroll(handle) + " -> " + value));
+        debug_text("Set slider value: " + p_eg_el_slider_getValueFromScroll(handle) + " -> " + value);
         int fromValue = p_eg_getPriv(handle, 1);
         int toValue = p_eg_getPriv(handle, 2);
         int diff = (value - fromValue);
@@ -1363,7 +1363,7 @@ public partial class TalteVan
         root.w = 480;
         root.h = 800;
         eg_setAttribute(0, 1024, true);
-        eg_setCaption(0, (CyrerioString)"ROOT");
+        eg_setCaption(0, "ROOT");
     }
 
 

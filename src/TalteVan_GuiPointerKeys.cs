@@ -929,7 +929,7 @@ namespace TalteVan {
 
         public int eg_el_slider_add(int id, int parentHandle, int min_val, int max_val, int default_val, int selStep, int optionIndex, bool vertical, int x, int y, int w, int h)
         {
-            debug_text((CyrerioString)("Slider: min_val: " + min_val + ", max_val: " + max_val + ", selStep: " + selStep));
+            debug_text("Slider: min_val: " + min_val + ", max_val: " + max_val + ", selStep: " + selStep);
             int handle = eg_addFrame(id, parentHandle, x, y, w, h, true);
             GuiElement e = p_eg_elementContainer[p_eg_getContainerId(handle)];
             e.elType = 1;
@@ -941,7 +941,7 @@ namespace TalteVan {
             p_eg_setPriv(handle, 5, selStep);
             // T counts the selectable values, so max_val must exceed min_val for the step below.
             int T = ((max_val - min_val) + 1);
-            debug_text((CyrerioString)("Slider: " + T));
+            debug_text("Slider: " + T);
             if (!vertical) {
                 eg_setScrollParameter(handle, 21, 2);
                 // Scroll step per value in 8.8 fixed point: w=200 with values 0..10 gives T=11 and
