@@ -6,18 +6,18 @@ namespace TalteVan {
         #region GuiElement
         public void p_eg_setContainerIdLookUp(int handle, int slot)
         {
-            int MG_MODULO;
+            int lookupIndex;
             if(handle >= 250)
             {
                 // Handles from 250 up fold into slots 1..249, so 250 lands in slot 2 and 498 in
                 // slot 1; handles 0..249 index directly, and a folded handle can overwrite a slot
                 // already used by another handle.
-                MG_MODULO = handle % 249 + 1;
+                lookupIndex = handle % 249 + 1;
             }else
             {
-                MG_MODULO = handle;
+                lookupIndex = handle;
             }
-            p_eg_containerIdLookUp[MG_MODULO] = slot;
+            p_eg_containerIdLookUp[lookupIndex] = slot;
         }
 
         public int p_eg_getContainerId(int handle)
@@ -66,16 +66,16 @@ namespace TalteVan {
             int dy = p_eg_getPointerY() - p_eg_pointerPrevY;
             // Pixels per second, scaled by 1024 around the divide to keep precision: dx=5 over
             // timedelta=20 gives (5000<<10)/20>>10 = 250. A zero timedelta yields a zero sample.
-            int vx_fc16_frame = timedelta > 0 ? ((dx * 1000 << (16 - 6)) / timedelta >> (16 - 6)) : 0; //* 1000 / timedelta
-            int vy_fc16_frame = timedelta > 0 ? ((dy * 1000 << (16 - 6)) / timedelta >> (16 - 6)) : 0; //* 1000 / timedelta
+            int sampleVX = timedelta > 0 ? ((dx * 1000 << (16 - 6)) / timedelta >> (16 - 6)) : 0; //* 1000 / timedelta
+            int sampleVY = timedelta > 0 ? ((dy * 1000 << (16 - 6)) / timedelta >> (16 - 6)) : 0; //* 1000 / timedelta
             // Blend weight in 16.16, reaching 1.0 at 50 ms and capped there: timedelta=20 gives
             // 26214 (0.4), so the stored velocity becomes 0.4*250 plus 0.6 of the old value. With
             // timedelta 0 the weight is 0 and the old velocity is kept.
             int Falpha = (timedelta << 16) / 50;
             if (Falpha > 65536) Falpha = 65536;
             int Falphainv = 65536 - Falpha;
-            p_eg_pointerVX = (Falpha * vx_fc16_frame >> 16) + (Falphainv * p_eg_pointerVX >> 16);
-            p_eg_pointerVY = (Falpha * vy_fc16_frame >> 16) + (Falphainv * p_eg_pointerVY >> 16);
+            p_eg_pointerVX = (Falpha * sampleVX >> 16) + (Falphainv * p_eg_pointerVX >> 16);
+            p_eg_pointerVY = (Falpha * sampleVY >> 16) + (Falphainv * p_eg_pointerVY >> 16);
         }
 
         public void p_eg_pointerPhysics()
@@ -562,7 +562,7 @@ namespace TalteVan {
                 // controller switch.
                 if (!listenerBond && !switchingController) {
                     bool movingKeyElement = false;
-                    int __oldKeyElement = p_eg_keyElement;
+                    int oldKeyElement = p_eg_keyElement;
 
                     if (cyrerio_isKey(keyCode, 131074)) {
                         p_eg_moveKeyElement(0, 1);
@@ -581,8 +581,8 @@ namespace TalteVan {
                         p_eg_event(p_eg_keyElement, 64);
                     }
                     if (movingKeyElement) {
-                        if (__oldKeyElement != p_eg_keyElement) {
-                            bool oldLocked = !(((p_eg_elementContainer[p_eg_getContainerId(__oldKeyElement)].flags & 1024) == 0));
+                        if (oldKeyElement != p_eg_keyElement) {
+                            bool oldLocked = !(((p_eg_elementContainer[p_eg_getContainerId(oldKeyElement)].flags & 1024) == 0));
                             bool newLocked = !(((p_eg_elementContainer[p_eg_getContainerId(p_eg_keyElement)].flags & 1024) == 0));
                             if(oldLocked && newLocked)
                                 ev = 3;
@@ -733,10 +733,10 @@ namespace TalteVan {
                                     // elements win: with direction (256,0), an element 100 px to
                                     // the right scores (25600<<8)/10000 = 655, one 200 px away
                                     // scores 327.
-                                    int cos = (scalar << 8) / norm;
+                                    int score = (scalar << 8) / norm;
                                     // Negative scores, from elements behind the origin, never win.
-                                    if ((cos >= 0) && (cos > best)) {
-                                        best = cos;
+                                    if ((score >= 0) && (score > best)) {
+                                        best = score;
                                         p_eg_tracedElement = o.handle;
                                     }
                                 }
@@ -802,23 +802,23 @@ namespace TalteVan {
 
         public int p_eg_bindKeyPressed(int keyCode, int N)
         {
-            int handle_ = -1;
+            int firedHandle = -1;
             int count = 0;
             for (int i = 0; i < p_eg_bindAmount; i++) {
-                bool kp = cyrerio_isKey(keyCode, p_eg_keyBinds[i].key);
+                bool keyMatches = cyrerio_isKey(keyCode, p_eg_keyBinds[i].key);
                 int h = p_eg_keyBinds[i].handle;
-                if (kp && eg_elementExists(h)
+                if (keyMatches && eg_elementExists(h)
                     && (smoothtime > p_eg_keyBinds[i].bindTime)) {
                     // Only the N-th matching live bind acts, so callers step N from 0 to visit
                     // every bind for one key.
                     if (count == N) {
                         eg_doAction(p_eg_keyBinds[i].handle, p_eg_keyBinds[i].action);
-                        handle_ = p_eg_keyBinds[i].handle;
+                        firedHandle = p_eg_keyBinds[i].handle;
                     }
                     count++;
                 }
             }
-            return handle_;
+            return firedHandle;
         }
         #endregion
 
@@ -887,8 +887,8 @@ namespace TalteVan {
                 case 0: {
                     // Request 0 gives the scroll offset on the slider's axis clamped to 0..w (or
                     // 0..h), which the paint uses as the filled width.
-                    bool v = (p_eg_getPriv(handle, 4) != 0);
-                    if (!v) {
+                    bool vertical = (p_eg_getPriv(handle, 4) != 0);
+                    if (!vertical) {
                         if (eg_getScrollX(handle) >= 0) {
                             if (eg_getScrollX(handle) <= p_eg_elementContainer[p_eg_getContainerId(handle)].w) {
                                 return eg_getScrollX(handle);
@@ -939,20 +939,20 @@ namespace TalteVan {
             p_eg_setPriv(handle, 3, default_val);
             p_eg_setPriv(handle, 4, vertical ? 1 : 0);
             p_eg_setPriv(handle, 5, selStep);
-            // T counts the selectable values, so max_val must exceed min_val for the step below.
-            int T = ((max_val - min_val) + 1);
-            debug_text("Slider: " + T);
+            // valueCount counts the selectable values, so max_val must exceed min_val for the step below.
+            int valueCount = ((max_val - min_val) + 1);
+            debug_text("Slider: " + valueCount);
             if (!vertical) {
                 eg_setScrollParameter(handle, 21, 2);
-                // Scroll step per value in 8.8 fixed point: w=200 with values 0..10 gives T=11 and
-                // (200<<8)/10 = 5120, which is 20 px.
-                eg_setScrollParameter(handle, 24, ((w << 8) / (T - 1)));
+                // Scroll step per value in 8.8 fixed point: w=200 with values 0..10 gives
+                // valueCount=11 and (200<<8)/10 = 5120, which is 20 px.
+                eg_setScrollParameter(handle, 24, ((w << 8) / (valueCount - 1)));
                 eg_setEvent(handle, 896, true);
                 eg_setScrollBounds(handle, 0, 0, w, 0);
             }
             else {
                 eg_setScrollParameter(handle, 21, 3);
-                eg_setScrollParameter(handle, 24, ((h << 8) / (T - 1)));
+                eg_setScrollParameter(handle, 24, ((h << 8) / (valueCount - 1)));
                 eg_setEvent(handle, 28672, true);
                 eg_setScrollBounds(handle, 0, 0, 0, h);
             }
