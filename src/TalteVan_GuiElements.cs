@@ -20,18 +20,18 @@ public partial class TalteVan
         {
             int rangeFrom = p_eg_getPriv(handle, 1);
             int rangeTo = p_eg_getPriv(handle, 2);
-            int elWid = el.scrollParams[24];
+            int step = el.scrollParams[24];
             // Private slot 4 selects the axis: zero reads horizontal scroll, any other value reads
             // vertical scroll.
             if (0 == p_eg_getPriv(handle, 4))
             {
                 // Adding half a step before dividing rounds to the nearest step. With a step of
                 // 2560 and a scroll of 6500, (6500 + 1280) / 2560 gives 3.
-                retval = (eg_getScrollXFP(handle) + (elWid >> 1)) / elWid;
+                retval = (eg_getScrollXFP(handle) + (step >> 1)) / step;
             }
             else
             {
-                retval = (eg_getScrollYFP(handle) + (elWid >> 1)) / elWid;
+                retval = (eg_getScrollYFP(handle) + (step >> 1)) / step;
             }
             // The step count is offset by the range start and then clamped into [rangeFrom,
             // rangeTo], so overscrolling past either end still yields an in-range value.
@@ -74,12 +74,12 @@ public partial class TalteVan
         // the saved options, narrowed to sbyte. A negative index leaves the options untouched.
         if (4194304 == eventId)
         {
-            int regVar = p_eg_getPriv(handle, 0);
+            int optionIndex = p_eg_getPriv(handle, 0);
             sbyte newValue = (sbyte)(eg_el_slider_getValue(handle));
-            if (regVar >= 0)
+            if (optionIndex >= 0)
             {
-                p_options[regVar] = newValue;
-                emi_optionNotify(regVar);
+                p_options[optionIndex] = newValue;
+                emi_optionNotify(optionIndex);
             }
         }
 
@@ -148,7 +148,7 @@ public partial class TalteVan
             int h = eg_getElementHeight(handle);
 
             // Number of selectable values, counting both ends. A range from 0 to 10 gives 11.
-            int children = to - from + 1;
+            int valueCount = to - from + 1;
 
             if (2 == eg_getActiveController())
             {
@@ -165,15 +165,15 @@ public partial class TalteVan
                     // Scales the pointer offset across the element's length. With 11 values, width
                     // 440 and px 200, this gives from + 5. A zero width or height here divides by
                     // zero.
-                    newValue = from + ((children * py) / h);
+                    newValue = from + ((valueCount * py) / h);
                     // Integer division makes this correction zero whenever the element is longer
-                    // than children + 1 pixels.
-                    newValue -= ((children + 1) / h) >> 1;
+                    // than valueCount + 1 pixels.
+                    newValue -= ((valueCount + 1) / h) >> 1;
                 }
                 else
                 {
-                    newValue = from + ((children * px) / w);
-                    newValue -= ((children + 1) / w) >> 1;
+                    newValue = from + ((valueCount * px) / w);
+                    newValue -= ((valueCount + 1) / w) >> 1;
                 }
 
                 eg_el_slider_setValue(handle, newValue);
@@ -199,17 +199,17 @@ public partial class TalteVan
 
         bool vertical = p_eg_getPriv(handle, 4) != 0;
 
-        GuiElement parent = p_eg_elementContainer[p_eg_getContainerId(handle)];
-        // The step is in 24.8 fixed point, so diff * f >> 8 gives whole pixels. Only the slider's
+        GuiElement el = p_eg_elementContainer[p_eg_getContainerId(handle)];
+        // The step is in 24.8 fixed point, so diff * step >> 8 gives whole pixels. Only the slider's
         // own axis changes; the other axis keeps its current scroll.
-        int f = parent.scrollParams[24];
+        int step = el.scrollParams[24];
         if (vertical)
         {
-            eg_scrollToImmediately(handle, eg_getScrollX(handle), (diff * f) >> 8);
+            eg_scrollToImmediately(handle, eg_getScrollX(handle), (diff * step) >> 8);
         }
         else
         {
-            eg_scrollToImmediately(handle, ((diff * f) >> 8), eg_getScrollY(handle));
+            eg_scrollToImmediately(handle, ((diff * step) >> 8), eg_getScrollY(handle));
         }
 
 
@@ -287,20 +287,20 @@ public partial class TalteVan
     /// </summary>
     public void eg_el_checkbox_setValue(int handle, bool value)
     {
-        int value2 = value ? 1 : 0;
+        int newValue = value ? 1 : 0;
         int oldValue = p_eg_getPriv(handle, 1);
-        if (value2 != oldValue)
+        if (newValue != oldValue)
         {
-            p_eg_setPriv(handle, 1, value2);
+            p_eg_setPriv(handle, 1, newValue);
 
             p_eg_event(handle, 4194304);
-            int regVar = p_eg_getPriv(handle, 0);
-            if (regVar >= 0)
+            int optionIndex = p_eg_getPriv(handle, 0);
+            if (optionIndex >= 0)
             {
-                p_options[regVar] = (sbyte)value2;
+                p_options[optionIndex] = (sbyte)newValue;
                 // Turning option 1 on triggers a 100 ms vibration as feedback.
-                if (regVar == 1 && value2 > 0) cyrerio_vibrate(100);
-                emi_optionNotify(regVar);
+                if (optionIndex == 1 && newValue > 0) cyrerio_vibrate(100);
+                emi_optionNotify(optionIndex);
                 cyrerio_saveOptions();
             }
         }
