@@ -331,14 +331,14 @@ namespace TalteVan
         {
             p_eg_setElementState(elHandle, 1);
 
-            int el = p_eg_elementContainer[p_eg_getContainerId(elHandle)].parentHandle;
-            while (el != -1)
+            int ancestor = p_eg_elementContainer[p_eg_getContainerId(elHandle)].parentHandle;
+            while (ancestor != -1)
             {
                 // Parents change only from the default state 0, so a parent that is pressed,
                 // scrolling or disabled keeps its state.
-                if (eg_getElementState(el) == 0)
-                    p_eg_setElementState(el, 1);
-                el = p_eg_elementContainer[p_eg_getContainerId(el)].parentHandle;
+                if (eg_getElementState(ancestor) == 0)
+                    p_eg_setElementState(ancestor, 1);
+                ancestor = p_eg_elementContainer[p_eg_getContainerId(ancestor)].parentHandle;
             }
         }
 
@@ -348,12 +348,12 @@ namespace TalteVan
             if (p_eg_isElementDisabled(elHandle) == false)
                 p_eg_setElementState(elHandle, 0);
 
-            int el = p_eg_elementContainer[p_eg_getContainerId(elHandle)].parentHandle;
-            while (el != -1)
+            int ancestor = p_eg_elementContainer[p_eg_getContainerId(elHandle)].parentHandle;
+            while (ancestor != -1)
             {
-                if (p_eg_isElementDisabled(el) == false)
-                    p_eg_setElementState(el, 0);
-                el = p_eg_elementContainer[p_eg_getContainerId(el)].parentHandle;
+                if (p_eg_isElementDisabled(ancestor) == false)
+                    p_eg_setElementState(ancestor, 0);
+                ancestor = p_eg_elementContainer[p_eg_getContainerId(ancestor)].parentHandle;
             }
         }
 
@@ -834,27 +834,27 @@ namespace TalteVan
         /** Internal member. */
         public int p_eg_getSnapValueForCurrentScrollPosition(GuiElement el)
         {
-            int m = el.scrollParams[21];
+            int mode = el.scrollParams[21];
             int x = el.scrollParams[0];
             int y = el.scrollParams[1];
             int snapSpacing = el.scrollParams[24];
             int ofx = 0;
             int ofy = 0;
 
-            if (m == 1)
+            if (mode == 1)
             {
                 int snap_y = el.scrollParams[26];
                 int snap_x = el.scrollParams[25];
                 int snap_spacing = el.scrollParams[24];
                 return p_eg_findNearestElement(el.handle, (ofx >> 8) + snap_x, (ofy >> 8) + snap_y, snap_spacing);
             }
-            else if (m == 2)
+            else if (mode == 2)
             {
                 // Mode 2 snaps on x, mode 3 on y, and mode 1 snaps to the nearest child. Other
                 // modes return int.MinValue to mean "no snapping".
                 return eg_nearestDivisible(ofx + x, snapSpacing);
             }
-            else if (m == 3)
+            else if (mode == 3)
             {
                 return eg_nearestDivisible(ofy + y, snapSpacing);
             }
