@@ -33,8 +33,8 @@ namespace TalteVan
                 int divider_preferred = el.scrollParams[27];
                 // Slots 30/31 hold whole-pixel scroll positions, recorded in p_eg_event. Shifting
                 // left by 8 brings them into the same fixed-point scale as col_l/col_u.
-                int initVelocityX = (el.scrollParams[30] << 8);
-                int initVelocityY = (el.scrollParams[31] << 8);
+                int scrollStartX = (el.scrollParams[30] << 8);
+                int scrollStartY = (el.scrollParams[31] << 8);
                 bool boundYActive = (el.flags & 0x200) != 0;
                 bool boundXActive = (el.flags & 0x100) != 0;
                 int col_ox = col_l;
@@ -85,19 +85,19 @@ namespace TalteVan
                     int dampDivY = 0;
                     // A nudge of one slot-32/33 unit is applied against the side the scroll has
                     // moved to from where it was when the last scroll event was recorded.
-                    if ((col_l - initVelocityX) > 0)
+                    if ((col_l - scrollStartX) > 0)
                     {
                         dampDivX = -el.scrollParams[32] << 8;
                     }
-                    if ((col_l - initVelocityX) < 0)
+                    if ((col_l - scrollStartX) < 0)
                     {
                         dampDivX = el.scrollParams[32] << 8;
                     }
-                    if ((col_u - initVelocityY) > 0)
+                    if ((col_u - scrollStartY) > 0)
                     {
                         dampDivY = -el.scrollParams[33] << 8;
                     }
-                    if ((col_u - initVelocityY) < 0)
+                    if ((col_u - scrollStartY) < 0)
                     {
                         dampDivY = el.scrollParams[33] << 8;
                     }
@@ -641,15 +641,15 @@ namespace TalteVan
             int w = eg_getElementWidth(element);
             // Negative bbox minima become positive margins, and maxima that overflow the size
             // become negative ones. Both are widened by margin.
-            int i = -eg_bbox_y_min;
-            int j = h - eg_bbox_y_max;
-            int k = -eg_bbox_x_min;
-            int l = w - eg_bbox_x_max;
-            int right = k > 0 ? k + margin : margin;
-            int left = i > 0 ? i + margin : margin;
-            int bottom = l < 0 ? l - margin : -margin;
-            int top = j < 0 ? j - margin : -margin;
-            eg_setScrollBounds(element, bottom, top, right, left);
+            int topOverhang = -eg_bbox_y_min;
+            int bottomRoom = h - eg_bbox_y_max;
+            int leftOverhang = -eg_bbox_x_min;
+            int rightRoom = w - eg_bbox_x_max;
+            int maxX = leftOverhang > 0 ? leftOverhang + margin : margin;
+            int maxY = topOverhang > 0 ? topOverhang + margin : margin;
+            int minX = rightRoom < 0 ? rightRoom - margin : -margin;
+            int minY = bottomRoom < 0 ? bottomRoom - margin : -margin;
+            eg_setScrollBounds(element, minX, minY, maxX, maxY);
         }
         public void eg_util_setSliderScrollParams(int element)
         {
@@ -829,8 +829,8 @@ namespace TalteVan
         }
         public void eg_util_adjustElementSizeForChilds(int handle, int margin)
         {
-            int minX = 0;
-            int minY = 0;
+            int extentX = 0;
+            int extentY = 0;
             int i = 0;
             int el;
             if (p_eg_elementContainer[p_eg_getContainerId(handle)].childHandles_size <= 0)
@@ -847,13 +847,13 @@ namespace TalteVan
                 int y = eg_getElementLocalY(el);
                 int w = eg_getElementWidth(el);
                 int h = eg_getElementHeight(el);
-                minX = (minX > (x + w)) ? minX : (x + w);
-                minY = (minY > (y + h)) ? minY : (y + h);
-                // Only the largest far edges are kept. Minimums start at 0, so negative child
-                // offsets are ignored.
+                extentX = (extentX > (x + w)) ? extentX : (x + w);
+                extentY = (extentY > (y + h)) ? extentY : (y + h);
+                // Only the largest far edges are kept. extentX and extentY start at 0, so negative
+                // child offsets are ignored.
                 el = p_eg_elementContainer[p_eg_getContainerId(handle)].childHandles[((i = i + 1)) % p_eg_elementContainer[p_eg_getContainerId(handle)].childHandles_size];
             }
-            eg_setElementDimensions(handle, eg_getElementScreenX(handle), eg_getElementScreenY(handle), minX + margin, minY + margin);
+            eg_setElementDimensions(handle, eg_getElementScreenX(handle), eg_getElementScreenY(handle), extentX + margin, extentY + margin);
         }
         public int hs_queryPlace(int table, int score)
         {
@@ -982,10 +982,10 @@ namespace TalteVan
             // Rank pass: entries that tie with the previous score and have a session share the
             // earlier rank.
             int prev = 1;
-            int prev_index = -1;
+            int prevScore = -1;
             for (int i = 0; i < 20; i++)
             {
-                if (hs_data_int[i] == prev_index && hs_data_int[i + 80] != 0)
+                if (hs_data_int[i] == prevScore && hs_data_int[i + 80] != 0)
                 {
                     hs_data_int[i + 20] = prev;
                     continue;
@@ -994,7 +994,7 @@ namespace TalteVan
                 {
                     hs_data_int[i + 20] = i + 1;
                     prev = i + 1;
-                    prev_index = hs_data_int[i];
+                    prevScore = hs_data_int[i];
                 }
             }
             hs_save();
