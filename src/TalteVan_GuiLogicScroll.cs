@@ -845,8 +845,7 @@ namespace TalteVan
             {
                 int snap_y = el.scrollParams[26];
                 int snap_x = el.scrollParams[25];
-                int snap_spacing = el.scrollParams[24];
-                return p_eg_findNearestElement(el.handle, (ofx >> 8) + snap_x, (ofy >> 8) + snap_y, snap_spacing);
+                return p_eg_findNearestElement(el.handle, (ofx >> 8) + snap_x, (ofy >> 8) + snap_y, snapSpacing);
             }
             else if (mode == 2)
             {

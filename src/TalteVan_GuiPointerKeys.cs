@@ -80,8 +80,7 @@ namespace TalteVan {
 
         public void p_eg_pointerPhysics()
         {
-            int S = p_eg_pointerState;
-             if (S == 3) {
+             if (p_eg_pointerState == 3) {
                 if (p_eg_pointerDraggingHoriz != -1) {
                     p_eg_setForcePosition(p_eg_pointerDraggingHoriz, p_eg_getPointerX(), -1);
                 }
