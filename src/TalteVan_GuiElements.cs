@@ -306,9 +306,9 @@ public partial class TalteVan
         }
     }
 
-    public void eg_el_checkbox_toggle(int h)
+    public void eg_el_checkbox_toggle(int handle)
     {
-        eg_el_checkbox_setValue(h, !eg_el_checkbox_getValue(h));
+        eg_el_checkbox_setValue(handle, !eg_el_checkbox_getValue(handle));
     }
 
     /// <summary>
