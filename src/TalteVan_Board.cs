@@ -153,7 +153,7 @@ namespace TalteVan
 		public void board_UpdateEyes()
 		{
 			int EYE_R = 6;
-			int a = (smoothtime >> 1) & 511;
+			int angle = (smoothtime >> 1) & 511;
 			int look1X;
 			int look1Y;
 			int look2X;
@@ -162,16 +162,16 @@ namespace TalteVan
 			{
 				case 2:
 					// Rolling eyes: both pupils circle together.
-					look1X = (sinTbl[a] * EYE_R) >> 1;
-					look1Y = (sinTbl[(a + 128) & 511] * EYE_R) >> 1;
+					look1X = (sinTbl[angle] * EYE_R) >> 1;
+					look1Y = (sinTbl[(angle + 128) & 511] * EYE_R) >> 1;
 					look2X = look1X;
 					look2Y = look1Y;
 					break;
 				case 4:
 					// Dizzy: the pupils circle in opposite directions.
-					a = (a << 1) & 511;
-					look1X = (sinTbl[a] * EYE_R) >> 1;
-					look1Y = (sinTbl[(a + 128) & 511] * EYE_R) >> 1;
+					angle = (angle << 1) & 511;
+					look1X = (sinTbl[angle] * EYE_R) >> 1;
+					look1Y = (sinTbl[(angle + 128) & 511] * EYE_R) >> 1;
 					look2X = -look1X;
 					look2Y = look1Y;
 					break;
@@ -205,13 +205,13 @@ namespace TalteVan
 						}
 						int dx = tx - g_characterPosX;
 						int dy = ty - (g_characterPosY - 25);
-						int d = dist(dx << 16, dy << 16) >> 16;
+						int distance = dist(dx << 16, dy << 16) >> 16;
 						look1X = 0;
 						look1Y = 0;
-						if (d > 0)
+						if (distance > 0)
 						{
-							look1X = (dx * (EYE_R << 13)) / d;
-							look1Y = (dy * (EYE_R << 13)) / d;
+							look1X = (dx * (EYE_R << 13)) / distance;
+							look1Y = (dy * (EYE_R << 13)) / distance;
 						}
 						look2X = look1X;
 						look2Y = look1Y;

@@ -750,79 +750,79 @@ namespace TalteVan {
 	    /// in fixed point where 8192 equals the 480 px width.
 	    /// </summary>
 	    public void board_DrawSky() {
-	        int CLOUD_X = 57;
+	        int imageY = 57;
 	        // 6042 / 8192 of 480 px places the backdrop at about x 354.
-	        int RAINBOW_X = 6042;
+	        int imageX = 6042;
 	        
 	        
 	        int rainbowImage = board_GetThemedRainbow();
 	        
 	        if (g_widescreen)
 	        {
-		        RAINBOW_X = 8000;
+		        imageX = 8000;
 	            
 	            if (rainbowImage == 1127)
 	            {
-	                CLOUD_X += 100;
+	                imageY += 100;
 	            }
 	            else if (rainbowImage == 1143)
 	            {
-	                CLOUD_X += 400;
+	                imageY += 400;
 	            }
 	            else
 	            {
-	                CLOUD_X = 800 - gfx_getImageHeight(rainbowImage);
+	                imageY = 800 - gfx_getImageHeight(rainbowImage);
 	            }
 	            if (rainbowImage == 1167)
 	            {
-	                RAINBOW_X = 579;
+	                imageX = 579;
 	                // Converts 579 px to width units: (579 << 13) / 480 = 9881. It is converted
 	                // back with * 480 >> 13 when drawn.
-	                RAINBOW_X = ((RAINBOW_X << 13) / 480);
+	                imageX = ((imageX << 13) / 480);
 	            }
 	        }
 	        else
 	        {
 	            if (rainbowImage == 1167)
 	            {
-					RAINBOW_X = 439;
+					imageX = 439;
 					// Example: (439 << 13) / 480 = 7492, and 7492 * 480 >> 13 = 438, so one pixel
 					// is lost to truncation.
-					RAINBOW_X = ((RAINBOW_X << 13) / 480);
-					CLOUD_X = 117;
+					imageX = ((imageX << 13) / 480);
+					imageY = 117;
 	            }
 	            else if (rainbowImage != 1127)
 	            {
 	                // Bottom-aligns backdrops other than 1127 to the 272 px screen height.
-	                CLOUD_X = 272 - gfx_getImageHeight(rainbowImage);
+	                imageY = 272 - gfx_getImageHeight(rainbowImage);
 	                
 	            }
 	        }
 	        int x = 0;
 	        int y = 0;
-    		int repeatCount;
+    		int screenHeight;
 	        // Image 1159 is tiled across the screen, 466 px by 116 px steps, until the rows pass
 	        // the screen height (800 wide-screen, 272 otherwise).
 	        if (rainbowImage == 1159)
 	        {
 
-				repeatCount = 800;
-				if (!g_widescreen) repeatCount = 272;
+				screenHeight = 800;
+				if (!g_widescreen) screenHeight = 272;
 
-		        RAINBOW_X = 0;
-		        CLOUD_X = 0;
+		        imageX = 0;
+		        imageY = 0;
 
 		        while (true) {
 
-			        gfx_drawImage(rainbowImage, RAINBOW_X, CLOUD_X, 20, 0);
+			        gfx_drawImage(rainbowImage, imageX, imageY, 20, 0);
 
-			        RAINBOW_X += 466;
-			        if (RAINBOW_X >= 480)
+			        imageX += 466;
+			        if (imageX >= 480)
 			        {
-				        RAINBOW_X = 0;
+				        imageX = 0;
 
-				        CLOUD_X += 116;
-				        if (CLOUD_X >= repeatCount)
+				        imageY += 116;
+				        if (imageY >= screenHeight)
 				        {
 					        break;
 				        }
@@ -833,12 +833,12 @@ namespace TalteVan {
 	        {
 				// Themes 5 and 2 only remember the position here; their backdrop is drawn after
 				// the clouds so it appears on top.
-				x = RAINBOW_X;
-				y = CLOUD_X;
+				x = imageX;
+				y = imageY;
 	        }
 	        else
 	        {
-				gfx_drawImage(rainbowImage, RAINBOW_X * 480 >> 13, CLOUD_X, 24, 0);
+				gfx_drawImage(rainbowImage, imageX * 480 >> 13, imageY, 24, 0);
 	        }
 	        // Slot 3 acts as a theme-change check. When it no longer matches the theme, all four
 	        // cloud textures are refreshed. Slots 1 and 2 share one image.
@@ -854,10 +854,10 @@ namespace TalteVan {
 	        int spacing = 1 << 13;
 	        for (i = 0; i < 4; i++)
 	        {
-	            RAINBOW_X = g_cloudX[i];
+	            imageX = g_cloudX[i];
 				// Cloud x uses 32768 per 480 px, four times finer than the backdrop. Example:
 				// 40960 * 480 >> 15 = 600 px, just off the right edge.
-				RAINBOW_X = RAINBOW_X * 480 >> 15;
+				imageX = imageX * 480 >> 15;
 	            
 	            if (g_widescreen)
 	            {
@@ -866,11 +866,11 @@ namespace TalteVan {
 	                {
 	                    // Images 1145 and 1137 are pinned half-sunk at the bottom edge. Other
 	                    // clouds take their height from g_cloudY.
-	                    CLOUD_X = 800 - (gfx_getImageHeight(g_cloudTextures[i]) >> 1);
+	                    imageY = 800 - (gfx_getImageHeight(g_cloudTextures[i]) >> 1);
 	                }
 	                else
 	                {
-		                CLOUD_X = ((g_cloudY[i] * 800) >> 8);
+		                imageY = ((g_cloudY[i] * 800) >> 8);
 	                }	                    
 	            }
 	            else
@@ -878,21 +878,21 @@ namespace TalteVan {
 		            if (g_cloudTextures[i] == 1145 ||
 						g_cloudTextures[i] == 1137)
 		            {
-						CLOUD_X = 272 - (gfx_getImageHeight(g_cloudTextures[i]) >> 1);
+						imageY = 272 - (gfx_getImageHeight(g_cloudTextures[i]) >> 1);
 		            }
 		            else
 		            {
-		                CLOUD_X = 200;
-	                    CLOUD_X += (g_cloudY[i] * 800) >> 13;
+		                imageY = 200;
+	                    imageY += (g_cloudY[i] * 800) >> 13;
 		            }
 	            }
 	            
 	            // Image 1137 spins about its own anchor. The transform is reset straight after so
 	            // later draws are unaffected.
 	            if (g_cloudTextures[i] == 1137) {
-					egfx_rotateAbout((-smoothtime * 10) % (360 << 16), RAINBOW_X, CLOUD_X);
+					egfx_rotateAbout((-smoothtime * 10) % (360 << 16), imageX, imageY);
 	            }
-                gfx_drawImage(g_cloudTextures[i], RAINBOW_X, CLOUD_X, 3, 0);
+                gfx_drawImage(g_cloudTextures[i], imageX, imageY, 3, 0);
 
 	            if (g_cloudTextures[i] == 1137) {
 					egfx_reset();
@@ -1029,23 +1029,23 @@ namespace TalteVan {
 	        /* Draw facial expression. */
 	        gfx_drawImage(28, g_characterPosX, g_characterPosY, 3, 0);
 	        
-	        sbyte g_eyesToFlash = 1;
-			sbyte g_charsSocket = 3;
+	        sbyte eyeState = 1;
+			sbyte pupilStyle = 3;
 			
 	        if (gameData.storyStageMessage > 0)
 	        {
 		        board_SetExpressionEyes(5);
 		        board_SetExpressionCharacter(1);
 		        board_SetExpressionMouth(2);
-		        g_charsSocket = 4;
+		        pupilStyle = 4;
 	        }
 	        
 	        // Near the start of the blink timer the eyes close, and a coin flip decides whether a
 	        // second blink follows later, between 250 and 400.
 	        if (g_blinkTimer < 150 && g_eyeBehaviour != 3)
 	        {
-		        g_eyesToFlash = 2;
-		        g_charsSocket = 0;
+		        eyeState = 2;
+		        pupilStyle = 0;
 		        if ((rand() & 1) == 0)
 		        {
 			        g_doubleBlink = true;
@@ -1058,8 +1058,8 @@ namespace TalteVan {
 	        
 	        if (g_doubleBlink && g_blinkTimer > 250 && g_blinkTimer < 400)
 	        {
-		        g_eyesToFlash = 2;
-		        g_charsSocket = 0;
+		        eyeState = 2;
+		        pupilStyle = 0;
 	        }
 	        
 	        switch(g_mouthBehaviour)
@@ -1076,7 +1076,7 @@ namespace TalteVan {
 		    	    break;
 	        }
 	        
-	        if (g_eyesToFlash == 1)
+	        if (eyeState == 1)
 	        {
 				if (g_eyeBehaviour == 3)
 				{
@@ -1102,7 +1102,7 @@ namespace TalteVan {
 				gfx_drawImage(993, g_characterPosX + 25, (g_deadShift >> 13) + g_characterPosY - 25, 3, 4);
 	        }
 	        // Pupils follow g_eye1/g_eye2 offsets, which are stored shifted by 13 bits.
-	        if (g_charsSocket == 3)
+	        if (pupilStyle == 3)
 	        {
 				if (g_eyeBehaviour != 3)
 				{
@@ -1113,7 +1113,7 @@ namespace TalteVan {
 					gfx_drawImage(30, g_characterPosX + 25 + (g_eye2X >> 13), (g_deadShift >> 13) + g_characterPosY - 25 + (g_eye2Y >> 13), 3, 0);
 				}
 	        }
-	        else if (g_charsSocket == 4)
+	        else if (pupilStyle == 4)
 	        {
 		        if (g_eyeBehaviour != 3)
 		        {
@@ -1294,8 +1294,8 @@ namespace TalteVan {
 		        g_dialArray[dialID].direction = rand() % 6;
 		        // The first neighbour slot is checked. A dial next to a dropper is forced to
 		        // direction 0.
-		        int plink = g_dialCloseTo[dialID * 6 + 0];
-		        if (plink != -1 && g_dialArray[plink].type == 8) {
+		        int dialAbove = g_dialCloseTo[dialID * 6 + 0];
+		        if (dialAbove != -1 && g_dialArray[dialAbove].type == 8) {
 			        g_dialArray[dialID].direction = 0;
 		        }
 		        g_dialArray[dialID].rotation = g_dialArray[dialID].direction << 10;
