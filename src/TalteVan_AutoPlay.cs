@@ -12,7 +12,7 @@ namespace TalteVan
 		
 		public int autoplay_FindDialToChange(bool flipTestOrder)
 		{
-			int found1 = -1;
+			int neighbour = -1;
 			int direction = -1;
 
 			// Only dials 5..29 are scanned, and the first problem found is returned.
@@ -27,20 +27,20 @@ namespace TalteVan
 					{
 						direction = 5;
 					}
-					found1 = g_dialCloseTo[i*6+direction];
-					if(found1 == -1 || (g_dialArray[found1].isInPossiblePath==false))
+					neighbour = g_dialCloseTo[i*6+direction];
+					if(neighbour == -1 || (g_dialArray[neighbour].isInPossiblePath==false))
 					{
-						found1 = g_dialCloseTo[i*6+1];
+						neighbour = g_dialCloseTo[i*6+1];
 						direction = 1;
-						if(found1 == -1 || (g_dialArray[found1].isInPossiblePath==false))
+						if(neighbour == -1 || (g_dialArray[neighbour].isInPossiblePath==false))
 						{
 							direction = 5;
 							if(flipTestOrder)
 							{
 								direction = 0;
 							}
-							found1 = g_dialCloseTo[i*6+direction];
-							if(found1 == -1 || (g_dialArray[found1].isInPossiblePath==false))
+							neighbour = g_dialCloseTo[i*6+direction];
+							if(neighbour == -1 || (g_dialArray[neighbour].isInPossiblePath==false))
 							{
 								// A type 3 dial with no possible-path neighbour is skipped; any
 								// other such dial stops the search with -1.
@@ -61,10 +61,10 @@ namespace TalteVan
 						debug_text((TalteVan.CyrerioString)("dial " + i + " not valid pointing up direction " + direction));
 						return (i);
 					}
-					if(dial_IsValidPath(found1, Wrap(direction+3)) == false)
+					if(dial_IsValidPath(neighbour, Wrap(direction+3)) == false)
 					{
 						debug_text((TalteVan.CyrerioString)("dial " + i + " not valid pointing down direction " + Wrap(direction+3)));
-						return (found1);
+						return (neighbour);
 					}
 				}
 			}

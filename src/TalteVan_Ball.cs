@@ -10,7 +10,7 @@ namespace TalteVan
 		{
 			// Neighbour lookup table holds six entries per dial, one per direction, so direction
 			// must be 0..5; -1 means no neighbour that way.
-			int newD = g_dialCloseTo[fromDialID*6+direction];
+			int nextDial = g_dialCloseTo[fromDialID*6+direction];
 			
 			int fromCol = g_dialArray[fromDialID].column;
 			
@@ -24,7 +24,7 @@ namespace TalteVan
 				}
 			}
 			
-			if(newD == -1)
+			if(nextDial == -1)
 			{
 				//no dial here;
 				return false;
@@ -36,8 +36,8 @@ namespace TalteVan
 				// path made and, on the first pass, a path count still above the bonus drops
 				// already sent through it.
 				if(!g_ballArray[ballID].isBonus || 
-					(g_dialArray[newD].pathMade && 
-						(pass == 1 || (g_dialArray[newD].pathCount - g_dialArray[newD].bonusBallsPassed)>0)))
+					(g_dialArray[nextDial].pathMade && 
+						(pass == 1 || (g_dialArray[nextDial].pathCount - g_dialArray[nextDial].bonusBallsPassed)>0)))
 				{
 					return true;
 				}
@@ -54,13 +54,13 @@ namespace TalteVan
 		public bool ball_SetNewTarget(int ballID, int fromDial, int direction)
 		{
 			bool found = false;
-			int orientation = 0;
+			int rowsDown = 0;
 			int offset = 0;
 			int temp = 0;
-			int newD = g_dialCloseTo[fromDial*6+direction];
+			int nextDial = g_dialCloseTo[fromDial*6+direction];
 			
 			g_ballArray[ballID].fromDial = g_ballArray[ballID].targetDial;
-			g_ballArray[ballID].targetDial = newD;
+			g_ballArray[ballID].targetDial = nextDial;
 			
 			if(g_ballArray[ballID].targetDial != -1)
 			{
@@ -70,7 +70,7 @@ namespace TalteVan
 				// gives (240<<13)/480 = 4096.
 				temp = g_dialArray[g_ballArray[ballID].targetDial].column * dro_getDialSizeX();
 
-				orientation = g_dialArray[g_ballArray[ballID].targetDial].row+1;
+				rowsDown = g_dialArray[g_ballArray[ballID].targetDial].row+1;
 				offset = 50;
 				// Even columns sit half a cell lower, so their offset is 100 instead of 50.
 				if((g_dialArray[g_ballArray[ballID].targetDial].column & 1) == 0)
@@ -81,7 +81,7 @@ namespace TalteVan
 				temp += g_boardCenX + g_screenBounceX;
 				temp = (temp<<13) / 480;
 				g_ballArray[ballID].targetX = temp;
-				temp = ((orientation*dro_getDialSizeY()) + offset);
+				temp = ((rowsDown*dro_getDialSizeY()) + offset);
 
 				temp += g_boardMinY + g_screenBounceY;
 				
@@ -300,8 +300,8 @@ namespace TalteVan
 
 		public void ball_SnapToTarget()
 		{
-			int temp = 0, orientation = 0, offset = 0;
-			int tempY = 0;
+			int targetX = 0, rowsDown = 0, offset = 0;
+			int targetY = 0;
 			
 			// Runs only when the widescreen mode differs from the one recorded in
 			// ball_MoveToNewLocation.
@@ -312,30 +312,30 @@ namespace TalteVan
 				{
 					if(g_ballArray[i].inUse)
 					{
-						temp = g_dialArray[g_ballArray[i].targetDial].column * dro_getDialSizeX();
+						targetX = g_dialArray[g_ballArray[i].targetDial].column * dro_getDialSizeX();
 						
-						orientation = g_dialArray[g_ballArray[i].targetDial].row+1;
+						rowsDown = g_dialArray[g_ballArray[i].targetDial].row+1;
 						offset = 50;
 						if((g_dialArray[g_ballArray[i].targetDial].column & 1) == 0)
 						{
 							offset += 50;
 						}
 
-						temp += g_boardCenX + g_screenBounceX;
-						temp = (temp<<13) / 480;
-						tempY = ((orientation*dro_getDialSizeY()) + offset);
+						targetX += g_boardCenX + g_screenBounceX;
+						targetX = (targetX<<13) / 480;
+						targetY = ((rowsDown*dro_getDialSizeY()) + offset);
 
-						tempY += g_boardMinY + g_screenBounceY;
+						targetY += g_boardMinY + g_screenBounceY;
 						
 						
-						tempY = (tempY<<13) / 800;
+						targetY = (targetY<<13) / 800;
 						// The drop is moved when either coordinate of its target has changed.
-						if(g_ballArray[i].targetX != temp || g_ballArray[i].targetY != tempY)
+						if(g_ballArray[i].targetX != targetX || g_ballArray[i].targetY != targetY)
 						{
-							g_ballArray[i].posX = temp;
-							g_ballArray[i].posY = tempY;
-							g_ballArray[i].targetX = temp;
-							g_ballArray[i].targetY = tempY;
+							g_ballArray[i].posX = targetX;
+							g_ballArray[i].posY = targetY;
+							g_ballArray[i].targetX = targetX;
+							g_ballArray[i].targetY = targetY;
 						}
 					}
 				}
@@ -354,16 +354,16 @@ namespace TalteVan
 		public void ball_Paint()
 		{
 			int screenX = 0, screenY = 0;
-			for( int b = 0; b < g_ballArray.Length; ++b)
+			for( int ball = 0; ball < g_ballArray.Length; ++ball)
 			{
-				if(g_ballArray[b].inUse)
+				if(g_ballArray[ball].inUse)
 				{
 					if(gameData.skipDraw)
 					{
 						continue;
 					}
-					screenX = g_ballArray[b].posX;
-					screenY = g_ballArray[b].posY;
+					screenX = g_ballArray[ball].posX;
+					screenY = g_ballArray[ball].posY;
 					//scale them down
 					screenX *= 480;
 					screenX >>= 13;
@@ -373,13 +373,13 @@ namespace TalteVan
 					
 					// Directions 2 and 4 use the same sprites with different draw flags; every
 					// other direction uses the second set of images.
-					if(g_ballArray[b].direction == 4)
+					if(g_ballArray[ball].direction == 4)
 					{	
-						if(g_ballArray[b].isBonus)
+						if(g_ballArray[ball].isBonus)
 						{
 							gfx_drawImage(41, screenX, screenY, 3, 4);
 						}
-						else if(g_ballArray[b].isScared)
+						else if(g_ballArray[ball].isScared)
 						{
 							gfx_drawImage(39, screenX, screenY, 3, 4);
 						}
@@ -388,13 +388,13 @@ namespace TalteVan
 							gfx_drawImage(37, screenX, screenY, 3, 4);
 						}
 					}
-					else if(g_ballArray[b].direction == 2)
+					else if(g_ballArray[ball].direction == 2)
 					{
-						if(g_ballArray[b].isBonus)
+						if(g_ballArray[ball].isBonus)
 						{
 							gfx_drawImage(41, screenX, screenY, 3, 0);
 						}
-						else if(g_ballArray[b].isScared)
+						else if(g_ballArray[ball].isScared)
 						{
 							gfx_drawImage(39, screenX, screenY, 3, 0);
 						}
@@ -405,11 +405,11 @@ namespace TalteVan
 					}
 					else 
 					{
-						if(g_ballArray[b].isBonus)
+						if(g_ballArray[ball].isBonus)
 						{
 							gfx_drawImage(40, screenX, screenY, 3, 0);
 						}
-						else if(g_ballArray[b].isScared)
+						else if(g_ballArray[ball].isScared)
 						{
 							gfx_drawImage(38, screenX, screenY, 3, 0);
 						}

@@ -342,8 +342,8 @@ namespace TalteVan
             {
                 // Side 3 is the neighbour below. The landing sound plays only if that neighbour is
                 // absent or has already landed, so a stack makes one plink.
-                int bringMeMoreDials = g_dialCloseTo[(dialID * 6) + 3];
-                if (bringMeMoreDials == -1 || g_dialArray[bringMeMoreDials].dropAmount == 0)
+                int dialBelow = g_dialCloseTo[(dialID * 6) + 3];
+                if (dialBelow == -1 || g_dialArray[dialBelow].dropAmount == 0)
                     p_playSound(10, 128, 1);
 
                 g_dialArray[dialID].makePlink = false;
@@ -359,10 +359,10 @@ namespace TalteVan
                 // Type 7 dials collect paths from side 0, the dial above them.
                 g_dialArray[dialID].pathCount += (sbyte)dial_IsConnectedToDial(dialID, 0);
 
-                int dialNumUnder = g_dialCloseTo[(dialID * 6) + 0];
+                int dialAbove = g_dialCloseTo[(dialID * 6) + 0];
                 // While pathCount is positive and the dial above is locked, there is a 1-in-4
                 // chance each update of emitting particles.
-                if (g_dialArray[dialID].pathCount > 0 && g_dialArray[dialNumUnder].locked && (rand() & 3) == 0)
+                if (g_dialArray[dialID].pathCount > 0 && g_dialArray[dialAbove].locked && (rand() & 3) == 0)
                 {
                     particles_TriggerFromDial(dialID, 9);
                 }
@@ -621,25 +621,25 @@ namespace TalteVan
 
             // Only playfield dials 5..24 are searched. The nearest within 101 units wins, and -1
             // means none.
-            int bigDist = 101;
+            int nearestDist = 101;
             {
                 for (int dial = 5; dial < 25; dial++)
                 {
-                    int dx = g_dialArray[dial].x;
+                    int dialX = g_dialArray[dial].x;
 
-                    int dy = g_dialArray[dial].y;
+                    int dialY = g_dialArray[dial].y;
 
-                    int x = dx - g_ballArray[ball].posX;
-                    int y = dy - g_ballArray[ball].posY;
+                    int dx = dialX - g_ballArray[ball].posX;
+                    int dy = dialY - g_ballArray[ball].posY;
 
                     {
-                        x <<= 16;
-                        y <<= 16;
-                        int distToPos = dist(x, y) >> 16;
+                        dx <<= 16;
+                        dy <<= 16;
+                        int distToPos = dist(dx, dy) >> 16;
 
-                        if (distToPos < bigDist)
+                        if (distToPos < nearestDist)
                         {
-                            bigDist = distToPos;
+                            nearestDist = distToPos;
                             overDial = dial;
                         }
                     }
@@ -689,9 +689,9 @@ namespace TalteVan
         public int GetCursorXFromPoint()
         {
             int dialSizeX = (dro_getDialSizeX() << 13) / 480;
-            int boardSizeX = (g_boardCenX << 13) / 480;
+            int boardCenX = (g_boardCenX << 13) / 480;
 
-            int tx = g_pointerX - boardSizeX;
+            int tx = g_pointerX - boardCenX;
             // The offset of half a dial plus two dials makes the leftmost column start at 0, so
             // valid results are 0..4.
             tx += (dialSizeX >> 1);
@@ -712,9 +712,9 @@ namespace TalteVan
         {
             // Rows are 101 px tall, converted to board units of 800 px height.
             int dialSizeY = (101 << 13) / 800;
-            int boardSizeY = (g_boardMinY << 13) / 800;
+            int boardMinY = (g_boardMinY << 13) / 800;
 
-            int ty = g_pointerY - boardSizeY;
+            int ty = g_pointerY - boardMinY;
 
             // Even columns sit half a dial lower, matching dial_Paint.
             if ((x & 1) == 0)
@@ -983,10 +983,10 @@ namespace TalteVan
             deltaX = g_ballArray[ballID].targetX - g_ballArray[ballID].posX;
             deltaY = g_ballArray[ballID].targetY - g_ballArray[ballID].posY;
 
-            int x1 = deltaX << 16;
-            int x2 = deltaY << 16;
+            int scaledDx = deltaX << 16;
+            int scaledDy = deltaY << 16;
 
-            distance = dist(x1, x2) >> 16;
+            distance = dist(scaledDx, scaledDy) >> 16;
             if (distance == 0)
             {
                 distance = 1;
@@ -1016,24 +1016,24 @@ namespace TalteVan
             }
 
             int movementInPixels = 0;
-            int value = 0;
+            int speedFactor = 0;
             // Bonus balls move twice as fast, and four times that again with fast forward.
             if (g_ballArray[ballID].isBonus)
             {
-                value = 2;
+                speedFactor = 2;
             }
             else
             {
-                value = 1;
+                speedFactor = 1;
             }
 
             if (gameData.fastForward == true && g_ballArray[ballID].isBonus)
             {
-                movementInPixels = (travelSpeed * value) << 2;
+                movementInPixels = (travelSpeed * speedFactor) << 2;
             }
             else
             {
-                movementInPixels = (travelSpeed * value);
+                movementInPixels = (travelSpeed * speedFactor);
             }
 
             g_ballArray[ballID].distTravelled = g_ballArray[ballID].distTravelled + movementInPixels;
@@ -1240,10 +1240,10 @@ namespace TalteVan
                                     g_multiplierHighlight = 1250;
                                 }
                             }
-                            int mouthOpt = rand() & 1;
+                            int expressionChoice = rand() & 1;
 
                             board_SetExpressionMouth(1);
-                            switch (mouthOpt)
+                            switch (expressionChoice)
                             {
                                 case 0: board_SetExpressionEyes(2); break;
                                 case 1:
