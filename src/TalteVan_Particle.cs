@@ -118,21 +118,21 @@ namespace TalteVan
 										}
 									}
 								}
-								int j2;
+								int sparkCount;
 								if((gameData.highscoreBeatenMessage > 0) || (gameData.fullHouseMessage > 0) || 
 								   (gameData.chainReactionMessage > 0) || (gameData.storyStageMessage > 0) || g_storyOver)
 								{
-									j2 = 30;
+									sparkCount = 30;
 								}
 								else
 								{
-									j2 = gameData.multi * 2;
-									if(j2 > 30)
+									sparkCount = gameData.multi * 2;
+									if(sparkCount > 30)
 									{
-										j2 = 30;
+										sparkCount = 30;
 									}
 								}
-								for(int i = 0; i < j2; i++)
+								for(int i = 0; i < sparkCount; i++)
 								{
 									for(j = 0; j < g_particleArray.Length; j++)
 									{
@@ -162,21 +162,21 @@ namespace TalteVan
 											if(g_particleArray[j].life <= 0)
 											{
 												particle_Start(j, 2, g_particleArray[particleID].posX, g_particleArray[particleID].posY);
-												int x = 400;
+												int trailLife = 400;
 												if((gameData.highscoreBeatenMessage > 0) || (gameData.fullHouseMessage > 0) || 
 												   (gameData.chainReactionMessage > 0) || (gameData.storyStageMessage > 0))
 												{
-													x = 1000;
+													trailLife = 1000;
 												}
 												else
 												{
-													x += gameData.multi*30;
-													if(x > 1000)
+													trailLife += gameData.multi*30;
+													if(trailLife > 1000)
 													{
-														x = 1000;
+														trailLife = 1000;
 													}
 												}
-												g_particleArray[j].life = x;
+												g_particleArray[j].life = trailLife;
 												j = g_particleArray.Length;
 												break;
 											}
@@ -242,7 +242,7 @@ namespace TalteVan
 			g_particleArray[particleID].spin = 64 + Math.Abs(rand() & 63);
 			
 			vel = 32;
-			int x2 = 400;
+			int life = 400;
 			
 			switch(type)
 			{
@@ -271,18 +271,18 @@ namespace TalteVan
 					if((gameData.highscoreBeatenMessage > 0) || (gameData.fullHouseMessage > 0) || 
 					   (gameData.chainReactionMessage > 0) || (gameData.storyStageMessage > 0))
 					{
-						x2 = 1000;
+						life = 1000;
 					}
 					else
 					{
-						x2 += gameData.multi*30;
-						if(x2 > 1000)
+						life += gameData.multi*30;
+						if(life > 1000)
 						{
-							x2 = 1000;
+							life = 1000;
 						}
 					}
 					
-					g_particleArray[particleID].life = x2;
+					g_particleArray[particleID].life = life;
 					g_particleArray[particleID].spin = 0;
 					break;
 
@@ -496,7 +496,7 @@ namespace TalteVan
 					break;
 
 				case 9:
-					for(int i2 = 0; i2 < 3; i2++)
+					for(int k = 0; k < 3; k++)
 					{
 						for(int i = 0; i < g_particleArray.Length; i++)
 						{
@@ -521,7 +521,7 @@ namespace TalteVan
 					break;
 
 				default:
-					for(int i2 = 0; i2 < 6; i2++)
+					for(int k = 0; k < 6; k++)
 					{
 						for(int i = 0; i < g_particleArray.Length; i++)
 						{
@@ -577,7 +577,7 @@ namespace TalteVan
 					break;
 
 				case 7:
-					for(int i2 = 0; i2 < 3; i2++)
+					for(int k = 0; k < 3; k++)
 					{
 						for(int i = 0; i < g_particleArray.Length; i++)
 						{
@@ -593,7 +593,7 @@ namespace TalteVan
 					break;
 
 				default:
-					for(int i2 = 0; i2 < 15; i2++)
+					for(int k = 0; k < 15; k++)
 					{
 						for(int i = 0; i < g_particleArray.Length; i++)
 						{
@@ -621,7 +621,7 @@ namespace TalteVan
 			int blue = 0;
 			int frame = 0;
 			
-			int xx = 0;
+			int drawnCount = 0;
 			for(int i = 0; i < g_particleArray.Length; i++)
 			{
 				// Type 0 is skipped here and drawn only by particle_PaintFront, on top of other
@@ -630,7 +630,7 @@ namespace TalteVan
 				{
 					if(g_particleArray[i].life > 0)
 					{
-						xx++;
+						drawnCount++;
 						screenX = g_particleArray[i].posX;
 						screenY = g_particleArray[i].posY;
 						

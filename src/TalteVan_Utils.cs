@@ -44,14 +44,14 @@ namespace TalteVan
 				int y2 = y + h * (i + 1) / steps;
 				if(y2 <= y1)
 					continue;
-				int c = 0;
+				int colour = 0;
 				for(int shift = 0; shift < 24; shift += 8)
 				{
 					int top = (topColour >> shift) & 0xFF;
 					int bottom = (bottomColour >> shift) & 0xFF;
-					c |= (top + (bottom - top) * i / Math.Max(steps - 1, 1)) << shift;
+					colour |= (top + (bottom - top) * i / Math.Max(steps - 1, 1)) << shift;
 				}
-				gfx_setColor(c);
+				gfx_setColor(colour);
 				gfx_fillRect(x, y1, w, y2 - y1);
 			}
 		}
