@@ -48,7 +48,7 @@ namespace TalteVan
 								{
 									continue;
 								}
-								debug_text((TalteVan.CyrerioString)"Problem with found possible path");
+								debug_text("Problem with found possible path");
 								return -1;
 							}
 						}
@@ -58,12 +58,12 @@ namespace TalteVan
 					// neighbour when it does not open back (direction+3).
 					if(dial_IsValidPath(i, direction) == false)
 					{
-						debug_text((TalteVan.CyrerioString)("dial " + i + " not valid pointing up direction " + direction));
+						debug_text("dial " + i + " not valid pointing up direction " + direction);
 						return (i);
 					}
 					if(dial_IsValidPath(neighbour, Wrap(direction+3)) == false)
 					{
-						debug_text((TalteVan.CyrerioString)("dial " + i + " not valid pointing down direction " + Wrap(direction+3)));
+						debug_text("dial " + i + " not valid pointing down direction " + Wrap(direction+3));
 						return (neighbour);
 					}
 				}
@@ -80,29 +80,29 @@ namespace TalteVan
 			if(g_cursorX < g_dialArray[dialId].column)
 			{
 				g_cursorX++;
-				debug_text((TalteVan.CyrerioString)"moved");
+				debug_text("moved");
 				return;
 			}
 			if(g_cursorX > g_dialArray[dialId].column)
 			{
 				g_cursorX--;
-				debug_text((TalteVan.CyrerioString)"moved");
+				debug_text("moved");
 				return;
 			}
 			if(g_cursorY < g_dialArray[dialId].row)
 			{
 				g_cursorY++;
-				debug_text((TalteVan.CyrerioString)"moved");
+				debug_text("moved");
 				return;
 			}
 			if(g_cursorY > g_dialArray[dialId].row)
 			{
 				g_cursorY--;
-				debug_text((TalteVan.CyrerioString)"moved");
+				debug_text("moved");
 				return;
 			}
-			debug_text((TalteVan.CyrerioString)("dialId = " + dialId));
-			debug_text((TalteVan.CyrerioString)("pm = " + g_dialArray[dialId].pathMade));
+			debug_text("dialId = " + dialId);
+			debug_text("pm = " + g_dialArray[dialId].pathMade);
 			// The rotate call takes cursor coordinates offset by 2.
 			RotateDialUnderCursor(g_cursorX+2, g_cursorY+2, 1);
 		}

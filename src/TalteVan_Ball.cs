@@ -307,7 +307,7 @@ namespace TalteVan
 			// ball_MoveToNewLocation.
 			if(g_snapBallsWasWidescreen != g_widescreen)
 			{
-				debug_text((TalteVan.CyrerioString)"ball_SnapToTarget");
+				debug_text("ball_SnapToTarget");
 				for(int i = 0; i < g_ballArray.Length; i++)
 				{
 					if(g_ballArray[i].inUse)

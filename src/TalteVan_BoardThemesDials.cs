@@ -688,8 +688,8 @@ namespace TalteVan {
 		        return;
 	        }
 	        
-	        debug_text((CyrerioString)("\n\n\n\n--entering set theme with current theme " + g_theme + " and new theme " + theme));
-	        debug_text((CyrerioString)"\n\n\n\n");
+	        debug_text("\n\n\n\n--entering set theme with current theme " + g_theme + " and new theme " + theme);
+	        debug_text("\n\n\n\n");
 	        
 	        // The unload must come first: it resets g_theme to -1, and the new value is assigned
 	        // afterwards.
@@ -699,32 +699,32 @@ namespace TalteVan {
 	        {
 		        
 		        case 3:
-    			    debug_text((CyrerioString)("--attempting to load DES theme group " + theme));
+    			    debug_text("--attempting to load DES theme group " + theme);
         	        gfx_loadGroup(4);
 		    	    break;
 		        case 1:
-    			    debug_text((CyrerioString)("--attempting to load ICE theme group " + theme));
+    			    debug_text("--attempting to load ICE theme group " + theme);
         	        gfx_loadGroup(5);
 		    	    break;
 		        case 5:
-    			    debug_text((CyrerioString)("--attempting to load RET theme group " + theme));
+    			    debug_text("--attempting to load RET theme group " + theme);
         	        gfx_loadGroup(6);
 		    	    break;
 		        case 4:
-    			    debug_text((CyrerioString)("--attempting to load UFO theme group " + theme));
+    			    debug_text("--attempting to load UFO theme group " + theme);
         	        gfx_loadGroup(7);
 		    	    break;
 		        case 2:
-    			    debug_text((CyrerioString)("--attempting to load WOR theme group " + theme));
+    			    debug_text("--attempting to load WOR theme group " + theme);
         	        gfx_loadGroup(8);
 		    	    break;
 		        case 0:
 		        default:
-    			    debug_text((CyrerioString)("--attempting to load NOR theme group " + theme));
+    			    debug_text("--attempting to load NOR theme group " + theme);
         	        gfx_loadGroup(3);
 		    	    break;
 		    }
-	    	debug_text((CyrerioString)"done");
+	    	debug_text("done");
 	    }
 	   
 	    /// <summary>

@@ -461,7 +461,7 @@ namespace TalteVan
                     }
                     cyrerio_vibrate(0x64);
                     p_playSound(15, 128, 1);
-                    debug_text((CyrerioString)"/vibrate!/====== cr foun! =========");
+                    debug_text("/vibrate!/====== cr foun! =========");
                     gameData.okToTestChainReaction = false;
                     board_SetExpressionEyes(4);
                     board_SetExpressionMouth(2);
@@ -748,7 +748,7 @@ namespace TalteVan
 
             int dialID = tx + (ty * g_columns);
 
-            debug_text((CyrerioString)("dial close to SE = " + (g_dialCloseTo[(dialID * 6) + 2])));
+            debug_text("dial close to SE = " + (g_dialCloseTo[(dialID * 6) + 2]));
             return RotateDialUnderCursor(tx, ty, direction);
         }
 

@@ -85,7 +85,7 @@ namespace TalteVan
 					screenY *= 800;
 					screenY >>= 13;
 					
-					CyrerioString word = (CyrerioString)(g_floatyScoreArray[i].value.ToString());
+					CyrerioString word = g_floatyScoreArray[i].value.ToString();
 					dro_drawString(7, word, screenX, screenY, 33, 16777215);
 				}
 			}

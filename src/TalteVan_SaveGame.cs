@@ -47,7 +47,7 @@ namespace TalteVan
 				be_writeBoolean(g_dialArray[i].isKeyDial);
 				be_writeBoolean(g_dialArray[i].canRemove);
 			}
-			cyrerio_saveData((CyrerioString)"rsav", be_getByteArray());
+			cyrerio_saveData("rsav", be_getByteArray());
 			be_close();
 		}
 
@@ -59,7 +59,7 @@ namespace TalteVan
 		/// </summary>
 		public void game_LoadGame()
 		{
-			sbyte[] data = cyrerio_loadData((CyrerioString)"rsav");
+			sbyte[] data = cyrerio_loadData("rsav");
 			if (data == null)
 			{
 				return;
@@ -109,7 +109,7 @@ namespace TalteVan
 		{
 			if (IsolatedStorageFile.GetUserStoreForApplication().FileExists("rsav"))
 			{
-				cyrerio_eraseData((CyrerioString)"rsav");
+				cyrerio_eraseData("rsav");
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace TalteVan
 		/// </summary>
 		public void game_CheckForSaveGame()
 		{
-			sbyte[] data = cyrerio_loadData((CyrerioString)"rsav");
+			sbyte[] data = cyrerio_loadData("rsav");
 			if (data != null && (data[0] << 8 | data[1] & 255) != 207)
 			{
 				p_indexTable2[2765] = 0;
