@@ -958,13 +958,11 @@ namespace TalteVan {
 				image = 42;
 			}
 			
-			int hintPressedTime = gameData.hintPressed;
-	    	
 	    	// The hint button replaces the idle fast-forward icon only when nothing is dropping
 	    	// and the mode is not 210 or single-dropper.
 	    	if(image == 44 && gameData.dropping <= 0 && g_gameMode != 210 && !(g_inSingleDropperMode))
 	    	{
-				if(hintPressedTime > 0)
+				if(gameData.hintPressed > 0)
 				{
 					image = 46;
 				}else{

@@ -559,8 +559,6 @@ namespace TalteVan
         }
         public bool dial_IsValidPath(int dialID, int direction)
         {
-            int dialID2 = dialID;
-
             int column = g_dialArray[dialID].column;
             // In single dropper mode only column 0 and columns to its left count. Column 0 also
             // loses its sides 1 and 2.
@@ -586,7 +584,7 @@ namespace TalteVan
                     return false;
             }
 
-            if (g_dialPaths[(dialID2 * 6) + direction] == 0)
+            if (g_dialPaths[(dialID * 6) + direction] == 0)
                 return false;
 
             return true;

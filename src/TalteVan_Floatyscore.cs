@@ -64,7 +64,7 @@ namespace TalteVan
 		
 		public void floatyscore_Paint()
 		{
-			int x, y, screenX, screenY;
+			int screenX, screenY;
 			for(int i = 0; i < g_floatyScoreArray.Length ; i++)
 			{
 				if(g_popup_show)
@@ -74,14 +74,11 @@ namespace TalteVan
 				}
 				if(g_floatyScoreArray[i].life > 0)
 				{
-					x = g_floatyScoreArray[i].posX;
-					y = g_floatyScoreArray[i].posY;
-						
-					screenX = x;
+					screenX = g_floatyScoreArray[i].posX;
 					screenX *= 480;
 					screenX >>= 13;
 					
-					screenY = y;
+					screenY = g_floatyScoreArray[i].posY;
 					screenY *= 800;
 					screenY >>= 13;
 					
