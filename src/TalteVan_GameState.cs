@@ -9,10 +9,10 @@ namespace TalteVan
         /// </summary>
         public void game_SetTheme()
         {
-            int num = g_gameMode;
+            int mode = g_gameMode;
             if (g_inTutorial)
             {
-                num = g_modeAfterTutorial;
+                mode = g_modeAfterTutorial;
             }
             if (isDemo())
             {
@@ -26,7 +26,7 @@ namespace TalteVan
                 }
                 return;
             }
-            int num2 = num;
+            int num2 = mode;
             switch (num2)
             {
                 case 213:
@@ -118,8 +118,8 @@ namespace TalteVan
                     p_indexTable2[2885] = 2;
                 }
                 debug_text("=-=-=-=-=-=-=   g_droplitzStage == DRO_GAMESTAGE_GAMEOVER");
-                int value = p_options[4];
-                debug_text("=-=-=-=-=-=-=   saved level == " + value);
+                int savedStage = p_options[4];
+                debug_text("=-=-=-=-=-=-=   saved level == " + savedStage);
             }
             else
             {
@@ -285,31 +285,31 @@ namespace TalteVan
             {
                 for (int j = 0; j < 6; j++)
                 {
-                    int num = i + j * g_columns;
-                    dial_Setup(num, (sbyte)(i - 2), (sbyte)(j - 2));
-                    if (g_inTutorial && num >= 5 && num <= 24 && g_tutorialMap != null)
+                    int dial = i + j * g_columns;
+                    dial_Setup(dial, (sbyte)(i - 2), (sbyte)(j - 2));
+                    if (g_inTutorial && dial >= 5 && dial <= 24 && g_tutorialMap != null)
                     {
-                        int num2 = g_tutorialMap[(num - 5) * 3 + 1];
-                        int num3 = g_tutorialMap[(num - 5) * 3 + 2];
-                        bool val = false;
-                        if (g_tutorialMap[(num - 5) * 3 + 3] == 1)
+                        int type = g_tutorialMap[(dial - 5) * 3 + 1];
+                        int direction = g_tutorialMap[(dial - 5) * 3 + 2];
+                        bool highlight = false;
+                        if (g_tutorialMap[(dial - 5) * 3 + 3] == 1)
                         {
-                            val = true;
+                            highlight = true;
                         }
-                        dial_AdjustForTutorial(num, (sbyte)num2, num3, val);
+                        dial_AdjustForTutorial(dial, (sbyte)type, direction, highlight);
                     }
                     // Connections must exist before the check below, which reads the dial above
                     // through slot 0.
-                    SetupDialConnections(i, j, num);
-                    int num4 = g_dialCloseTo[num * 6];
+                    SetupDialConnections(i, j, dial);
+                    int above = g_dialCloseTo[dial * 6];
                     // A dial sitting under a type 8 dial is forced to direction 0.
-                    if (num4 != -1 && g_dialArray[num4].type == 8)
+                    if (above != -1 && g_dialArray[above].type == 8)
                     {
-                        g_dialArray[num].direction = 0;
+                        g_dialArray[dial].direction = 0;
                     }
                     // Rotation is kept in fixed point with 10 fractional bits, so one direction
                     // step equals 1024.
-                    g_dialArray[num].rotation = g_dialArray[num].direction << 10;
+                    g_dialArray[dial].rotation = g_dialArray[dial].direction << 10;
                 }
             }
         }
@@ -515,8 +515,8 @@ namespace TalteVan
             stringBuffer.append(p_allTexts[236]);
             // Each pooled ball is worth 25. Example: 12 balls gives 300.
             CyrerioString s = txt_stringParam(p_allTexts[237], DRO_addThousandSeparator(gameData.ballsShownInPool), 1);
-            int s2 = gameData.ballsShownInPool * 25;
-            s = txt_stringParam(s, DRO_addThousandSeparator(s2), 2);
+            int poolBonus = gameData.ballsShownInPool * 25;
+            s = txt_stringParam(s, DRO_addThousandSeparator(poolBonus), 2);
             stringBuffer.append("\n");
             stringBuffer.append(s);
             CyrerioString message = stringBuffer.toString();
@@ -582,27 +582,27 @@ namespace TalteVan
                     // therefore seen before the dials above it are handled.
                     for (int j = 5; j >= 0; j--)
                     {
-                        int num = i + j * g_columns;
-                        if (g_dialArray[num].pathMade && g_dialArray[num].canRemove)
+                        int dial = i + j * g_columns;
+                        if (g_dialArray[dial].pathMade && g_dialArray[dial].canRemove)
                         {
                             // Only types below 5 are destroyed. Other marked dials just lose their
                             // path and removal flags. Type 9 marks an empty cell throughout this
                             // file.
-                            if (g_dialArray[num].type < 5)
+                            if (g_dialArray[dial].type < 5)
                             {
-                                if (g_dialArray[num].type != 9)
+                                if (g_dialArray[dial].type != 9)
                                 {
-                                    g_dialArray[num].type = 9;
-                                    g_dialArray[num].locked = false;
+                                    g_dialArray[dial].type = 9;
+                                    g_dialArray[dial].locked = false;
                                     // Destroying a key dial in story mode advances the stage and
                                     // clears the whole board.
-                                    if (g_gameMode == 203 && g_dialArray[num].isKeyDial)
+                                    if (g_gameMode == 203 && g_dialArray[dial].isKeyDial)
                                     {
-                                        KeyDialDestroyed(num);
+                                        KeyDialDestroyed(dial);
                                     }
                                     gameData.statDialsDestroyed++;
-                                    particles_TriggerFromDial(num, 3);
-                                    particles_TriggerFromDial(num, 4);
+                                    particles_TriggerFromDial(dial, 3);
+                                    particles_TriggerFromDial(dial, 4);
                                     p_playSound(11, 128, 1);
                                     gameData.droppingNewDials = true;
                                     gameData.dropping = 300;
@@ -613,46 +613,46 @@ namespace TalteVan
                             }
                             else
                             {
-                                g_dialArray[num].pathMade = false;
-                                g_dialArray[num].canRemove = false;
+                                g_dialArray[dial].pathMade = false;
+                                g_dialArray[dial].canRemove = false;
                             }
                         }
                     }
                 }
-                int num2 = -1;
+                int keyDial = -1;
                 for (int i = 0; i < g_columns; i++)
                 {
                     for (int j = 5; j >= 0; j--)
                     {
-                        int num = i + j * g_columns;
+                        int dial = i + j * g_columns;
                         // A dial may fall one cell only after it has settled to within 524288
                         // (512<<10) of its resting place. A dial that has just moved starts at
                         // 1034<<10 = 1,058,816, so it cannot cascade two cells in one frame.
-                        if (g_dialArray[num].type <= 5 && g_dialArray[num].dropAmount <= 524288)
+                        if (g_dialArray[dial].type <= 5 && g_dialArray[dial].dropAmount <= 524288)
                         {
-                            int num3 = g_dialCloseTo[num * 6 + 3];
-                            if (num3 != -1 && g_dialArray[num3].type == 9)
+                            int below = g_dialCloseTo[dial * 6 + 3];
+                            if (below != -1 && g_dialArray[below].type == 9)
                             {
-                                g_dialArray[num3].type = g_dialArray[num].type;
-                                g_dialArray[num3].pathCount = g_dialArray[num].pathCount;
-                                g_dialArray[num3].direction = g_dialArray[num].direction;
-                                g_dialArray[num3].isKeyDial = g_dialArray[num].isKeyDial;
+                                g_dialArray[below].type = g_dialArray[dial].type;
+                                g_dialArray[below].pathCount = g_dialArray[dial].pathCount;
+                                g_dialArray[below].direction = g_dialArray[dial].direction;
+                                g_dialArray[below].isKeyDial = g_dialArray[dial].isKeyDial;
                                 // Everything that matters to play moves with the dial to the cell
                                 // below. The fall starts with the source's speed minus 2048.
-                                g_dialArray[num3].rotation = g_dialArray[num].direction << 10;
-                                g_dialArray[num3].pathMade = g_dialArray[num].pathMade;
+                                g_dialArray[below].rotation = g_dialArray[dial].direction << 10;
+                                g_dialArray[below].pathMade = g_dialArray[dial].pathMade;
                                 int num4 = 1034;
-                                g_dialArray[num3].dropAmount = num4 << 10;
-                                g_dialArray[num3].dropVelocity = g_dialArray[num].dropVelocity + -2048;
+                                g_dialArray[below].dropAmount = num4 << 10;
+                                g_dialArray[below].dropVelocity = g_dialArray[dial].dropVelocity + -2048;
                                 // Each unlocked dial that falls scores one point. This goes into
                                 // roundScore and is multiplied later.
-                                if (!g_dialArray[num].locked)
+                                if (!g_dialArray[dial].locked)
                                 {
                                     gameData.roundScore++;
-                                    floatyscore_Add(g_dialArray[num].x, g_dialArray[num].y, 1, false);
+                                    floatyscore_Add(g_dialArray[dial].x, g_dialArray[dial].y, 1, false);
                                 }
-                                g_dialArray[num].type = 9;
-                                g_dialArray[num].locked = false;
+                                g_dialArray[dial].type = 9;
+                                g_dialArray[dial].locked = false;
                                 p_playSound(11, 128, 1);
                                 gameData.statDialsDestroyed++;
                                 game_KillSpareBalls();
@@ -715,10 +715,10 @@ namespace TalteVan
                     {
                         for (int j = 5; j >= 0; j--)
                         {
-                            int num = i + j * g_columns;
-                            if (g_dialArray[num].type == 9)
+                            int dial = i + j * g_columns;
+                            if (g_dialArray[dial].type == 9)
                             {
-                                dial_Setup(num, (sbyte)(i - 2), (sbyte)(j - 2));
+                                dial_Setup(dial, (sbyte)(i - 2), (sbyte)(j - 2));
                                 // In single-dropper mode, key dials appear only in columns 0 to 2.
                                 // The first empty cell becomes the candidate, and each later cell
                                 // takes over on a coin flip, clearing the previous key flag. At
@@ -726,43 +726,43 @@ namespace TalteVan
                                 if (gameData.triggerKeyDial > 0 && (!g_inSingleDropperMode || i <= 2))
                                 {
                                     debug_text("want to trigger a dial");
-                                    if (num2 == -1 || (rand() & 1) == 1)
+                                    if (keyDial == -1 || (rand() & 1) == 1)
                                     {
-                                        debug_text("setting as key, dial " + num);
-                                        if (num2 != -1)
+                                        debug_text("setting as key, dial " + dial);
+                                        if (keyDial != -1)
                                         {
-                                            g_dialArray[num2].isKeyDial = false;
+                                            g_dialArray[keyDial].isKeyDial = false;
                                         }
-                                        num2 = num;
-                                        g_dialArray[num].isKeyDial = true;
+                                        keyDial = dial;
+                                        g_dialArray[dial].isKeyDial = true;
                                     }
                                 }
                                 if (g_inTutorial)
                                 {
-                                    dial_AdjustForChainTutorial(num, i);
+                                    dial_AdjustForChainTutorial(dial, i);
                                 }
                                 else
                                 {
-                                    bool flag = true;
+                                    bool belowAllType0 = true;
                                     if (j == 1 && g_droplitzStage > 3)
                                     {
                                         for (int k = 0; k < 3; k++)
                                         {
-                                            int num5 = i + (j + 1 + k) * 5;
-                                            if (g_dialArray[num5].type != 0)
+                                            int below = i + (j + 1 + k) * 5;
+                                            if (g_dialArray[below].type != 0)
                                             {
-                                                flag = false;
+                                                belowAllType0 = false;
                                             }
                                         }
-                                        if (flag)
+                                        if (belowAllType0)
                                         {
                                             if ((rand() & 1) == 1)
                                             {
-                                                g_dialArray[num].type = 4;
+                                                g_dialArray[dial].type = 4;
                                             }
                                             else
                                             {
-                                                g_dialArray[num].type = 1;
+                                                g_dialArray[dial].type = 1;
                                             }
                                         }
                                     }
@@ -776,7 +776,7 @@ namespace TalteVan
                 }
                 // triggerKeyDial counts key dials still owed by score thresholds. One is paid only
                 // if a cell was actually refilled. The intro popup shows only once, on stage 1.
-                if (gameData.triggerKeyDial > 0 && num2 != -1)
+                if (gameData.triggerKeyDial > 0 && keyDial != -1)
                 {
                     if (!gameData.iskeyDialIntroDone && gameData.storyStage == 1)
                     {
@@ -785,7 +785,7 @@ namespace TalteVan
                         gameData.iskeyDialIntroDone = true;
                         p_playSound(22, 128, 1);
                     }
-                    debug_text("triggered on dial " + num2);
+                    debug_text("triggered on dial " + keyDial);
                     gameData.triggerKeyDial--;
                     gameData.rippleTimer = 3000;
                     g_highscoreBarPercentage = 0;
@@ -817,16 +817,16 @@ namespace TalteVan
                 gameData.timedModeTimer -= timedelta;
                 if (gameData.timedModeTimer <= 0)
                 {
-                    int num;
+                    int multiplier;
                     if (gameData.multi == 0)
                     {
-                        num = 1;
+                        multiplier = 1;
                     }
                     else
                     {
-                        num = gameData.multi;
+                        multiplier = gameData.multi;
                     }
-                    gameData.score += gameData.roundScore * num;
+                    gameData.score += gameData.roundScore * multiplier;
                     gameData.roundScore = 0;
                     gameData.multi = 0;
                     gameData.score += gameData.ballsShownInPool * 25;
@@ -857,7 +857,7 @@ namespace TalteVan
             }
             // The previous moving state is kept, so the frame where dials stop moving can be
             // detected further down.
-            bool areDialsMoving = gameData.areDialsMoving;
+            bool dialsWereMoving = gameData.areDialsMoving;
             gameData.areDialsMoving = false;
             for (int i = 0; i < 30; i++)
             {
@@ -885,16 +885,16 @@ namespace TalteVan
                     // with multi 0 it adds 40.
                     if (gameData.roundScore > 0)
                     {
-                        int num;
+                        int multiplier;
                         if (gameData.multi == 0)
                         {
-                            num = 1;
+                            multiplier = 1;
                         }
                         else
                         {
-                            num = gameData.multi;
+                            multiplier = gameData.multi;
                         }
-                        gameData.score += gameData.roundScore * num;
+                        gameData.score += gameData.roundScore * multiplier;
                         gameData.roundScore = 0;
                         // Beating the previous best is announced only once per game. It is not
                         // announced in modes 213 and 207, in the tutorial, or when no previous
@@ -926,7 +926,7 @@ namespace TalteVan
             }
             // A chain-reaction test is armed only on the frame the dials stop after at least one
             // path this round. Leaving the tutorial consumes that one frame instead.
-            if (areDialsMoving && !gameData.areDialsMoving && !g_popup_show && gameData.numPathsMadeInRound > 0)
+            if (dialsWereMoving && !gameData.areDialsMoving && !g_popup_show && gameData.numPathsMadeInRound > 0)
             {
                 if (g_exitingTutorial)
                 {
@@ -1035,8 +1035,8 @@ namespace TalteVan
             {
                 return;
             }
-            int num = g_stageThresholds[gameData.storyDialStage];
-            if (gameData.score + gameData.roundScore <= num)
+            int threshold = g_stageThresholds[gameData.storyDialStage];
+            if (gameData.score + gameData.roundScore <= threshold)
             {
                 return;
             }
@@ -1202,54 +1202,54 @@ namespace TalteVan
             game_EraseSaveGame();
             if (g_gameMode != 213)
             {
-                int num = 0;
+                int table = 0;
                 switch (g_gameMode)
                 {
                     case 203:
-                        num = 3;
+                        table = 3;
                         break;
                     case 207:
-                        num = 4;
+                        table = 4;
                         break;
                     case 208:
                     case 209:
                         break;
                     case 210:
-                        num = 0;
+                        table = 0;
                         break;
                     case 211:
-                        num = 1;
+                        table = 1;
                         break;
                     case 212:
-                        num = 2;
+                        table = 2;
                         break;
                 }
-                int num2 = hs_queryPlace(num, gameData.score);
-                if (num2 != -1)
+                int place = hs_queryPlace(table, gameData.score);
+                if (place != -1)
                 {
                     eg_reset();
-                    CyrerioString b = xbla_getPlayerId();
+                    CyrerioString playerId = xbla_getPlayerId();
                     if (g_gameMode == 203)
                     {
-                        int type = num;
-                        CyrerioString username = b;
+                        int type = table;
+                        CyrerioString username = playerId;
                         int score = gameData.score;
-                        int value;
+                        int stage;
                         if (gameData.storyStage <= 40)
                         {
-                            value = gameData.storyStage;
+                            stage = gameData.storyStage;
                         }
                         else
                         {
-                            value = 40;
+                            stage = 40;
                         }
-                        hs_addScore(type, username, score, value, gameData.sessionNumber, null);
+                        hs_addScore(type, username, score, stage, gameData.sessionNumber, null);
                     }
                     else
                     {
-                        hs_addScore(num, b, gameData.score, gameData.statHighestMulti, gameData.sessionNumber, null);
+                        hs_addScore(table, playerId, gameData.score, gameData.statHighestMulti, gameData.sessionNumber, null);
                     }
-                    xbla_leaderboard_reportScore(num, 0, gameData.score);
+                    xbla_leaderboard_reportScore(table, 0, gameData.score);
                 }
             }
             // Stage 8 is the game-over stage tested by game_Exit and elsewhere.
