@@ -13,19 +13,19 @@ public partial class TalteVan {
         if (autoPlayMoveTimer >= 100) {
             // The search preference flips with bit 11 of smoothtime, so it alternates every 2048
             // time units.
-            bool flag = (this.smoothtime & 2048) == 0;
-            int num = autoplay_FindDialToChange(flag);
-            if (num != -1) {
-                debug_text("moving to dial " + num);
-                autoplay_MoveToDial(num);
+            bool flipTestOrder = (this.smoothtime & 2048) == 0;
+            int dial = autoplay_FindDialToChange(flipTestOrder);
+            if (dial != -1) {
+                debug_text("moving to dial " + dial);
+                autoplay_MoveToDial(dial);
             }
             else {
                 debug_text("no dial to change");
                 // The second search tries the other order.
-                num = autoplay_FindDialToChange(!flag);
-                if (num != -1) {
-                    debug_text("moving to dial " + num);
-                    autoplay_MoveToDial(num);
+                dial = autoplay_FindDialToChange(!flipTestOrder);
+                if (dial != -1) {
+                    debug_text("moving to dial " + dial);
+                    autoplay_MoveToDial(dial);
                 }
                 else {
                     debug_text("-still- no dial to change");
@@ -326,18 +326,18 @@ public partial class TalteVan {
         }
         // 30 is the hard-coded dial count. Every dial with type below 5 is converted to type 9 and
         // unlocked.
-        for (int l = 0; l < 30; l++) {
-            if (this.g_dialArray[l].type < 5) {
-                if (this.g_dialArray[l].column == 0 && this.g_inSingleDropperMode) {
+        for (int dial = 0; dial < 30; dial++) {
+            if (this.g_dialArray[dial].type < 5) {
+                if (this.g_dialArray[dial].column == 0 && this.g_inSingleDropperMode) {
                     // In single-dropper mode, links 1 and 2 of the dial's six entries in
                     // g_dialCloseTo are cut for first-column dials.
-                    this.g_dialCloseTo[l * 6 + 1] = -1;
-                    this.g_dialCloseTo[l * 6 + 2] = -1;
+                    this.g_dialCloseTo[dial * 6 + 1] = -1;
+                    this.g_dialCloseTo[dial * 6 + 2] = -1;
                 }
-                this.particles_TriggerFromDial(l, 3);
-                this.g_dialArray[l].type = 9;
-                this.g_dialArray[l].locked = false;
-                this.g_dialArray[l].canRemove = true;
+                this.particles_TriggerFromDial(dial, 3);
+                this.g_dialArray[dial].type = 9;
+                this.g_dialArray[dial].locked = false;
+                this.g_dialArray[dial].canRemove = true;
                 // Spare balls are killed once per converted dial, so it is called repeatedly in
                 // the loop.
                 this.game_KillSpareBalls();
@@ -429,9 +429,9 @@ public partial class TalteVan {
             for (int j = 0; j < g_columns; j++) {
                 // This clears all 6 rows, and it also makes every dial non-removable. Stages that
                 // want removable dials must set canRemove again afterwards.
-                int num = j + i * g_columns;
-                this.g_dialArray[num].highlightForTutorial = false;
-                this.g_dialArray[num].canRemove = false;
+                int dial = j + i * g_columns;
+                this.g_dialArray[dial].highlightForTutorial = false;
+                this.g_dialArray[dial].canRemove = false;
             }
         }
     }
@@ -446,9 +446,9 @@ public partial class TalteVan {
     public void tutorial_createSkipButton() {
         // The button is sized to its text plus a 128 margin and placed in the bottom-right of a
         // 480x800 screen.
-        int num = this.gfx_stringWidth(3, this.p_allTexts[230]) + 128;
-        int num2 = 64;
-        this.eg_addButton(999, 0, "" + this.p_allTexts[230], 480 - num, 800 - num2, num, num2);
+        int width = this.gfx_stringWidth(3, this.p_allTexts[230]) + 128;
+        int height = 64;
+        this.eg_addButton(999, 0, "" + this.p_allTexts[230], 480 - width, 800 - height, width, height);
     }
     public void trophies_Reset() {
     }
@@ -985,47 +985,47 @@ public partial class TalteVan {
         if (imageId >= 100) {
             // For rows, imageId - 100 is the zero-based leaderboard rank. It is shown as rank + 1,
             // so id 100 is drawn as "1.".
-            int num = imageId - 100;
-            int num2 = 450;
-            TalteVan.CyrerioString alias = this.xbla_leaderboard_getAlias(this.hs_currentTable, num);
-            int num3 = (int)this.xbla_leaderboard_getScore(this.hs_currentTable, num);
+            int rank = imageId - 100;
+            int rowWidth = 450;
+            TalteVan.CyrerioString alias = this.xbla_leaderboard_getAlias(this.hs_currentTable, rank);
+            int score = (int)this.xbla_leaderboard_getScore(this.hs_currentTable, rank);
             if (this.sweeper_currentPage() == 0) {
                 y += (this.gfx_getFontHeight(4) >> 2);
                 // Name column on page 0: shifted down by a quarter of font 4's height, with no
                 // score-width trimming.
-                this.dro_drawString(3, (num + 1) + ". " + alias, x + 32 + this.g_widescreenMargin, y, 20, 16777215);
+                this.dro_drawString(3, (rank + 1) + ". " + alias, x + 32 + this.g_widescreenMargin, y, 20, 16777215);
             } else if (this.sweeper_currentPage() == 4) {
-                // Page 4 keeps the name clear of the score. num4 is the right edge of the row (x +
+                // Page 4 keeps the name clear of the score. scoreLeft is the right edge of the row (x +
                 // 450 - 32 - margin) minus the width of the formatted score, so it marks where the
                 // score text begins.
-                int num4 = x + num2 - 32 - this.g_widescreenMargin;
-                num4 -= this.gfx_stringWidth(5, this.DRO_addThousandSeparator(num3));
-                int num5 = x + 32 + this.g_widescreenMargin;
-                TalteVan.CyrerioString cyrerioString = (num + 1) + ". " + alias;
-                int num6 = num5 + this.gfx_stringWidth(3, cyrerioString);
-                bool flag = false;
+                int scoreLeft = x + rowWidth - 32 - this.g_widescreenMargin;
+                scoreLeft -= this.gfx_stringWidth(5, this.DRO_addThousandSeparator(score));
+                int nameLeft = x + 32 + this.g_widescreenMargin;
+                TalteVan.CyrerioString label = (rank + 1) + ". " + alias;
+                int nameRight = nameLeft + this.gfx_stringWidth(3, label);
+                bool trimmed = false;
                 // Drop one character at a time until the name ends before the score. The length >
                 // 2 guard always leaves at least two characters, so the substring calls below stay
                 // in range.
-                while (num6 >= num4 && cyrerioString.length() > 2) {
-                    cyrerioString = cyrerioString.substring(0, cyrerioString.length() - 1);
-                    num6 = num5 + this.gfx_stringWidth(3, cyrerioString);
-                    flag = true;
+                while (nameRight >= scoreLeft && label.length() > 2) {
+                    label = label.substring(0, label.length() - 1);
+                    nameRight = nameLeft + this.gfx_stringWidth(3, label);
+                    trimmed = true;
                 }
-                if (flag) {
+                if (trimmed) {
                     // After trimming, the last two characters are swapped for "..", so the
                     // displayed length stays the same as the trimmed string. Example: "12.
                     // Somebody" trimmed to "12. Some" is drawn as "12. So..".
-                    cyrerioString = cyrerioString.substring(0, cyrerioString.length() - 2);
-                    cyrerioString += "..";
+                    label = label.substring(0, label.length() - 2);
+                    label += "..";
                 }
-                this.dro_drawString(3, cyrerioString, x + 32 + this.g_widescreenMargin, y + this.gfx_getFontHeight(4) / 2, 20, 16777215);
+                this.dro_drawString(3, label, x + 32 + this.g_widescreenMargin, y + this.gfx_getFontHeight(4) / 2, 20, 16777215);
             } else {
-                this.dro_drawString(3, (num + 1) + ". " + alias, x + 32 + this.g_widescreenMargin, y + this.gfx_getFontHeight(4) / 2, 20, 16777215);
+                this.dro_drawString(3, (rank + 1) + ". " + alias, x + 32 + this.g_widescreenMargin, y + this.gfx_getFontHeight(4) / 2, 20, 16777215);
             }
             // The score is drawn with anchor 24 at the row's right edge, x + 450 - 32 - margin, so
             // it aligns on its right end. The trimming above measures against that same edge.
-            this.dro_drawString(5, this.DRO_addThousandSeparator(num3), x + num2 - 32 - this.g_widescreenMargin, y + 8, 24, 16777215);
+            this.dro_drawString(5, this.DRO_addThousandSeparator(score), x + rowWidth - 32 - this.g_widescreenMargin, y + 8, 24, 16777215);
             return;
         }
         // Anchor 20 is the same value the text rows use for their left-aligned name column.
