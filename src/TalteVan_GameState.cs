@@ -26,8 +26,7 @@ namespace TalteVan
                 }
                 return;
             }
-            int num2 = mode;
-            switch (num2)
+            switch (mode)
             {
                 case 213:
                     board_SetTheme(1);
@@ -641,8 +640,7 @@ namespace TalteVan
                                 // below. The fall starts with the source's speed minus 2048.
                                 g_dialArray[below].rotation = g_dialArray[dial].direction << 10;
                                 g_dialArray[below].pathMade = g_dialArray[dial].pathMade;
-                                int num4 = 1034;
-                                g_dialArray[below].dropAmount = num4 << 10;
+                                g_dialArray[below].dropAmount = 1034 << 10;
                                 g_dialArray[below].dropVelocity = g_dialArray[dial].dropVelocity + -2048;
                                 // Each unlocked dial that falls scores one point. This goes into
                                 // roundScore and is multiplied later.
@@ -1231,9 +1229,6 @@ namespace TalteVan
                     CyrerioString playerId = xbla_getPlayerId();
                     if (g_gameMode == 203)
                     {
-                        int type = table;
-                        CyrerioString username = playerId;
-                        int score = gameData.score;
                         int stage;
                         if (gameData.storyStage <= 40)
                         {
@@ -1243,7 +1238,7 @@ namespace TalteVan
                         {
                             stage = 40;
                         }
-                        hs_addScore(type, username, score, stage, gameData.sessionNumber, null);
+                        hs_addScore(table, playerId, gameData.score, stage, gameData.sessionNumber, null);
                     }
                     else
                     {
