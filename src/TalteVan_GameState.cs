@@ -275,7 +275,7 @@ namespace TalteVan
                 g_tutorialStage = 0;
                 g_exitingTutorial = false;
                 // g_tutorialMap[0] names the first dial to highlight. After it come three entries
-                // per dial for dials 5 to 24: direction, a second value, and a flag where 1 means
+                // per dial for dials 5 to 24: type, direction, and a highlight flag where 1 means
                 // true.
                 g_tutorialHighlightDial1 = g_tutorialMap[0];
                 g_tutorialChainMap = p_getFile_int(0, 768, 800, null);
