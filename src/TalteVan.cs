@@ -21,39 +21,39 @@ using System;namespace TalteVan
 /// -1 means an empty stack. em_pushMenu pre-increments, so the first menu lands at slot 0.
 /// </summary>
 public void em_resetStack (){p_em_stackPos = -1;
-}public int em_getMenuType (int menuId){int a = p_indexTable2[2733 +menuId];
+}public int em_getMenuType (int menuId){int menuOffset = p_indexTable2[2733 +menuId];
 // Menu table layout: p_indexTable2[2733 + menuId] gives an offset into the menu block at 2569.
 // Word 0 is the type, with bit 15 (32768) as the customization flag; word 1 is the topic text;
 // word 2 is the slot count; words 3 onward are element ids, where -1 is an empty slot. Masking
 // with -32769 clears bit 15 and leaves the plain type.
-return(short)(p_indexTable2[2569 +a] & -32769);}public bool em_isCustomizationActive (){int _p_em_getCurrentMenuIndex;
+return(short)(p_indexTable2[2569 +menuOffset] & -32769);}public bool em_isCustomizationActive (){int menuOffset;
 // Uses the menu on top of the stack, or menu 0 before the menu is initialised or when the stack is
 // empty.
-_p_em_getCurrentMenuIndex = p_indexTable2[2733 +(p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0)];
+menuOffset = p_indexTable2[2733 +(p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0)];
 // Bit 15 of the type word is the customization flag.
-return((p_indexTable2[2569 +_p_em_getCurrentMenuIndex] & 32768) != 0);}public TalteVan.CyrerioString em_getCurrentMenuText (){if(em_isCustomizationActive())
+return((p_indexTable2[2569 +menuOffset] & 32768) != 0);}public TalteVan.CyrerioString em_getCurrentMenuText (){if(em_isCustomizationActive())
 {TalteVan.CyrerioString l_text;l_text = customization_getText();if(l_text != null)
-{return l_text;}}return p_em_currentMenuTextboxString;}public int em_getAmountOfVisibleElements (int menuId){int _p_em_getCurrentMenuIndex;_p_em_getCurrentMenuIndex = p_indexTable2[2733 +menuId];
+{return l_text;}}return p_em_currentMenuTextboxString;}public int em_getAmountOfVisibleElements (int menuId){int menuOffset;menuOffset = p_indexTable2[2733 +menuId];
 // Only menu types 0 and 5 list elements. Every other type reports zero visible elements.
-if((p_indexTable2[2569 +_p_em_getCurrentMenuIndex] & -32769) != 5 && (p_indexTable2[2569 +_p_em_getCurrentMenuIndex] & -32769) != 0)return 0;int l_count;l_count = 0;for(int i = 3;i < p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)] + 3;i++)
-{int l_id;l_id = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + i)];
+if((p_indexTable2[2569 +menuOffset] & -32769) != 5 && (p_indexTable2[2569 +menuOffset] & -32769) != 0)return 0;int l_count;l_count = 0;for(int i = 3;i < p_indexTable2[2569 +(menuOffset + 2)] + 3;i++)
+{int l_id;l_id = p_indexTable2[2569 +(menuOffset + i)];
 // Element records sit at 2763 + id * 4 as [type, option index, visibility, text index]. Visibility
 // 2 means hidden, so hidden ids and -1 slots are never counted.
 if(l_id != -1 && p_indexTable2[2763 +(l_id * 4 + 2)] != 2)
-{l_count++;}}return l_count;}public int em_getMenuTopic (int menuId){int _p_em_getCurrentMenuIndex;_p_em_getCurrentMenuIndex = p_indexTable2[2733 +menuId];
+{l_count++;}}return l_count;}public int em_getMenuTopic (int menuId){int menuOffset;menuOffset = p_indexTable2[2733 +menuId];
 // Word 1 of the menu record is the topic text index.
-return p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 1)];}public int em_getVisibleMenuElement (int menuId,int n){int _p_em_getCurrentMenuIndex
-;_p_em_getCurrentMenuIndex = p_indexTable2[2733 +menuId];{int l_count;l_count = 0;
+return p_indexTable2[2569 +(menuOffset + 1)];}public int em_getVisibleMenuElement (int menuId,int n){int menuOffset
+;menuOffset = p_indexTable2[2733 +menuId];{int l_count;l_count = 0;
 // n counts visible elements only. The result is -1 when n is at or past the visible count.
-for(int i = 3;i < p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)] + 3;i++){int l_id;l_id = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + i)];if(l_id != -1 && p_indexTable2[2763 +(l_id * 4 + 2)] != 2)
+for(int i = 3;i < p_indexTable2[2569 +(menuOffset + 2)] + 3;i++){int l_id;l_id = p_indexTable2[2569 +(menuOffset + i)];if(l_id != -1 && p_indexTable2[2763 +(l_id * 4 + 2)] != 2)
 {if(l_count == n)return l_id;l_count++;}}return-1;}}public void p_em_resolutionChanged (){if(!p_mainGroupsLoaded)return;p_em_initCurrentMenuEx(true);
 }public void p_em_initCurrentMenu (){p_em_initCurrentMenuEx(false);}public void p_em_initCurrentMenuEx (bool resolutionChanged){int l_menuId;
 // The menu is rebuilt from the table on every init, so edits made through em_insertElement and
 // similar calls take effect at the next init. maxLines is 531 divided by the line height; with
 // height 20 that is 26 lines. The scroll offset is 10-bit fixed point: pointer 30 with 26 lines
 // gives (30 - 26 + 1) * 20 = 100, stored as 102400.
-l_menuId = p_em_menuStack[p_em_stackPos];int _p_em_getCurrentMenuIndex;_p_em_getCurrentMenuIndex = p_indexTable2[2733 +l_menuId];p_em_currentMenuType = (short)
-(p_indexTable2[2569 +_p_em_getCurrentMenuIndex] & -32769);p_em_currentMenuTopic = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 1
+l_menuId = p_em_menuStack[p_em_stackPos];int menuOffset;menuOffset = p_indexTable2[2733 +l_menuId];p_em_currentMenuType = (short)
+(p_indexTable2[2569 +menuOffset] & -32769);p_em_currentMenuTopic = p_indexTable2[2569 +(menuOffset + 1
 )];p_em_currentMenuLength = 0;p_em_currentMenuScroll = 0;debug_text((TalteVan.CyrerioString)"init 0");p_tb_handleInput(0, false);int l_height
 ;l_height = p_mainGroupsLoaded ?gfx_getFontHeight(3) : 15;if(l_height != 0){p_em_maxLines = 531 /l_height;}p_em_scroll = p_em_origScroll = 0;p_em_scrolled = false;if(p_em_currentMenuPointer >= p_em_maxLines)
 {l_height = p_mainGroupsLoaded ?gfx_getFontHeight(3) : 15;p_em_scroll = ((p_em_currentMenuPointer-p_em_maxLines+1)*l_height)<<10;
@@ -64,17 +64,17 @@ l_menuId = p_em_menuStack[p_em_stackPos];int _p_em_getCurrentMenuIndex;_p_em_get
 {p_indexTable2[2853]=0;debug_text((TalteVan.CyrerioString)"XBLA_ACHIEVEMENTS: hidden");p_indexTable2[2861]=2;p_indexTable2[2857]=2;}
 // For a list menu (type 0), the visible ids are packed into p_em_currentMenuElements in table
 // order. p_em_currentMenuLength ends up as their count.
-debug_text((TalteVan.CyrerioString)("initcurrentmenu: menuid=" + l_menuId +", index=" +_p_em_getCurrentMenuIndex));if(p_em_currentMenuType == 0)
-{{int lastSelectable;lastSelectable = -1;for(int i = 3;i < p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)] + 3;i++){int l_id;
+debug_text((TalteVan.CyrerioString)("initcurrentmenu: menuid=" + l_menuId +", index=" +menuOffset));if(p_em_currentMenuType == 0)
+{{int lastSelectable;lastSelectable = -1;for(int i = 3;i < p_indexTable2[2569 +(menuOffset + 2)] + 3;i++){int l_id;
 // Element visibility 0 is the selectable state. Visibility 2 is skipped as hidden.
-l_id = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + i)];if(l_id != -1 && p_indexTable2[2763 +(l_id * 4 + 2)] != 2)
+l_id = p_indexTable2[2569 +(menuOffset + i)];if(l_id != -1 && p_indexTable2[2763 +(l_id * 4 + 2)] != 2)
 {p_em_currentMenuElements[p_em_currentMenuLength]=l_id;if(lastSelectable == -1 && p_indexTable2[2763 +(l_id * 4 + 2)] == 0)
 {lastSelectable = p_em_currentMenuLength;}p_em_currentMenuLength++;}}}}else if(p_em_currentMenuType == 1)
-{{TalteVan.CyrerioString l_textBoxString;l_textBoxString = (TalteVan.CyrerioString)"";int tb_id;int tb_index;tb_id = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)];
+{{TalteVan.CyrerioString l_textBoxString;l_textBoxString = (TalteVan.CyrerioString)"";int tb_source;int tb_index;tb_source = p_indexTable2[2569 +(menuOffset + 2)];
 // In a text-box menu, word 2 picks the text source (1 static text, 2 highscore, 3 emi) and word 3
 // is the index. For sources 2 and 3, an index of 256 or more leaves the text empty. A text box
 // always counts as one element.
-tb_index = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 3)];switch(tb_id){case(1):{{l_textBoxString = p_allTexts[tb_index];
+tb_index = p_indexTable2[2569 +(menuOffset + 3)];switch(tb_source){case(1):{{l_textBoxString = p_allTexts[tb_index];
 // Menu 7 gets text 64 appended after a blank line.
 if(l_menuId == 7){l_textBoxString+=(TalteVan.CyrerioString)"\n\n" +p_allTexts[64];}break;}}case(2):{{if(tb_index < 256)
 {l_textBoxString = hs_getHighscore_text(tb_index);}break;}}case(3):{{if(tb_index < 256)
@@ -96,41 +96,41 @@ else p_em_gotoGame = true;}public void em_popMenu (){debug_text(
 // menu below by em_storeActiveElement. em_back calls this only while p_em_stackPos > 0, so the
 // index stays at 0 or above.
 p_em_stackPos--;p_em_currentMenuPointer = p_em_pointerStack[p_em_stackPos];p_em_initCurrentMenu();}public int em_getElementPosition (int menuid,
-int elementid){int _p_em_getCurrentMenuIndex;int i;for(_p_em_getCurrentMenuIndex = p_indexTable2[2733 +menuid],i = 0;i < p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)];
-i++){if(p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 3 + i)] == elementid){return i;}}debug_text((TalteVan.CyrerioString)("error menuelement " +elementid+" not found from menu "+menuid));
+int elementid){int menuOffset;int i;for(menuOffset = p_indexTable2[2733 +menuid],i = 0;i < p_indexTable2[2569 +(menuOffset + 2)];
+i++){if(p_indexTable2[2569 +(menuOffset + 3 + i)] == elementid){return i;}}debug_text((TalteVan.CyrerioString)("error menuelement " +elementid+" not found from menu "+menuid));
 // Returns -1 when the element is not in the menu.
 return-1;}public int em_getElementAmount (int menuid){return p_indexTable2[2569 +(p_indexTable2[2733 +menuid] + 2)];}public int em_getElementIdAtPos
- (int menuid,int pos){int _p_em_getCurrentMenuIndex;_p_em_getCurrentMenuIndex = p_indexTable2[2733 +menuid];return p_indexTable2[2569 +(_p_em_getCurrentMenuIndex +pos+3)];
-}public void em_insertElementToPosition (int menuid,int elementid,int pos){int _p_em_getCurrentMenuIndex;debug_text((TalteVan.CyrerioString)("*******em_insertElementAtPosition:"+menuid+","+elementid+","+pos));
+ (int menuid,int pos){int menuOffset;menuOffset = p_indexTable2[2733 +menuid];return p_indexTable2[2569 +(menuOffset +pos+3)];
+}public void em_insertElementToPosition (int menuid,int elementid,int pos){int menuOffset;debug_text((TalteVan.CyrerioString)("*******em_insertElementAtPosition:"+menuid+","+elementid+","+pos));
 // Insertion shifts slots down from the last one and overwrites the last slot without changing the
 // count. It relies on a spare -1 slot at the end. Example: count 5 and pos 1, so slots 4, 3, 2
 // take the values of 3, 2, 1.
-_p_em_getCurrentMenuIndex = p_indexTable2[2733 +menuid];for(int i = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)]-1;i > pos;i--)
-{p_indexTable2[2569 +(_p_em_getCurrentMenuIndex+i+3)] = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex+i+2)];}p_indexTable2[2569 +(_p_em_getCurrentMenuIndex
+menuOffset = p_indexTable2[2733 +menuid];for(int i = p_indexTable2[2569 +(menuOffset + 2)]-1;i > pos;i--)
+{p_indexTable2[2569 +(menuOffset+i+3)] = p_indexTable2[2569 +(menuOffset+i+2)];}p_indexTable2[2569 +(menuOffset
  +pos+3)] = (short)elementid;}public void em_insertElement (int menuid,int elementid,int beforeElement){debug_text((TalteVan.CyrerioString)
 ("*******em_insertElement:"+menuid+","+elementid+","+beforeElement));em_insertElementToPosition(menuid, elementid, em_getElementPosition(menuid,beforeElement)
 );}public void em_addElement (int menuid,int elementid,int afterElement){debug_text((TalteVan.CyrerioString)("*******em_addElement:"+menuid+","
-+elementid+","+afterElement));int pos;pos = em_getElementPosition(menuid,afterElement);int _p_em_getCurrentMenuIndex;_p_em_getCurrentMenuIndex
- = p_indexTable2[2733 +menuid];debug_text((TalteVan.CyrerioString)("*******new beforeElement pos:"+(_p_em_getCurrentMenuIndex + 4 +pos)));em_insertElement(menuid,elementid,p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 4+pos)]);
++elementid+","+afterElement));int pos;pos = em_getElementPosition(menuid,afterElement);int menuOffset;menuOffset
+ = p_indexTable2[2733 +menuid];debug_text((TalteVan.CyrerioString)("*******new beforeElement pos:"+(menuOffset + 4 +pos)));em_insertElement(menuid,elementid,p_indexTable2[2569 +(menuOffset + 4+pos)]);
 }public void em_replaceElement (int menuId,int newId,int oldId){int pos = em_getElementPosition(menuId,oldId);p_indexTable2[2569 +(p_indexTable2[2733 +menuId] + 3+pos)]
- = (short)newId;}public void em_removeElement (int menuid,int elementid){int pos = em_getElementPosition(menuid,elementid);int _p_em_getCurrentMenuIndex
-;_p_em_getCurrentMenuIndex = p_indexTable2[2733 +menuid];int len = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + 2)];{int i = pos;while(i < len - 1)
-{p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + i + 3)] = p_indexTable2[2569 +(_p_em_getCurrentMenuIndex + i + 4)];i++;}}p_indexTable2[2569
- +(_p_em_getCurrentMenuIndex + len + 2)] = -1;}public int em_getCurrentMenuElementHeight (){if(p_em_currentMenuType != 0)
+ = (short)newId;}public void em_removeElement (int menuid,int elementid){int pos = em_getElementPosition(menuid,elementid);int menuOffset
+;menuOffset = p_indexTable2[2733 +menuid];int len = p_indexTable2[2569 +(menuOffset + 2)];{int i = pos;while(i < len - 1)
+{p_indexTable2[2569 +(menuOffset + i + 3)] = p_indexTable2[2569 +(menuOffset + i + 4)];i++;}}p_indexTable2[2569
+ +(menuOffset + len + 2)] = -1;}public int em_getCurrentMenuElementHeight (){if(p_em_currentMenuType != 0)
 {return 0;}int h = p_mainGroupsLoaded ?gfx_getFontHeight(3) : 15;return h;}public int em_getCurrentMenuHeight (
 ){if(p_em_currentMenuType != 0){return 0;}int h = p_mainGroupsLoaded ?gfx_getFontHeight(3) : 15;int height;height = p_em_currentMenuLength*h;
 // The height is capped at 531, the same area used for maxLines, so long menus report the visible
 // height rather than the full height.
 if(height > 531){height = 531;}return height;}public int em_getCurrentMenuWidth (){if(p_em_currentMenuType != 0)
-{return 0;}int prev_p = p_em_currentMenuPointer;int l_width = 0;for(int i = 0;i < p_em_currentMenuLength;i++){p_em_currentMenuPointer = 
-i;int width = em_getSelectWidth(3);if(width > l_width){l_width = width;}}p_em_currentMenuPointer = prev_p;return l_width;
+{return 0;}int savedPointer = p_em_currentMenuPointer;int l_width = 0;for(int i = 0;i < p_em_currentMenuLength;i++){p_em_currentMenuPointer = 
+i;int width = em_getSelectWidth(3);if(width > l_width){l_width = width;}}p_em_currentMenuPointer = savedPointer;return l_width;
 }public int em_getSelectWidth (int font){int width = 0;int offset = p_em_currentMenuElements[p_em_currentMenuPointer] * 4;int optionIndex = p_indexTable2[2763
- +(offset + 1)];TalteVan.StringBuffer b = new TalteVan.StringBuffer();b.append(p_allTexts[p_indexTable2[2763 +(offset + 3)]]);switch(p_indexTable2
-[2763 +offset]){case(4):{{b.append(" : ");b.append(p_options[optionIndex] != 0 ?p_allTexts[11] : p_allTexts[12]);
+ +(offset + 1)];TalteVan.StringBuffer label = new TalteVan.StringBuffer();label.append(p_allTexts[p_indexTable2[2763 +(offset + 3)]]);switch(p_indexTable2
+[2763 +offset]){case(4):{{label.append(" : ");label.append(p_options[optionIndex] != 0 ?p_allTexts[11] : p_allTexts[12]);
 // On/off options show text 11 when the option is nonzero and text 12 when it is zero.
-width = gfx_stringWidth(font,b.toString());break;}}case(6):{{b.append(" : ");b.append(p_em_getMultiOptionText
-(p_em_currentMenuElements[p_em_currentMenuPointer],p_options_multioption[optionIndex]));width = gfx_stringWidth(font,b.toString());break;}}default
-:{width = gfx_stringWidth(font,b.toString());break;}}b=null;return width;}public TalteVan.CyrerioString p_em_getMultiOptionText (int elementid,
+width = gfx_stringWidth(font,label.toString());break;}}case(6):{{label.append(" : ");label.append(p_em_getMultiOptionText
+(p_em_currentMenuElements[p_em_currentMenuPointer],p_options_multioption[optionIndex]));width = gfx_stringWidth(font,label.toString());break;}}default
+:{width = gfx_stringWidth(font,label.toString());break;}}label=null;return width;}public TalteVan.CyrerioString p_em_getMultiOptionText (int elementid,
  int value){return(TalteVan.CyrerioString)"";}public void p_em_setMultiOption (int elementid,int optionIndex,int value){}public bool p_em_isPointerOnArrow
  (int n){bool top = false;bool right = false;bool left = false;bool bottom = false;if(p_touchdata[p_mt_last].upy > 799 - gfx_getFontHeight(3))if(p_touchdata[p_mt_last].upx > 240-((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1))
 if(p_touchdata[p_mt_last].upx < 240 +((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1))
@@ -204,7 +204,7 @@ begin_x = arrows_x;arrow_highlight = true;}if(end_x + arrows_x >= 480)
 {if(p_em_isPointerOnArrow(0)){gfx_setColor(16777215);}else{gfx_setColor(11184810);}if(left){gfx_fillTriangle(begin_x-1,arrows_y-arrows_ta,begin_x
 -arrows_x,arrows_y,begin_x-1,arrows_y+arrows_ta);}if(p_em_isPointerOnArrow(1)){gfx_setColor(16777215);}else{gfx_setColor(11184810
 );}if(right){gfx_fillTriangle(end_x+1,arrows_y-arrows_ta,end_x+arrows_x,arrows_y,end_x+1,arrows_y+arrows_ta);}}}public void em_paintScrollbar 
-(int value,int visible,int maximum){int b_height;gfx_setColor(6974058);b_height = 511;int offset = (b_height*value)/maximum;int length = (b_height*visible)/maximum+(((b_height*visible)%maximum)==0?0:1);gfx_fillArc(456,
+(int value,int visible,int maximum){int barHeight;gfx_setColor(6974058);barHeight = 511;int offset = (barHeight*value)/maximum;int length = (barHeight*visible)/maximum+(((barHeight*visible)%maximum)==0?0:1);gfx_fillArc(456,
 217 + offset,20,20,0, (360));gfx_fillArc(456,
 217 + offset + length,20,20,0, (360));gfx_fillRect(456,
 217 + offset + 10,20,length);}public void em_paintSoftkeys 
@@ -217,12 +217,12 @@ begin_x = arrows_x;arrow_highlight = true;}if(end_x + arrows_x >= 480)
  ?1 : 0,p_allTexts[p_em_currentMenuTopic],240,50,17);}public void menu_paint (){p_em_softkeysPaintedInThisFrame = false;gfx_setClip(0,0,480,800);if(p_em_confirming)
 {emi_paint(p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0);}else if(p_em_introMode){emi_introPaint();}else 
 {emi_paint(p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0);{customization_paint(p_game_menuInited && p_em_stackPos
- >= 0 ?p_em_menuStack[p_em_stackPos] : 0);}}}public int IntSqrt (int input){int last_last_input;int last_input;int prec = 1 << 8;last_input
- = input;while(true){if(last_input == 0)last_input = 1;last_last_input = (last_input +(input<<8)/last_input)>>1;if(last_input - last_last_input
- < prec && last_last_input - last_input < prec)break;last_input = last_last_input;}return last_last_input;}public bool p_queue_contains 
+ >= 0 ?p_em_menuStack[p_em_stackPos] : 0);}}}public int IntSqrt (int input){int nextGuess;int guess;int prec = 1 << 8;guess
+ = input;while(true){if(guess == 0)guess = 1;nextGuess = (guess +(input<<8)/guess)>>1;if(guess - nextGuess
+ < prec && nextGuess - guess < prec)break;guess = nextGuess;}return nextGuess;}public bool p_queue_contains 
 (int[] q,int begin,int end,int value){for(int i = begin;i != end;++i, i%=q.Length){if(q[i] == value)return true;}return false;}public int[] p_vec_dbl
- (int[] a){int[] a2;if(a != null){int size = a.Length;a2 = new int[size<<1];for(int i = 0;i < size;i++){a2[i]=a[i];}a=null;}else{int size2=2<<2;a2=
-new int[size2];}return a2;}public int eg_nearestDivisible (int val,int divisor){int r=(val >= 0)?val%divisor:val - divisor * (((val+1)/divisor)
+ (int[] a){int[] grown;if(a != null){int size = a.Length;grown = new int[size<<1];for(int i = 0;i < size;i++){grown[i]=a[i];}a=null;}else{int size2=2<<2;grown=
+new int[size2];}return grown;}public int eg_nearestDivisible (int val,int divisor){int r=(val >= 0)?val%divisor:val - divisor * (((val+1)/divisor)
 -1);return((2*r) < divisor)?val - r:val - r + divisor;}public int eg_perp (int a,int b,int t,int t0){if(t < 0)return a;if(t > t0)return b;
 // This is an ease-out blend with a weight of t * (2 - t / t0) in 8-bit fixed point. At t = t0 / 2
 // the weight is 0.75 * t0, so the result is about a / 4 + 3b / 4. The clamps keep rounding inside

@@ -129,7 +129,7 @@ namespace TalteVan
 		public int highscore_getTopPlayerScore()
 		{
 			int score = - 1;
-			int hs_number = 0;
+			int foundScore = 0;
 
 			switch (this.g_gameMode)
 			{
@@ -186,10 +186,10 @@ namespace TalteVan
 					if (leaderBoardPlayerAlias.equals(myLeaderBoardPlayerId))
 					{
 						score = leaderBoardScore;
-						hs_number = score;
+						foundScore = score;
 					}
 				}
-				if (hs_number != 0)
+				if (foundScore != 0)
 				{
 					break;
 				}
@@ -599,7 +599,7 @@ namespace TalteVan
 			int popupX = popupLeft;
 			int popupY = 234 + up_down;
 			int popupWidth = popupRight - popupLeft;
-			int rowOffset = 0;
+			int popupHeight = 0;
 			if (g_widescreen && p_inGame && (p_gameDisplay || !p_inGame))
 			{
 				popupY = 34 + up_down;
@@ -611,7 +611,7 @@ namespace TalteVan
 			
 			// Height is the text height plus 64, and it shrinks by twice up_down as the box
 			// widens, so the bounce looks like a squash.
-			rowOffset = (g_popup_height + 64) + (-2 * up_down);
+			popupHeight = (g_popup_height + 64) + (-2 * up_down);
 			if (!p_inGame || (!p_gameDisplay && p_inGame))
 			{
 				popupX = 24;
@@ -619,8 +619,8 @@ namespace TalteVan
 				popupWidth = 480 - popupX * 2;
 			}
 			
-			this.gfx_paintImageBox(popupX, popupY, popupWidth, rowOffset, 1);
-			this.horizGradient(popupX, popupY + 18, popupWidth - 4, rowOffset - 18 - 18, 12982784, 16089600, 64);
+			this.gfx_paintImageBox(popupX, popupY, popupWidth, popupHeight, 1);
+			this.horizGradient(popupX, popupY + 18, popupWidth - 4, popupHeight - 18 - 18, 12982784, 16089600, 64);
 			this.gfx_setColor(16777215);
 			this.tb_drawEx(p_tbFont, p_tbTextX, p_tbTextY, p_tb_scroll >> 10);
 			this.eg_setAttribute(g_popup_up_arrow, 64, p_tb_scroll > 0);
@@ -807,8 +807,8 @@ namespace TalteVan
 					int trophyType = this.getTrophyType(trophyId + 1);
 					int imgCenter = (sweeper_right - sweeper_left) / 2;
 					// The first 3 characters of the trophy title are dropped before drawing.
-					TalteVan.CyrerioString tmp = this.p_allTexts[141 + trophyId].substring(3);
-					dro_drawString(3, tmp, x + imgCenter, y, 17, 16777215);
+					TalteVan.CyrerioString trophyTitle = this.p_allTexts[141 + trophyId].substring(3);
+					dro_drawString(3, trophyTitle, x + imgCenter, y, 17, 16777215);
 					y += this.gfx_getFontHeight(3);
 					int trophyHandle = - 1;
 					

@@ -276,8 +276,8 @@ namespace TalteVan
 		{
 			// Cultures outside the table, and English, fall through to langID 9. Both "br" and
 			// "pt" map to 22.
-			string text = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
-			if(text != null)
+			string languageCode = System.Globalization.CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+			if(languageCode != null)
 			{
 				if(NameIndexTable.NameIndex == null)
 				{
@@ -297,7 +297,7 @@ namespace TalteVan
 					NameIndexTable.NameIndex = languageMap;
 				}
 				int languageIndex = default(int);
-				if(NameIndexTable.NameIndex.TryGetValue(text, out languageIndex))
+				if(NameIndexTable.NameIndex.TryGetValue(languageCode, out languageIndex))
 				{
 					switch(languageIndex)
 					{

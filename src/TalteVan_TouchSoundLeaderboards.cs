@@ -362,7 +362,7 @@ namespace TalteVan
 
             this.p_soundGroupLoaded[groupIndex] = true;
 
-            System.IO.Stream is2 = Microsoft.Xna.Framework.TitleContainer.OpenStream("s");
+            System.IO.Stream stream = Microsoft.Xna.Framework.TitleContainer.OpenStream("s");
 
             for (System.Int32 i = first; i < (first + count); i++)
             {
@@ -375,7 +375,7 @@ namespace TalteVan
                     System.Int32 length = this.p_indexTable3[82 + i];
 
                     if ((type == 19) || (type == 3))
-                        p_soundEffects[realIndex] = new Sound(is2, soundOffset, soundOffset + length, type);
+                        p_soundEffects[realIndex] = new Sound(stream, soundOffset, soundOffset + length, type);
                     else
                         this.debug_text(new CyrerioString("Unsupported sound type="+type));
 
