@@ -7,16 +7,16 @@ using System;namespace TalteVan
  // left for the arrows. p_em_scrolled is cleared at the end on every call, so each drag suppresses
  // only its own release.
  if(!p_em_scrolled && cyrerio_isKey(k,57))
- {debug_text((TalteVan.CyrerioString)"POINTER RELEASED");if(p_em_softkeysPaintedInThisFrame){if(p_touchdata[p_mt_last].upy > 799 - gfx_getFontHeight
+ {debug_text("POINTER RELEASED");if(p_em_softkeysPaintedInThisFrame){if(p_touchdata[p_mt_last].upy > 799 - gfx_getFontHeight
 (3)){if(p_touchdata[p_mt_last].upx < 240 - gfx_getFontHeight(3))
-{debug_text((TalteVan.CyrerioString)"TRIGGER 1d");mrp_keyPressed(62);}else if(p_touchdata[p_mt_last].upx > 240 + gfx_getFontHeight(3)){debug_text((TalteVan.CyrerioString)"TRIGGER 2d");mrp_keyPressed(63);}if(p_tb_inputHandleFlags == 0 && p_em_currentMenuType != 2)
+{debug_text("TRIGGER 1d");mrp_keyPressed(62);}else if(p_touchdata[p_mt_last].upx > 240 + gfx_getFontHeight(3)){debug_text("TRIGGER 2d");mrp_keyPressed(63);}if(p_tb_inputHandleFlags == 0 && p_em_currentMenuType != 2)
 {if(p_em_isPointerOnArrow(1))
-{debug_text((TalteVan.CyrerioString)"TRIGGER 3e");mrp_keyPressed(61);}if(p_em_isPointerOnArrow(0))
-{debug_text((TalteVan.CyrerioString)"TRIGGER 4e");mrp_keyPressed(60);}if(p_em_isPointerOnArrow(2))
-{debug_text((TalteVan.CyrerioString)"TRIGGER 5e");mrp_keyPressed(58);}if(p_em_isPointerOnArrow(3))
-{debug_text((TalteVan.CyrerioString)"TRIGGER 6e");mrp_keyPressed(59);}}}else if(p_em_isPointerOnArrow(1))
-{debug_text((TalteVan.CyrerioString)"TRIGGER 3f");mrp_keyPressed(61);}else if(p_em_isPointerOnArrow(0))
-{debug_text((TalteVan.CyrerioString)"TRIGGER 4f");mrp_keyPressed(60);}else if(!p_em_confirming && p_em_currentMenuType == 4){mrp_keyPressed(p_indexTable2[18]-10);}}}p_em_scrolled = false;}
+{debug_text("TRIGGER 3e");mrp_keyPressed(61);}if(p_em_isPointerOnArrow(0))
+{debug_text("TRIGGER 4e");mrp_keyPressed(60);}if(p_em_isPointerOnArrow(2))
+{debug_text("TRIGGER 5e");mrp_keyPressed(58);}if(p_em_isPointerOnArrow(3))
+{debug_text("TRIGGER 6e");mrp_keyPressed(59);}}}else if(p_em_isPointerOnArrow(1))
+{debug_text("TRIGGER 3f");mrp_keyPressed(61);}else if(p_em_isPointerOnArrow(0))
+{debug_text("TRIGGER 4f");mrp_keyPressed(60);}else if(!p_em_confirming && p_em_currentMenuType == 4){mrp_keyPressed(p_indexTable2[18]-10);}}}p_em_scrolled = false;}
 /// <summary>
 /// -1 means an empty stack. em_pushMenu pre-increments, so the first menu lands at slot 0.
 /// </summary>
@@ -54,23 +54,23 @@ for(int i = 3;i < p_indexTable2[2569 +(menuOffset + 2)] + 3;i++){int l_id;l_id =
 // gives (30 - 26 + 1) * 20 = 100, stored as 102400.
 l_menuId = p_em_menuStack[p_em_stackPos];int menuOffset;menuOffset = p_indexTable2[2733 +l_menuId];p_em_currentMenuType = (short)
 (p_indexTable2[2569 +menuOffset] & -32769);p_em_currentMenuTopic = p_indexTable2[2569 +(menuOffset + 1
-)];p_em_currentMenuLength = 0;p_em_currentMenuScroll = 0;debug_text((TalteVan.CyrerioString)"init 0");p_tb_handleInput(0, false);int l_height
+)];p_em_currentMenuLength = 0;p_em_currentMenuScroll = 0;debug_text("init 0");p_tb_handleInput(0, false);int l_height
 ;l_height = p_mainGroupsLoaded ?gfx_getFontHeight(3) : 15;if(l_height != 0){p_em_maxLines = 531 /l_height;}p_em_scroll = p_em_origScroll = 0;p_em_scrolled = false;if(p_em_currentMenuPointer >= p_em_maxLines)
 {l_height = p_mainGroupsLoaded ?gfx_getFontHeight(3) : 15;p_em_scroll = ((p_em_currentMenuPointer-p_em_maxLines+1)*l_height)<<10;
 }if(p_em_currentMenuScroll > p_em_currentMenuPointer)p_em_currentMenuScroll = p_em_currentMenuPointer;if(p_em_currentMenuScroll <= p_em_currentMenuPointer-p_em_maxLines)
 {p_em_currentMenuScroll = p_em_currentMenuPointer-p_em_maxLines + 1;}if(!customization_isUnlocked()){if(
 (p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0) == 0){p_indexTable2[2765]=2;}}if(customization_isUnlocked())
-{p_indexTable2[2853]=2;debug_text((TalteVan.CyrerioString)"XBLA_ACHIEVEMENTS: active");p_indexTable2[2861]=0;p_indexTable2[2857]=0;}else
-{p_indexTable2[2853]=0;debug_text((TalteVan.CyrerioString)"XBLA_ACHIEVEMENTS: hidden");p_indexTable2[2861]=2;p_indexTable2[2857]=2;}
+{p_indexTable2[2853]=2;debug_text("XBLA_ACHIEVEMENTS: active");p_indexTable2[2861]=0;p_indexTable2[2857]=0;}else
+{p_indexTable2[2853]=0;debug_text("XBLA_ACHIEVEMENTS: hidden");p_indexTable2[2861]=2;p_indexTable2[2857]=2;}
 // For a list menu (type 0), the visible ids are packed into p_em_currentMenuElements in table
 // order. p_em_currentMenuLength ends up as their count.
-debug_text((TalteVan.CyrerioString)("initcurrentmenu: menuid=" + l_menuId +", index=" +menuOffset));if(p_em_currentMenuType == 0)
+debug_text("initcurrentmenu: menuid=" + l_menuId +", index=" +menuOffset);if(p_em_currentMenuType == 0)
 {{int lastSelectable;lastSelectable = -1;for(int i = 3;i < p_indexTable2[2569 +(menuOffset + 2)] + 3;i++){int l_id;
 // Element visibility 0 is the selectable state. Visibility 2 is skipped as hidden.
 l_id = p_indexTable2[2569 +(menuOffset + i)];if(l_id != -1 && p_indexTable2[2763 +(l_id * 4 + 2)] != 2)
 {p_em_currentMenuElements[p_em_currentMenuLength]=l_id;if(lastSelectable == -1 && p_indexTable2[2763 +(l_id * 4 + 2)] == 0)
 {lastSelectable = p_em_currentMenuLength;}p_em_currentMenuLength++;}}}}else if(p_em_currentMenuType == 1)
-{{TalteVan.CyrerioString l_textBoxString;l_textBoxString = (TalteVan.CyrerioString)"";int tb_source;int tb_index;tb_source = p_indexTable2[2569 +(menuOffset + 2)];
+{{TalteVan.CyrerioString l_textBoxString;l_textBoxString = "";int tb_source;int tb_index;tb_source = p_indexTable2[2569 +(menuOffset + 2)];
 // In a text-box menu, word 2 picks the text source (1 static text, 2 highscore, 3 emi) and word 3
 // is the index. For sources 2 and 3, an index of 256 or more leaves the text empty. A text box
 // always counts as one element.
@@ -85,33 +85,33 @@ if(l_menuId == 7){l_textBoxString+=(TalteVan.CyrerioString)"\n\n" +p_allTexts[64
 // The menu being covered gets event 1 before the push. The cursor starts at 0, and p_options is
 // copied into the multi-option buffer (17 entries) after init, so edits start from the saved
 // values.
-debug_text((TalteVan.CyrerioString)("push menu: " +menuid));p_em_stackPos++;p_em_menuStack[p_em_stackPos] = menuid;p_em_currentMenuPointer = 0;p_em_initCurrentMenu();for(int i = 0;i < 17;i++)p_options_multioption[i] = p_options[i];
+debug_text("push menu: " +menuid);p_em_stackPos++;p_em_menuStack[p_em_stackPos] = menuid;p_em_currentMenuPointer = 0;p_em_initCurrentMenu();for(int i = 0;i < 17;i++)p_options_multioption[i] = p_options[i];
 }public void em_selectItem (int elId){if(em_isCustomizationActive())
 {if(customization_continueRequested()){return;}}em_doAction(elId, 1);
 }public void em_back (){if(em_isCustomizationActive())
 {if(customization_backRequested()){return;}}if(p_em_stackPos > 0)em_popMenu();else if(!p_inGame)em_doAction(4, 1);
 else p_em_gotoGame = true;}public void em_popMenu (){debug_text(
-(TalteVan.CyrerioString)"********************* em_popMenu()");p_em_dispatchEvent(p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0,1,0);
+"********************* em_popMenu()");p_em_dispatchEvent(p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0,1,0);
 // Event 1 goes to the menu being left. The cursor is then restored from the pointer saved for the
 // menu below by em_storeActiveElement. em_back calls this only while p_em_stackPos > 0, so the
 // index stays at 0 or above.
 p_em_stackPos--;p_em_currentMenuPointer = p_em_pointerStack[p_em_stackPos];p_em_initCurrentMenu();}public int em_getElementPosition (int menuid,
 int elementid){int menuOffset;int i;for(menuOffset = p_indexTable2[2733 +menuid],i = 0;i < p_indexTable2[2569 +(menuOffset + 2)];
-i++){if(p_indexTable2[2569 +(menuOffset + 3 + i)] == elementid){return i;}}debug_text((TalteVan.CyrerioString)("error menuelement " +elementid+" not found from menu "+menuid));
+i++){if(p_indexTable2[2569 +(menuOffset + 3 + i)] == elementid){return i;}}debug_text("error menuelement " +elementid+" not found from menu "+menuid);
 // Returns -1 when the element is not in the menu.
 return-1;}public int em_getElementAmount (int menuid){return p_indexTable2[2569 +(p_indexTable2[2733 +menuid] + 2)];}public int em_getElementIdAtPos
  (int menuid,int pos){int menuOffset;menuOffset = p_indexTable2[2733 +menuid];return p_indexTable2[2569 +(menuOffset +pos+3)];
-}public void em_insertElementToPosition (int menuid,int elementid,int pos){int menuOffset;debug_text((TalteVan.CyrerioString)("*******em_insertElementAtPosition:"+menuid+","+elementid+","+pos));
+}public void em_insertElementToPosition (int menuid,int elementid,int pos){int menuOffset;debug_text("*******em_insertElementAtPosition:"+menuid+","+elementid+","+pos);
 // Insertion shifts slots down from the last one and overwrites the last slot without changing the
 // count. It relies on a spare -1 slot at the end. Example: count 5 and pos 1, so slots 4, 3, 2
 // take the values of 3, 2, 1.
 menuOffset = p_indexTable2[2733 +menuid];for(int i = p_indexTable2[2569 +(menuOffset + 2)]-1;i > pos;i--)
 {p_indexTable2[2569 +(menuOffset+i+3)] = p_indexTable2[2569 +(menuOffset+i+2)];}p_indexTable2[2569 +(menuOffset
- +pos+3)] = (short)elementid;}public void em_insertElement (int menuid,int elementid,int beforeElement){debug_text((TalteVan.CyrerioString)
+ +pos+3)] = (short)elementid;}public void em_insertElement (int menuid,int elementid,int beforeElement){debug_text(
 ("*******em_insertElement:"+menuid+","+elementid+","+beforeElement));em_insertElementToPosition(menuid, elementid, em_getElementPosition(menuid,beforeElement)
-);}public void em_addElement (int menuid,int elementid,int afterElement){debug_text((TalteVan.CyrerioString)("*******em_addElement:"+menuid+","
+);}public void em_addElement (int menuid,int elementid,int afterElement){debug_text(("*******em_addElement:"+menuid+","
 +elementid+","+afterElement));int pos;pos = em_getElementPosition(menuid,afterElement);int menuOffset;menuOffset
- = p_indexTable2[2733 +menuid];debug_text((TalteVan.CyrerioString)("*******new beforeElement pos:"+(menuOffset + 4 +pos)));em_insertElement(menuid,elementid,p_indexTable2[2569 +(menuOffset + 4+pos)]);
+ = p_indexTable2[2733 +menuid];debug_text("*******new beforeElement pos:"+(menuOffset + 4 +pos));em_insertElement(menuid,elementid,p_indexTable2[2569 +(menuOffset + 4+pos)]);
 }public void em_replaceElement (int menuId,int newId,int oldId){int pos = em_getElementPosition(menuId,oldId);p_indexTable2[2569 +(p_indexTable2[2733 +menuId] + 3+pos)]
  = (short)newId;}public void em_removeElement (int menuid,int elementid){int pos = em_getElementPosition(menuid,elementid);int menuOffset
 ;menuOffset = p_indexTable2[2733 +menuid];int len = p_indexTable2[2569 +(menuOffset + 2)];{int i = pos;while(i < len - 1)
@@ -131,7 +131,7 @@ i;int width = em_getSelectWidth(3);if(width > l_width){l_width = width;}}p_em_cu
 width = gfx_stringWidth(font,label.toString());break;}}case(6):{{label.append(" : ");label.append(p_em_getMultiOptionText
 (p_em_currentMenuElements[p_em_currentMenuPointer],p_options_multioption[optionIndex]));width = gfx_stringWidth(font,label.toString());break;}}default
 :{width = gfx_stringWidth(font,label.toString());break;}}label=null;return width;}public TalteVan.CyrerioString p_em_getMultiOptionText (int elementid,
- int value){return(TalteVan.CyrerioString)"";}public void p_em_setMultiOption (int elementid,int optionIndex,int value){}public bool p_em_isPointerOnArrow
+ int value){return"";}public void p_em_setMultiOption (int elementid,int optionIndex,int value){}public bool p_em_isPointerOnArrow
  (int n){bool top = false;bool right = false;bool left = false;bool bottom = false;if(p_touchdata[p_mt_last].upy > 799 - gfx_getFontHeight(3))if(p_touchdata[p_mt_last].upx > 240-((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1))
 if(p_touchdata[p_mt_last].upx < 240 +((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1))
 {if(p_touchdata[p_mt_last].upy < 799 - gfx_getFontHeight(3) + ((p_mainGroupsLoaded ? gfx_getFontHeight
@@ -237,7 +237,7 @@ nx2-nx,ny2-ny);}public int FixedSqrt (int value){int sqrtval = 0;int shift = 0;i
 // shift. The root is then built bit by bit from bit 15 down and shifted back by shift, because
 // sqrt(4^k) = 2^k. Example: 65536 becomes 16384, whose root is 128, and 128 << 1 = 256.
 int i = 15;while(i >= 0){testdiv = sqrtval|(1 << i);if(testdiv*testdiv <= value){sqrtval|=testdiv;}i--;}}return sqrtval<<shift;}public TalteVan
-.CyrerioString p_eg_bitString (int t){TalteVan.CyrerioString s = (TalteVan.CyrerioString)"";bool ored = false;for(int i = 0;i < 32  ;i++){if((t & 1) == 1)
+.CyrerioString p_eg_bitString (int t){TalteVan.CyrerioString s = "";bool ored = false;for(int i = 0;i < 32  ;i++){if((t & 1) == 1)
 {if(ored){s+=(TalteVan.CyrerioString)"|";}s+=(TalteVan.CyrerioString)i;ored = true;}t>>=1;}return s;}public int p_eg_getContainerIdLookUp (int handle)
 {int normalized;normalized = handle >= 250?handle%(
 (250-1))+1

@@ -37,7 +37,7 @@ namespace TalteVan
 		{
 			// The int is formatted as plain decimal digits without grouping, then grouped by the
 			// string overload.
-			return this.txt_addThousandSeparator_s((TalteVan.CyrerioString) string.Concat(value), separator);
+			return this.txt_addThousandSeparator_s(string.Concat(value), separator);
 		}
 		
 		public void  xbla_gameCallback_signedIn()
@@ -195,7 +195,7 @@ namespace TalteVan
 				}
 			}
 			hs_unload();
-			debug_text((TalteVan.CyrerioString) ("==previous best score is " + score));
+			debug_text("==previous best score is " + score);
 			return score;
 		}
 		
@@ -211,7 +211,7 @@ namespace TalteVan
 		
 		public TalteVan.CyrerioString game_hs_defaultname(int table, int index)
 		{
-			return (TalteVan.CyrerioString) "";
+			return "";
 		}
 		
 		public void  highscore_MakeNameEntryTextbox(int topY)
@@ -243,7 +243,7 @@ namespace TalteVan
 			int edgeTopHeight = captionFontHeight + 16;
 			int edgeBottomHeight = 0;
 			// The input field is sized for ten 'W's, taken as the widest case for a name.
-			int textWidth = this.gfx_stringWidth(3, (TalteVan.CyrerioString) "WWWWWWWWWW");
+			int textWidth = this.gfx_stringWidth(3, "WWWWWWWWWW");
 			if (!g_highscoreInputScreenMade)
 			{
 				highscore_MakeNameEntryTextbox(4 + edgeTopHeight);
@@ -274,7 +274,7 @@ namespace TalteVan
 			{
 				// Half the string width is added because the input is drawn centred (anchor 33).
 				// This puts the cursor just after the last character.
-				this.dro_drawString(3, (TalteVan.CyrerioString) "_", 0 + (240) + this.gfx_stringWidth(3, p_textinputString) / 2, inputY, 36, 16777215);
+				this.dro_drawString(3, "_", 0 + (240) + this.gfx_stringWidth(3, p_textinputString) / 2, inputY, 36, 16777215);
 			}
 			
 			this.eg_paint();
@@ -286,7 +286,7 @@ namespace TalteVan
 		/// </summary>
 		public TalteVan.CyrerioString leadingZero(int value, int len)
 		{
-			TalteVan.CyrerioString rs = (TalteVan.CyrerioString) string.Concat(value);
+			TalteVan.CyrerioString rs = string.Concat(value);
 			for (; rs.length() < len; rs = (TalteVan.CyrerioString) "0" + rs)
 				;
 			return rs;
@@ -404,11 +404,11 @@ namespace TalteVan
 		{
 			if (!g_inTutorial && type == 1234)
 			{
-				debug_text((TalteVan.CyrerioString) "attempting to create a tutorial popup while not in tutorial - this is OK only if skipping tutorial");
+				debug_text("attempting to create a tutorial popup while not in tutorial - this is OK only if skipping tutorial");
 				return ;
 			}
-			debug_text((TalteVan.CyrerioString) ("popup_create: " + type));
-			debug_text((TalteVan.CyrerioString) ("widescreen?: " + g_widescreen));
+			debug_text("popup_create: " + type);
+			debug_text("widescreen?: " + g_widescreen);
 			
 			g_popup_startTime = smoothtime;
 			g_popup_bounce = 0;
@@ -435,15 +435,15 @@ namespace TalteVan
 			if (g_widescreen && ((p_inGame && (p_gameDisplay || !p_inGame)) || forceInGame))
 			{
 				popUpTop = 66;
-				debug_text((TalteVan.CyrerioString) "set1");
+				debug_text("set1");
 			}
 			else if (g_popup_type == 1234 || g_popup_type == 1235)
 			{
 				popUpTop = 156;
-				debug_text((TalteVan.CyrerioString) "set2");
+				debug_text("set2");
 			}
 			
-			debug_text((TalteVan.CyrerioString) ("top = " + popUpTop));
+			debug_text("top = " + popUpTop);
 			int popupWidthMax = 341;
 			if (g_widescreen)
 			{
@@ -469,7 +469,7 @@ namespace TalteVan
 			}
 			
 			this.p_tb_makeBordered(3, myString.toString(), popUpLeft + 16, popUpTop, popUpRight - popUpLeft - 32, popupBottomFixed - popUpTop, 0, 0, 8, true);
-			debug_text((TalteVan.CyrerioString) ("\n\n--tb_makeBordered(), top " + 250 + "--\n\n"));
+			debug_text("\n\n--tb_makeBordered(), top " + 250 + "--\n\n");
 			
 			// The text box measures its own height. The OK button and scroll arrows are placed
 			// from that measured height.
@@ -486,7 +486,7 @@ namespace TalteVan
 			if (okButton)
 			{
 				int buttonWidth = this.gfx_stringWidth(3, this.p_allTexts[82]) + 64;
-				debug_text((TalteVan.CyrerioString) "CREATE OK BUTTON");
+				debug_text("CREATE OK BUTTON");
 				int okButtonHandle = this.eg_addButton(9, 0, this.p_allTexts[82], 0 + (240) - (buttonWidth >> 1), popUpTop + g_popup_height + 36, buttonWidth, 64);
 				this.eg_setDefaultElement(okButtonHandle);
 			}
@@ -637,7 +637,7 @@ namespace TalteVan
 		{
 			if (this.g_popup_inputDelay > 0)
 			{
-				debug_text((TalteVan.CyrerioString) ("not closeing because of inputdelay " + this.g_popup_inputDelay));
+				debug_text("not closeing because of inputdelay " + this.g_popup_inputDelay);
 				return ;
 			}
 			this.p_tb_handleInput(0, true);
@@ -647,7 +647,7 @@ namespace TalteVan
 			if (this.gameData.storyStage > 40 && this.g_droplitzStage != 8
 			&& this.gameData.gameOverDelay <= 0)
 			{
-				debug_text((TalteVan.CyrerioString) "attempting to open game over screen");
+				debug_text("attempting to open game over screen");
 				// Re-arms the input delay and sets gameOverDelay, so this game-over branch does
 				// not fire again on the next close.
 				this.g_popup_inputDelay = 1000;
@@ -710,7 +710,7 @@ namespace TalteVan
 			sweeper_right = 480;
 			sweeper_currentPlate = 0;
 			sweeper_frameHandle = this.eg_addFrame(7, 0, sweeper_left, sweeper_top - 16, sweeper_right - sweeper_left, sweeper_bottom - sweeper_top + 32, true);
-			this.eg_setCaption(sweeper_frameHandle, (TalteVan.CyrerioString) "trophyslider");
+			this.eg_setCaption(sweeper_frameHandle, "trophyslider");
 			this.eg_setEvent(sweeper_frameHandle, 1, true);
 			this.eg_setAttribute(sweeper_frameHandle, 128, false);
 			int width = 480;
@@ -740,8 +740,8 @@ namespace TalteVan
 			
 			int arrowWidth = 99;
 			int arrowWidthH = 49;
-			sweeper_leftArrow = this.eg_addButton(1013, 0, (TalteVan.CyrerioString) "", 0 - (64 >> 1) + (g_widescreenMargin), sweeper_top + (sweeper_bottom - sweeper_top >> 1) - arrowWidthH, arrowWidth, arrowWidth);
-			sweeper_rightArrow = this.eg_addButton(1014, 0, (TalteVan.CyrerioString) "", 480 - arrowWidth + (64 >> 1) - (g_widescreenMargin), sweeper_top + (sweeper_bottom - sweeper_top >> 1) - arrowWidthH, arrowWidth, arrowWidth);
+			sweeper_leftArrow = this.eg_addButton(1013, 0, "", 0 - (64 >> 1) + (g_widescreenMargin), sweeper_top + (sweeper_bottom - sweeper_top >> 1) - arrowWidthH, arrowWidth, arrowWidth);
+			sweeper_rightArrow = this.eg_addButton(1014, 0, "", 480 - arrowWidth + (64 >> 1) - (g_widescreenMargin), sweeper_top + (sweeper_bottom - sweeper_top >> 1) - arrowWidthH, arrowWidth, arrowWidth);
 			
 			this.eg_setAttribute(sweeper_leftArrow, 128, false);
 			this.eg_setAttribute(sweeper_rightArrow, 128, false);
@@ -771,7 +771,7 @@ namespace TalteVan
 			if (eventId == 8388608)
 			{
 				int value = eg_getSnapValue(handle);
-				debug_text((TalteVan.CyrerioString) ("egi_event: SCROLL_STOPPED " + handle + " snap value: " + value + " page: " + this.eg_getUser(value, 1)));
+				debug_text("egi_event: SCROLL_STOPPED " + handle + " snap value: " + value + " page: " + this.eg_getUser(value, 1));
 				if (sweeper_currentPlate != value)
 				{
 					sweeper_currentPlate = value;
@@ -873,7 +873,7 @@ namespace TalteVan
 			{
 				return ;
 			}
-			debug_text((TalteVan.CyrerioString) "\n---goLeft---\n");
+			debug_text("\n---goLeft---\n");
 			// Moving left increases scroll X by one page width. The current page index updates
 			// only once the scroll stops.
 			sweeper_targetX = this.eg_getScrollX(sweeper_frameHandle) + (sweeper_right - sweeper_left);
@@ -886,7 +886,7 @@ namespace TalteVan
 			{
 				return ;
 			}
-			debug_text((TalteVan.CyrerioString) "\n---goRight---\n");
+			debug_text("\n---goRight---\n");
 			sweeper_targetX = this.eg_getScrollX(sweeper_frameHandle) - (sweeper_right - sweeper_left);
 			this.eg_scrollTo(sweeper_frameHandle, sweeper_targetX, 0);
 		}
@@ -1061,7 +1061,7 @@ namespace TalteVan
 		
 		public void  sweeperi_changePage(int page)
 		{
-			TalteVan.CyrerioString scriptToLoad = (TalteVan.CyrerioString) "";
+			TalteVan.CyrerioString scriptToLoad = "";
 			int top = g_sweeperTopEdge;
 			int bottom = 880 - 68 - 64;
 			int left = 15;
@@ -1087,7 +1087,7 @@ namespace TalteVan
 					case 28: 
 					
 					case 29: 
-						debug_text((TalteVan.CyrerioString) ("CHANGE HS PAGE " + page));
+						debug_text("CHANGE HS PAGE " + page);
 						int temp = page;
 						
 						{
@@ -1130,7 +1130,7 @@ namespace TalteVan
 					case 12: 
 					
 					case 13: 
-						debug_text((TalteVan.CyrerioString) ("CHANGE HELP PAGE " + page));
+						debug_text("CHANGE HELP PAGE " + page);
 						int temp2 = page;
 						
 						{
@@ -1165,7 +1165,7 @@ namespace TalteVan
 						break;
 					
 					default: 
-						debug_text((TalteVan.CyrerioString) "NO SWEEPER TEXT!");
+						debug_text("NO SWEEPER TEXT!");
 						return ;
 					
 				}
@@ -1189,7 +1189,7 @@ namespace TalteVan
 				int dy = _params[1];
 				if (abs(dx) > abs(dy))
 				{
-					debug_text((TalteVan.CyrerioString) "prevent menu from browsing with left/right arrows");
+					debug_text("prevent menu from browsing with left/right arrows");
 					return handle;
 				}
 			}

@@ -703,15 +703,15 @@ namespace TalteVan
 				return;
 			}
 			this.p_em_selectLanguageActive = true;
-			CyrerioString[] languageTexts = new CyrerioString[]{(CyrerioString)"Select Language",
-				(CyrerioString)"English",
-				(CyrerioString)"Deutsch",
-				(CyrerioString)"Español",
-				(CyrerioString)"Français",
-				(CyrerioString)"Italiano",
-				(CyrerioString)"Polski",
-				(CyrerioString)"Português",
-				(CyrerioString)"OK"};
+			CyrerioString[] languageTexts = new CyrerioString[]{"Select Language",
+				"English",
+				"Deutsch",
+				"Español",
+				"Français",
+				"Italiano",
+				"Polski",
+				"Português",
+				"OK"};
 			// p_allTexts is temporarily replaced by these nine fixed strings, so the picker menu
 			// can be drawn before any text group is loaded. It is swapped for an empty 275-entry
 			// array when the picker closes.
