@@ -221,8 +221,8 @@ begin_x = arrows_x;arrow_highlight = true;}if(end_x + arrows_x >= 480)
  = input;while(true){if(guess == 0)guess = 1;nextGuess = (guess +(input<<8)/guess)>>1;if(guess - nextGuess
  < prec && nextGuess - guess < prec)break;guess = nextGuess;}return nextGuess;}public bool p_queue_contains 
 (int[] q,int begin,int end,int value){for(int i = begin;i != end;++i, i%=q.Length){if(q[i] == value)return true;}return false;}public int[] p_vec_dbl
- (int[] a){int[] grown;if(a != null){int size = a.Length;grown = new int[size<<1];for(int i = 0;i < size;i++){grown[i]=a[i];}a=null;}else{int size2=2<<2;grown=
-new int[size2];}return grown;}public int eg_nearestDivisible (int val,int divisor){int r=(val >= 0)?val%divisor:val - divisor * (((val+1)/divisor)
+ (int[] a){int[] grown;if(a != null){int size = a.Length;grown = new int[size<<1];for(int i = 0;i < size;i++){grown[i]=a[i];}a=null;}else{grown=
+new int[2<<2];}return grown;}public int eg_nearestDivisible (int val,int divisor){int r=(val >= 0)?val%divisor:val - divisor * (((val+1)/divisor)
 -1);return((2*r) < divisor)?val - r:val - r + divisor;}public int eg_perp (int a,int b,int t,int t0){if(t < 0)return a;if(t > t0)return b;
 // This is an ease-out blend with a weight of t * (2 - t / t0) in 8-bit fixed point. At t = t0 / 2
 // the weight is 0.75 * t0, so the result is about a / 4 + 3b / 4. The clamps keep rounding inside

@@ -1088,12 +1088,11 @@ namespace TalteVan
 					
 					case 29: 
 						debug_text("CHANGE HS PAGE " + page);
-						int temp = page;
 						
 						{
 							// Maps page index to menu id. Page 0 is table 28, and pages 1..4 are
 							// 25, 26, 27, 29. An unmapped page keeps the current menu.
-							switch (temp)
+							switch (page)
 							{
 								
 								case 0: 
@@ -1131,10 +1130,9 @@ namespace TalteVan
 					
 					case 13: 
 						debug_text("CHANGE HELP PAGE " + page);
-						int temp2 = page;
 						
 						{
-							switch (temp2)
+							switch (page)
 							{
 								
 								case 0: 

@@ -367,12 +367,11 @@ namespace TalteVan
 		
 		public int mrp_runkoStep(int oldstate)
 		{
-			int state = oldstate;
 			// Frame state machine: 0 initialises everything and returns 1, 1 runs one frame per
 			// call and stays at 1 until the event callback returns false or an exit has been
 			// requested, then 2 frees everything and returns 0. State 3 is never produced here but
 			// is treated by mrp_runkoMain as a halt.
-			switch(state)
+			switch(oldstate)
 			{
 				case 0:
 				{
@@ -690,8 +689,7 @@ namespace TalteVan
 		
 		public string cyrerio_getSplashScreenName()
 		{
-			string text = "loading";
-			return text;
+			return "loading";
 		}
 		
 		public void p_em_selectLanguage()
