@@ -165,11 +165,11 @@ namespace TalteVan
             return (System.Int32)((DateTime.UtcNow - p_Jan1970).TotalMilliseconds/1000);
         }
 
-        public void cyrerio_vibrate(System.Int32 a)
+        public void cyrerio_vibrate(System.Int32 milliseconds)
         {
             // Non-positive durations are ignored, and option 1 set to zero turns vibration off.
             // Any failure from the device controller is swallowed.
-            if (a <= 0)
+            if (milliseconds <= 0)
                 return;
 
             if (this.p_options[1] == 0)
@@ -177,7 +177,7 @@ namespace TalteVan
 
             try
             {
-                Microsoft.Devices.VibrateController.Default.Start(TimeSpan.FromMilliseconds(Convert.ToDouble(a)));
+                Microsoft.Devices.VibrateController.Default.Start(TimeSpan.FromMilliseconds(Convert.ToDouble(milliseconds)));
             }
             catch(Exception e)
             {}
