@@ -132,11 +132,11 @@ width = gfx_stringWidth(font,label.toString());break;}}case(6):{{label.append(" 
 (p_em_currentMenuElements[p_em_currentMenuPointer],p_options_multioption[optionIndex]));width = gfx_stringWidth(font,label.toString());break;}}default
 :{width = gfx_stringWidth(font,label.toString());break;}}label=null;return width;}public TalteVan.CyrerioString p_em_getMultiOptionText (int elementid,
  int value){return"";}public void p_em_setMultiOption (int elementid,int optionIndex,int value){}public bool p_em_isPointerOnArrow
- (int n){bool top = false;bool right = false;bool left = false;bool bottom = false;if(p_touchdata[p_mt_last].upy > 799 - gfx_getFontHeight(3))if(p_touchdata[p_mt_last].upx > 240-((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1))
+ (int n){bool left = false;bool right = false;bool top = false;bool bottom = false;if(p_touchdata[p_mt_last].upy > 799 - gfx_getFontHeight(3))if(p_touchdata[p_mt_last].upx > 240-((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1))
 if(p_touchdata[p_mt_last].upx < 240 +((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1))
 {if(p_touchdata[p_mt_last].upy < 799 - gfx_getFontHeight(3) + ((p_mainGroupsLoaded ? gfx_getFontHeight
-(3) : 15)>>1)){left = true;}if(p_touchdata[p_mt_last].upy > 799 - gfx_getFontHeight(3) + ((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1)){bottom = true;}}if(n == 0){if(top){return 
-true;}}if(n == 1){if(right){return true;}}if(n == 2){if(left){return true;}}if(n == 3){if(bottom){return true;}}return false;}public void 
+(3) : 15)>>1)){top = true;}if(p_touchdata[p_mt_last].upy > 799 - gfx_getFontHeight(3) + ((p_mainGroupsLoaded ? gfx_getFontHeight(3) : 15)>>1)){bottom = true;}}if(n == 0){if(left){return 
+true;}}if(n == 1){if(right){return true;}}if(n == 2){if(top){return true;}}if(n == 3){if(bottom){return true;}}return false;}public void 
 customization_preinit (){customization_menuid = -1;customization_initialStartElementTextIndex = -1;customization_preinitUnlock();}public 
 bool customization_isKeyPressed (int k,int menuid){return false;}public bool customization_doAction (int elementid,int action){{if(action
  == 1){if(elementid == 22){{customization_launchPurchase(p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0);
@@ -173,8 +173,8 @@ break;}}}public void customization_paint (int menuId){customization_isDrawSplash
 bool customization_continueRequested (){if(customization_isKeyPressed(4,(p_game_menuInited && p_em_stackPos >= 0 ?p_em_menuStack[p_em_stackPos] : 0)))
 {return true;}return false;}public bool customization_backRequested (){if(customization_isKeyPressed(10,(p_game_menuInited && p_em_stackPos>=0 ?p_em_menuStack[p_em_stackPos]:0)))
 {return true;}return false;}public void customization_confirmedYes (){}public void customization_confirmedNo (){}public void p_em_updateCursorY 
-(){if(p_em_currentMenuType == 0){int l_pageHeight;if(p_mainGroupsLoaded)l_pageHeight=gfx_getFontHeight(3);else l_pageHeight
-=15;p_em_cursorY=217+(p_em_currentMenuPointer-p_em_currentMenuScroll)*l_pageHeight;}else p_em_cursorY=-1;if(p_em_confirming)
+(){if(p_em_currentMenuType == 0){int l_lineHeight;if(p_mainGroupsLoaded)l_lineHeight=gfx_getFontHeight(3);else l_lineHeight
+=15;p_em_cursorY=217+(p_em_currentMenuPointer-p_em_currentMenuScroll)*l_lineHeight;}else p_em_cursorY=-1;if(p_em_confirming)
 {p_em_cursorY=-1;}}public int em_getContinueKeyHint (){return em_getContinueKeyHint(-1);}public int em_getContinueKeyHint (int selectedMenuElemntId
 ){if(em_isCustomizationActive()){int l_hint=customization_getContinueKeyHint();if(l_hint != -2)return l_hint;}if(!p_mainGroupsLoaded){return
  -1;}if(p_em_introMode){return 192;}if(p_em_confirming){return 3

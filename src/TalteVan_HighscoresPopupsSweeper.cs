@@ -29,8 +29,8 @@ namespace TalteVan
 				}
 				buf.append(text.substring(i, i + 3));
 			}
-			TalteVan.CyrerioString rs = buf.toString();
-			return rs;
+			TalteVan.CyrerioString result = buf.toString();
+			return result;
 		}
 		
 		public TalteVan.CyrerioString txt_addThousandSeparator_s(int value, TalteVan.CyrerioString separator)
@@ -75,7 +75,7 @@ namespace TalteVan
 		public TalteVan.CyrerioString highscore_getTextBoxText(int id)
 		{
 			TalteVan.StringBuffer strBuffer = new TalteVan.StringBuffer();
-			TalteVan.CyrerioString rs;
+			TalteVan.CyrerioString result;
 			int i;
 
 			// Maps a menu id (25..29) to a leaderboard table (0..4). Unknown ids fall back to
@@ -114,11 +114,11 @@ namespace TalteVan
 				strBuffer.append(100 + i);
 				strBuffer.append(":\n");
 			}
-			rs = strBuffer.toString();
+			result = strBuffer.toString();
 			strBuffer = null;
 			
-			debug_text((TalteVan.CyrerioString) "HS STRING:\n" + rs);
-			return rs;
+			debug_text((TalteVan.CyrerioString) "HS STRING:\n" + result);
+			return result;
 		}
 		
 		/// <summary>
@@ -286,10 +286,10 @@ namespace TalteVan
 		/// </summary>
 		public TalteVan.CyrerioString leadingZero(int value, int len)
 		{
-			TalteVan.CyrerioString rs = string.Concat(value);
-			for (; rs.length() < len; rs = (TalteVan.CyrerioString) "0" + rs)
+			TalteVan.CyrerioString result = string.Concat(value);
+			for (; result.length() < len; result = (TalteVan.CyrerioString) "0" + result)
 				;
-			return rs;
+			return result;
 		}
 		
 		public void  gfx_saveClip()
