@@ -540,10 +540,10 @@ namespace TalteVan
             }
             // Text 234 takes the story stage number as its first parameter; the icon is placed to
             // the left of the text, using the width of the unformatted template.
-            TalteVan.CyrerioString text = txt_stringParam(p_allTexts[234], (TalteVan.CyrerioString)(gameData.storyStage + ""), 1);
+            TalteVan.CyrerioString stageText = txt_stringParam(p_allTexts[234], (TalteVan.CyrerioString)(gameData.storyStage + ""), 1);
             int textWidth = gfx_stringWidth(5, p_allTexts[234]);
             gfx_drawImage(1002, offsetX + 240 - textWidth, messageY - (bannerHeight >> 1) + baseHeight / 3 + (bannerHeight >> 1), 6, 0);
-            dro_drawString(5, text, offsetX + 240, messageY, 17, 16777215);
+            dro_drawString(5, stageText, offsetX + 240, messageY, 17, 16777215);
         }
 
         /// <summary>
@@ -1229,12 +1229,12 @@ namespace TalteVan
             // The angle is taken modulo 23592960 (360 << 16), keeping it within one turn in 16.16
             // degrees.
             egfx_rotateAbout(g_cursorAngle % 23592960, screenX, screenY);
-            int type = 0;
+            int trans = 0;
             if (gameData.turnDirection == g_flipDirection)
             {
-                type = 4;
+                trans = 4;
             }
-            gfx_drawImage(1077, screenX, screenY, 3, type);
+            gfx_drawImage(1077, screenX, screenY, 3, trans);
             gfx_setColorExt(-1, 18);
             egfx_reset();
         }

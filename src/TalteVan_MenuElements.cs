@@ -21,13 +21,13 @@ public partial class TalteVan
             if(id == 13)
             {
                 w = 0;
-                int i = eg_getParentHandle(handle);
+                int parentHandle = eg_getParentHandle(handle);
                 // Starts at the first sibling, or -1 when the parent container has no children. In
                 // that case the loop body never runs and w stays 0.
-                int child = p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size > 0 ? p_eg_elementContainer[p_eg_getContainerId(i)].childHandles[0]: -1;
+                int child = p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size > 0 ? p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles[0]: -1;
                 // The modulo keeps the last step from reading one past the end. After the final
                 // pass, j equals the size and the index wraps back to 0.
-                for(int j = 0; j < p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size; child = p_eg_elementContainer[p_eg_getContainerId(i)].childHandles[(++j) % p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size])
+                for(int j = 0; j < p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size; child = p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles[(++j) % p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size])
                 {
                     // Every sibling gets the same width: the widest caption in font 3 plus 85
                     // pixels of padding. This keeps the language buttons lined up.
@@ -157,9 +157,9 @@ public partial class TalteVan
                 if((id == 3) || (id == 4))
                 {
                     w = 0;
-                    int i = eg_getParentHandle(handle);
-                    int child = p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size > 0 ? p_eg_elementContainer[p_eg_getContainerId(i)].childHandles[0]: -1;
-                    for(int j = 0; j < p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size; child = p_eg_elementContainer[p_eg_getContainerId(i)].childHandles[(++j) % p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size])
+                    int parentHandle = eg_getParentHandle(handle);
+                    int child = p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size > 0 ? p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles[0]: -1;
+                    for(int j = 0; j < p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size; child = p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles[(++j) % p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size])
                     {
                         int strW = (gfx_stringWidth(3, eg_getCaption(child)) + 85);
                         if(strW > w)
@@ -172,12 +172,12 @@ public partial class TalteVan
                 {
                     // Unlike types 3 and 4, w is not reset to 0 here. The width the caller passed
                     // in acts as a lower bound. Captions that are null are skipped.
-                    int i = eg_getParentHandle(handle);
-                    int child = p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size > 0 ? p_eg_elementContainer[p_eg_getContainerId(i)].childHandles[0]: -1;
-                    for(int j = 0; j < p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size; child = p_eg_elementContainer[p_eg_getContainerId(i)].childHandles[(++j) % p_eg_elementContainer[p_eg_getContainerId(i)].childHandles_size])
+                    int parentHandle = eg_getParentHandle(handle);
+                    int child = p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size > 0 ? p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles[0]: -1;
+                    for(int j = 0; j < p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size; child = p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles[(++j) % p_eg_elementContainer[p_eg_getContainerId(parentHandle)].childHandles_size])
                     {
-                        TalteVan.CyrerioString s = eg_getCaption(child);
-                        if(s != null)
+                        TalteVan.CyrerioString caption = eg_getCaption(child);
+                        if(caption != null)
                         {
                             int strW = (gfx_stringWidth(3, eg_getCaption(child)) + 102);
                             if(strW > w)
@@ -271,9 +271,9 @@ public partial class TalteVan
             // element stored in its user slot 1. No other handling follows.
             if(p_em_selectLanguageActive && (eventId == 64) && (id == 13))
             {
-                int lid = eg_getUser(handle, 1);
-                debug_text("SELECT LANGUAGE!!!! " + lid);
-                em_selectItem(lid);
+                int languageElement = eg_getUser(handle, 1);
+                debug_text("SELECT LANGUAGE!!!! " + languageElement);
+                em_selectItem(languageElement);
                 return;
             }
             if(id == 7)
@@ -639,20 +639,20 @@ public partial class TalteVan
                 int count = em_getAmountOfVisibleElements(5);
                 // Each row takes 89 pixels: a 73-pixel button plus a 16-pixel gap. The rows are
                 // centred vertically on an 800-pixel screen.
-                int buttonHeight = count * 89;
+                int frameHeight = count * 89;
                 int maxHeight = 800;
                 if(em_getContinueKeyHint() != -1)
                     maxHeight = 799 - gfx_getFontHeight(3);
-                int startY = (maxHeight - buttonHeight) / 2;
+                int startY = (maxHeight - frameHeight) / 2;
                 // If the list doesn't fit, the frame is pinned 25 pixels from the top and fills
                 // the rest of the height. Drag scrolling is then switched on below.
                 if(startY < 25)
                 {
                     startY = 25;
-                    buttonHeight = maxHeight - 25;
+                    frameHeight = maxHeight - 25;
                 }
-                int frameID = eg_addFrame(1, 0, 0, startY, 480, buttonHeight, true);
-                textbox_createLangSelectScrollArrows(startY - 16, startY + buttonHeight);
+                int frameID = eg_addFrame(1, 0, 0, startY, 480, frameHeight, true);
+                textbox_createLangSelectScrollArrows(startY - 16, startY + frameHeight);
                 int dy = 0;
                 int i = 0;
                 for(; i < count; i++)
@@ -668,7 +668,7 @@ public partial class TalteVan
                         eg_setDefaultElement(buttonID);
                 }
 
-                if(dy > buttonHeight)
+                if(dy > frameHeight)
                 {
                     eg_setEvent(frameID, 28672, true);
                     eg_util_setScrollBoundsAuto(frameID, 2);
@@ -819,8 +819,8 @@ public partial class TalteVan
                 if(p_indexTable2[2763 + (visibleMenuElement * 4)] != 5)
                 {
                     debug_text("adding button " + p_allTexts[buttonText] + " element ID: " + visibleMenuElement);
-                    int elementID = eg_addButton(2, parentHandle, p_allTexts[buttonText], ((parentWidth - btnWidth) >> 1), dy, btnWidth, 73);
-                    eg_setUser(elementID, 1, visibleMenuElement);
+                    int buttonID = eg_addButton(2, parentHandle, p_allTexts[buttonText], ((parentWidth - btnWidth) >> 1), dy, btnWidth, 73);
+                    eg_setUser(buttonID, 1, visibleMenuElement);
                     dy += 89;
                 }
             }
@@ -1086,19 +1086,19 @@ public partial class TalteVan
                 int btnMaxY = 354;
                 if(btnY + 73 > btnMaxY)
                     btnY = btnMaxY - 73;
-                int handle = eg_addButton(4, g_menuFrame, p_allTexts[3], 0, btnY, menuWidth, 73);
+                int yesButton = eg_addButton(4, g_menuFrame, p_allTexts[3], 0, btnY, menuWidth, 73);
                 eg_addButton(3, g_menuFrame, p_allTexts[4], 0, btnMaxY, menuWidth, 73);
-                eg_setAttribute(handle, 128, true);
+                eg_setAttribute(yesButton, 128, true);
                 int textY = 217;
-                int scale = gfx_getFontHeight(5);
+                int textHeight = gfx_getFontHeight(5);
                 int textWidth = gfx_stringWidth(5, p_em_confirmText);
                 int textMaxY = 394;
                 // Text wider than the 480-pixel screen is assumed to wrap onto two lines. Its
                 // height is doubled so the text start is held above 394.
                 if(textWidth > 480)
-                    scale *= 2;
-                if(textY + scale > textMaxY)
-                    textY = textMaxY - scale;
+                    textHeight *= 2;
+                if(textY + textHeight > textMaxY)
+                    textY = textMaxY - textHeight;
                 p_tb_makeBordered(5, p_em_confirmText, 0, textY, 480, 800 - textY, 0, 0, 8, true);
                 return;
             }

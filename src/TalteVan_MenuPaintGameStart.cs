@@ -927,16 +927,16 @@ namespace TalteVan
 
 			if (p_touchdata[p_mt_last].state == 1)
 			{
-				int ty = p_touchdata[p_mt_last].dny - p_touchdata[p_mt_last].upy;
+				int dragY = p_touchdata[p_mt_last].dny - p_touchdata[p_mt_last].upy;
 
-				if (ty < 0)
+				if (dragY < 0)
 				{
-					ty = -ty;
+					dragY = -dragY;
 				}
 
 				// A vertical touch movement of more than 5 counts as a scroll, and then key 57
 				// will not close the popup.
-				if (ty > 5)
+				if (dragY > 5)
 				{
                     g_emergeIsScrolling = true;
 				}
@@ -1111,14 +1111,14 @@ namespace TalteVan
 
             // The logos are spaced one and a half image heights apart, so 2867 becomes 4300.
             // Title, logo 1 and logo 2 start above the screen in that order and fall together.
-            int img_width = 2867;
+            int logoSpacing = 2867;
 
            
-            img_width += (img_width>>1);
+            logoSpacing += (logoSpacing>>1);
 
-            g_introTitleY = -(2048 + img_width + img_width);
+            g_introTitleY = -(2048 + logoSpacing + logoSpacing);
 
-            g_introLogo1Y = -(2048 + img_width);
+            g_introLogo1Y = -(2048 + logoSpacing);
             g_introLogo2Y = -(2048);
             
             if (em_getContinueKeyHint() != -1)
