@@ -97,7 +97,7 @@ namespace TalteVan
                     }
                     if (!g_popup_show)
                     {
-                        debug_text((TalteVan.CyrerioString)"exiting game");
+                        debug_text("exiting game");
                         return false;
                     }
                     break;
@@ -315,7 +315,7 @@ namespace TalteVan
                 if (!pathFound)
                 {
                     debug_DumpBoardMap();
-                    debug_text((TalteVan.CyrerioString)"impossible board!");
+                    debug_text("impossible board!");
                     // The banner is only restarted when it is not already showing text 222, so
                     // repeated failures do not reset its slide-in.
                     if (gameData.messageBoxText != 222)
@@ -540,7 +540,7 @@ namespace TalteVan
             }
             // Text 234 takes the story stage number as its first parameter; the icon is placed to
             // the left of the text, using the width of the unformatted template.
-            TalteVan.CyrerioString stageText = txt_stringParam(p_allTexts[234], (TalteVan.CyrerioString)(gameData.storyStage + ""), 1);
+            TalteVan.CyrerioString stageText = txt_stringParam(p_allTexts[234], gameData.storyStage + "", 1);
             int textWidth = gfx_stringWidth(5, p_allTexts[234]);
             gfx_drawImage(1002, offsetX + 240 - textWidth, messageY - (bannerHeight >> 1) + baseHeight / 3 + (bannerHeight >> 1), 6, 0);
             dro_drawString(5, stageText, offsetX + 240, messageY, 17, 16777215);
@@ -781,7 +781,7 @@ namespace TalteVan
             if (gameData.fullHouseMessage <= 0 && gameData.messageBoxText != 223)
             {
                 p_playSound(15, 128, 1);
-                debug_text((TalteVan.CyrerioString)"/vibrate!/====== full house =========");
+                debug_text("/vibrate!/====== full house =========");
                 cyrerio_vibrate(100);
                 gameData.roundScore += 25;
                 if (gameData.storyStageMessage <= 0)
@@ -948,9 +948,9 @@ namespace TalteVan
                     parts[1] = g_dialArray[dialIndex].type;
                     parts[2] = ":";
                     parts[3] = g_dialArray[dialIndex].canRemove;
-                    debug_text((TalteVan.CyrerioString)string.Concat(parts));
+                    debug_text(string.Concat(parts));
                 }
-                debug_text((TalteVan.CyrerioString)("\n===========row " + row));
+                debug_text("\n===========row " + row);
             }
         }
 
@@ -1002,11 +1002,11 @@ namespace TalteVan
         /// </summary>
         public void game_UpdateControlsPressed(int keyCode)
         {
-            debug_text((TalteVan.CyrerioString)("g_cursorX =" + g_cursorX));
-            debug_text((TalteVan.CyrerioString)("g_cursorY =" + g_cursorY));
+            debug_text("g_cursorX =" + g_cursorX);
+            debug_text("g_cursorY =" + g_cursorY);
             if (cyrerio_isKey(keyCode, 196616))
             {
-                debug_text((TalteVan.CyrerioString)"popup OK pressed");
+                debug_text("popup OK pressed");
                 if (g_popup_show)
                 {
                     popup_close();
