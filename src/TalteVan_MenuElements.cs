@@ -418,8 +418,7 @@ public partial class TalteVan
             g_tickerXPosition = ((int)((uint)g_tickerXPosition << 13));
             g_tickerXPosition = g_tickerXPosition / 480;
             g_lastTickerString = null;
-            TalteVan.CyrerioString empty = "empty";
-            menu_SetTickerText(empty);
+            menu_SetTickerText("empty");
             popup_Init();
             sweeper_Init();
             game_CheckForSaveGame();

@@ -249,9 +249,7 @@ namespace TalteVan
             gfx_setColorExt(-1, 0x12);
             // The ticker text is rebuilt on every frame from this string. It matches none of the
             // mode names, so the menu's full combined list of modes is what gets shown.
-            CyrerioString str = "unset";
-
-            menu_SetTickerText(str);
+            menu_SetTickerText("unset");
         }
 
         public void menu_SetTickerText(CyrerioString txt)
