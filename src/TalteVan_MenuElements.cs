@@ -39,9 +39,9 @@ public partial class TalteVan
                 // Centres the button on a 480-pixel-wide screen. If the widest caption gives w =
                 // 300, then x = 240 - 150 = 90.
                 x = 240 - (w >> 1);
-                int h2 = gfx_getFontHeight(0);
+                int fontHeight = gfx_getFontHeight(0);
                 TalteVan.CyrerioString label = eg_getCaption(handle);
-                int y2 = y + (h >> 1);
+                int midY = y + (h >> 1);
                 bool pressed = false;
                 if(eg_getElementState(handle) == 1 || eg_getElementState(handle) == 2)
                     pressed = true;
@@ -62,11 +62,11 @@ public partial class TalteVan
                 }
                 // The colour set just above is not used by this call. The string is always drawn
                 // in white through its own colour argument.
-                dro_drawString(0, label, x + (w >> 1), y2 - (h2 >> 1), 17, 0xffffff);
+                dro_drawString(0, label, x + (w >> 1), midY - (fontHeight >> 1), 17, 0xffffff);
             }
             if(id == 1012)
             {
-                int h2 = gfx_getFontHeight(5);
+                int fontHeight = gfx_getFontHeight(5);
                 x = 240 - (w >> 1);
                 bool pressed = false;
                 if(eg_getElementState(handle) == 1 || eg_getElementState(handle) == 2)
@@ -77,24 +77,24 @@ public partial class TalteVan
                 if(pressed)
                 {
                     horizGradient(x - 36, y + 18, (w - 4) + 72, h - 18 - 18, 16497207, 16573696, 16);
-                    dro_drawString(6, p_allTexts[43], x + (w >> 1), (y + (h - h2 >> 1) + 9) - (h >> 2), 17, 12189696);
+                    dro_drawString(6, p_allTexts[43], x + (w >> 1), (y + (h - fontHeight >> 1) + 9) - (h >> 2), 17, 12189696);
                 } else
                 {
                     horizGradient(x - 36, y + 18, (w - 4) + 72, h - 18 - 18, 12982784, 16089600, 16);
-                    dro_drawString(5, p_allTexts[43], x + (w >> 1), (y + (h - h2 >> 1) + 9) - (h >> 2), 17, 0xffffff);
+                    dro_drawString(5, p_allTexts[43], x + (w >> 1), (y + (h - fontHeight >> 1) + 9) - (h >> 2), 17, 0xffffff);
                 }
                 // Puts the slider track below the caption, about a third of the element's height
                 // plus 27 pixels from the top.
-                int y2 = y + 18 + 9 + h / 3;
+                int trackY = y + 18 + 9 + h / 3;
                 int height = 36;
-                gfx_paintImageBox(x, y2, w, height, 1);
-                horizGradient(x, (y2 + 18) - 4, w - 4, 9, 12982784, 16089600, 4);
+                gfx_paintImageBox(x, trackY, w, height, 1);
+                horizGradient(x, (trackY + 18) - 4, w - 4, 9, 12982784, 16089600, 4);
                 // User data 0 holds the slider position in pixels, measured from the track's left
                 // edge. The handle is centred on it by subtracting half of its 36-pixel width.
                 int sliderX = eg_el_getData(handle, 0);
                 int handleheight = 72;
-                gfx_paintImageBox((x + sliderX) - 18, y2 - (handleheight >> 2), 36, handleheight, 1);
-                horizGradient((x + sliderX) - 18, (y2 - (handleheight >> 2)) + 18, 32, (handleheight - 18) - 18, 12982784, 16089600, 16);
+                gfx_paintImageBox((x + sliderX) - 18, trackY - (handleheight >> 2), 36, handleheight, 1);
+                horizGradient((x + sliderX) - 18, (trackY - (handleheight >> 2)) + 18, 32, (handleheight - 18) - 18, 12982784, 16089600, 16);
                 return true;
             }
             // The checks on pass are always true here, because this block only runs when pass is
@@ -233,25 +233,25 @@ public partial class TalteVan
                 bool pressed = false;
                 if(eg_getElementState(handle) == 1 || eg_getElementState(handle) == 2)
                     pressed = true;
-                int h2 = gfx_getFontHeight(5);
+                int fontHeight = gfx_getFontHeight(5);
                 // In the demo, the four locked captions are drawn in a grey box with a grey
                 // gradient while not pressed. Pressing them still shows the normal highlight.
                 if(isDemo() && ((label.equals(p_allTexts[206]) || label.equals(p_allTexts[213]) || label.equals(p_allTexts[27]) || label.equals(p_allTexts[28])) && !pressed))
                 {
                     gfx_paintImageBox(x, y, w, h, 19);
                     horizGradient(x, y + 18, w - 4, (h - 18) - 18, 5263440, 9342606, 16);
-                    dro_drawString(5, label, x + (w >> 1), (y + (h - h2 >> 1) + 9), 17, 0xffffff);
+                    dro_drawString(5, label, x + (w >> 1), (y + (h - fontHeight >> 1) + 9), 17, 0xffffff);
                 } else
                 {
                     gfx_paintImageBox(x, y, w, h, pressed ? 10 : 1);
                     if(pressed)
                     {
                         horizGradient(x, y + 18, w - 4, h - 18 - 18, 16497207, 16573696, 16);
-                        dro_drawString(6, label, x + (w >> 1), y + (h - h2 >> 1) + 9, 17, 12189696);
+                        dro_drawString(6, label, x + (w >> 1), y + (h - fontHeight >> 1) + 9, 17, 12189696);
                     } else
                     {
                         horizGradient(x, y + 18, w - 4, h - 18 - 18, 12982784, 16089600, 16);
-                        dro_drawString(5, label, x + (w >> 1), y + (h - h2 >> 1) + 9, 17, 0xffffff);
+                        dro_drawString(5, label, x + (w >> 1), y + (h - fontHeight >> 1) + 9, 17, 0xffffff);
                     }
                 }
             }
@@ -812,13 +812,13 @@ public partial class TalteVan
             for(int i = 0; i < visibleItemCount; i++)
             {
                 int visibleMenuElement = em_getVisibleMenuElement(menuId, i);
-                int buttonText = p_indexTable2[(2763 + ((visibleMenuElement * 4) + 3))];
+                int textIndex = p_indexTable2[(2763 + ((visibleMenuElement * 4) + 3))];
                 // Elements whose menu-id slot is 5 get no button and no row. They belong to the
                 // language menu.
                 if(p_indexTable2[2763 + (visibleMenuElement * 4)] != 5)
                 {
-                    debug_text("adding button " + p_allTexts[buttonText] + " element ID: " + visibleMenuElement);
-                    int buttonID = eg_addButton(2, parentHandle, p_allTexts[buttonText], ((parentWidth - btnWidth) >> 1), dy, btnWidth, 73);
+                    debug_text("adding button " + p_allTexts[textIndex] + " element ID: " + visibleMenuElement);
+                    int buttonID = eg_addButton(2, parentHandle, p_allTexts[textIndex], ((parentWidth - btnWidth) >> 1), dy, btnWidth, 73);
                     eg_setUser(buttonID, 1, visibleMenuElement);
                     dy += 89;
                 }

@@ -701,16 +701,16 @@ namespace TalteVan
 
             // Units are changed to pixels with * size >> 13; for example X = 4096 gives 240, the
             // middle of the screen.
-            int wx = g_menuCharacterX * 480 >> 13;
-            int wy = g_menuCharacterY * 800 >> 13;
-            gfx_drawImage(28, wx, wy, 3, 0);
+            int screenX = g_menuCharacterX * 480 >> 13;
+            int screenY = g_menuCharacterY * 800 >> 13;
+            gfx_drawImage(28, screenX, screenY, 3, 0);
 
-            gfx_drawImage(29, wx - 25, wy - 25, 3, 0);
-            gfx_drawImage(29, wx + 25, wy - 25, 3, 4);
-                gfx_drawImage(30, wx - 25, wy - 25, 3, 0);
-            gfx_drawImage(30, wx + 25, wy - 25, 3, 0);
+            gfx_drawImage(29, screenX - 25, screenY - 25, 3, 0);
+            gfx_drawImage(29, screenX + 25, screenY - 25, 3, 4);
+                gfx_drawImage(30, screenX - 25, screenY - 25, 3, 0);
+            gfx_drawImage(30, screenX + 25, screenY - 25, 3, 0);
             
-            gfx_drawImage(31, wx, wy +12, 17, 0);
+            gfx_drawImage(31, screenX, screenY +12, 17, 0);
         }
 
         public void game_preinit()
@@ -1195,7 +1195,7 @@ namespace TalteVan
             if (g_introSetupDone == 1234)
             {
                 int dx,dy;
-            int log2UniformScaleFactor = 15;
+            int swayScale = 15;
 
 
 
@@ -1211,7 +1211,7 @@ namespace TalteVan
             dy = ((g_introTitleY) * 800) >> 13;
             // The horizontal sway is a sine of the drawn Y: the index dy*3 mod 512 picks the
             // phase, and multiplying by 15 then shifting by 14 bits keeps the offset small.
-            dx = (240 + ((sinTbl[abs((dy * 3)) % 512] * (log2UniformScaleFactor)) >> 14));
+            dx = (240 + ((sinTbl[abs((dy * 3)) % 512] * (swayScale)) >> 14));
             gfx_drawImage(83, dx, dy, 3, 0);
             g_introTitleY += timedelta * 2;
 
@@ -1226,7 +1226,7 @@ namespace TalteVan
             //LOGO 1
 
             dy = ((g_introLogo1Y) * 800) >> 13;
-            dx = (240 + ((sinTbl[abs((dy * 3)) % 512] * (log2UniformScaleFactor)) >> 14));
+            dx = (240 + ((sinTbl[abs((dy * 3)) % 512] * (swayScale)) >> 14));
             gfx_drawImage(84, dx, dy, 3, 0);
 
             g_introLogo1Y += timedelta * 2;
@@ -1235,7 +1235,7 @@ namespace TalteVan
             //LOGO 2
 
             dy = ((g_introLogo2Y) * 800) >> 13;
-            dx = (240 + ((sinTbl[abs((dy * 3)) % 512] * (log2UniformScaleFactor)) >> 14));
+            dx = (240 + ((sinTbl[abs((dy * 3)) % 512] * (swayScale)) >> 14));
             gfx_drawImage(85, dx, dy, 3, 0);
             g_introLogo2Y += timedelta * 2;
             
