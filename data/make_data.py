@@ -17,7 +17,7 @@ T1 = [0] * 3902    # signed bytes
 T2 = [0] * 4303    # s16
 T3 = [0] * 109     # s32
 
-# ---------------------------------------------------------------- texts (file l, 3.cs:766-798)
+# ---------------------------------------------------------------- texts (file l, txt_loadGroup)
 NTEXTS = 275
 def read_lines(name):
     path = os.path.join(HERE, name)
@@ -27,7 +27,7 @@ texts = [(lines[n] if n < len(lines) and lines[n] else 'T%d' % n).replace('\\n',
 
 # Text groups: 0 (start-up, always loaded) holds 0..221 — everything the menus, the in-game menu,
 # popups and trophies show; 1 (intro) and 2 (menus) are empty; 3 (game) holds 222..274. An empty
-# group still starts at a valid index (222), 3.cs:777.
+# group still starts at a valid index (222), as txt_loadGroup reads it.
 T2[1351:1356] = [0, 222, 222, 222, NTEXTS]
 
 def mutf8(s):
@@ -38,7 +38,7 @@ start222 = sum(len(mutf8(t)) for t in texts[:222])
 for lang in range(7):                       # one block serves all seven languages
     T3[lang * 4:lang * 4 + 4] = [0, start222, start222, start222]
 
-# ---------------------------------------------------------------- palette (file p, 18.cs:651-712)
+# ---------------------------------------------------------------- palette (file p, p_loadGlobalPalettes)
 def rgb565(c):
     return ((c >> 19) & 31) << 11 | ((c >> 10) & 63) << 5 | ((c >> 3) & 31)
 COLOURS = [None, 0xF4F4F4, 0xBA0000, 0xE8E8E8, 0xFFD040, 0x909090, 0x000000, 0xFF8020,
@@ -103,15 +103,15 @@ T2[1366:1366 + 1172] = range(1172)
 def put(ids, w, h, colour):
     for i in ids:
         IMAGES[i] = (w, h, colour)
-# Image boxes (10.cs:327-361): 8 pieces each, 18 px corners as the 18 px gradient insets imply.
+# Image boxes (gfx_paintImageBox): 8 pieces each, 18 px corners as the 18 px gradient insets imply.
 put(range(1, 9), 18, 18, BOX); put(range(10, 18), 18, 18, BOX_PRESSED); put(range(19, 27), 18, 18, BOX_GREY)
 put([28], 96, 96, ORANGE)                   # character body (eyes at +-25, mouth at +12)
 put([29, 993], 30, 30, WHITE); put([30, 994], 12, 12, BLACK)      # eyes, pupils
 put([31, 995, 996], 40, 14, DARK); put([997], 30, 20, DARK)       # mouths
 put([32], 160, 60, WHITE); put([33], 120, 48, WHITE); put([34], 90, 36, WHITE)  # intro clouds
-put([35], 70, 70, (0, 0, 0, 128))           # dimming tile on a 70 px grid (10.cs:526-535), RGBA
+put([35], 70, 70, (0, 0, 0, 128))           # dimming tile on a 70 px grid (popup_drawBackground), RGBA
 for i, col in zip(range(36, 42), [BLUE, RED, GREEN, YELLOW, PURPLE, CYAN]):
-    put([i], 28, 28, col)                   # balls: the pool steps 29 px a ball (14.cs:1147)
+    put([i], 28, 28, col)                   # balls: the pool steps 29 px a ball (controls_TestForFFDirection)
 put(range(42, 49), 80, 80, SKY)             # fast-forward / hint / direction buttons
 put([49], 64, 64, SKY)                      # pause
 put(range(50, 60), 32, 32, BOX_GREY)
@@ -134,7 +134,7 @@ put(range(1078, 1097), 16, 16, WHITE); put(range(1097, 1124), 12, 12, YELLOW)  #
 ROLES = {'border': (32, 64, BROWN), 'half': (48, 24, BROWN), 'top': (48, 16, BROWN),
          'rainbow': (300, 200, LILAC), 'grass': (96, 40, GREEN),
          'cloud1': (160, 60, WHITE), 'cloud2': (120, 48, WHITE), 'cloud3': (90, 36, WHITE)}
-for k, base in enumerate(range(1124, 1172, 8)):   # theme order as in 15.cs:434-680
+for k, base in enumerate(range(1124, 1172, 8)):   # theme order as in board_GetThemedBorder and the rest
     roles = ['border', 'half', 'top', 'rainbow'] + (['cloud1', 'cloud2', 'cloud3', 'grass'] if k == 0
                                                    else ['grass', 'cloud3', 'cloud2', 'cloud1'])
     for j, r in enumerate(roles):
@@ -148,7 +148,7 @@ def image_record(i):
 def group_file(n):
     return b''.join(image_record(i) for i in range(T2[1356 + n], T2[1357 + n]))
 
-# ---------------------------------------------------------------- sounds (file s, 4.cs:348-460)
+# ---------------------------------------------------------------- sounds (file s, sfx_loadGroup)
 # 27 sounds; group 0 = 0..8 (start-up: menu sounds and both music tracks), group 1 = 9..26 (game).
 # Music (4, 5) is a RIFF/WAVE file (type 3), the effects raw IMA ADPCM (type 19, 44100 Hz: a zero
 # byte decodes to two zero samples). Sounds the code never plays have type 0 and no bytes.
@@ -165,14 +165,14 @@ for i in range(27):
     T1[3875 + i], T2[2542 + i], T3[28 + i], T3[82 + i] = kind, i, len(sfile), len(body)
     sfile += body
 
-# ---------------------------------------------------------------- keys (3.cs:837-970)
+# ---------------------------------------------------------------- keys (keyPressed, cyrerio_isKey)
 # Stored key codes are raw + 10: Back 0 -> 10, pointer 47 -> 57, injected 58..63 -> 68..73
 # (up, down, left, right, left soft key = select/OK, right soft key = back).
 T2[0:30] = [68, 68,  69, 69,  70, 70,  71, 71,  72, 72, 72,  68, 69,  0, 0,  10, 73, 10,
             72, 72, 72, 72,  73, 10, 73, 10,  10, 73, 10, 73]
 
 # ---------------------------------------------------------------- menus (TalteVan.cs:24-84)
-# Element records [type, value, visibility, text] (em_doAction 5.cs:1004-1069): 1 open menu
+# Element records [type, value, visibility, text] (em_doAction): 1 open menu
 # `value`, 2 engine action by id (value 1 = confirm first), 3 game action by text (emi_gameAction),
 # 4 on/off option p_options[value], 5 no button.
 E = {
@@ -232,7 +232,7 @@ assert len(words) <= 164, len(words)
 T2[2569:2569 + len(words)] = words
 T2[2733:2763] = [offset[m] for m in range(30)]
 
-# ---------------------------------------------------------------- b0 (3.cs:605-618)
+# ---------------------------------------------------------------- b0 (p_getFile_int)
 def ints_from(line, n, default):
     v = [int(x) for x in line.split()] if line.strip() else []
     return v if len(v) == n else default

@@ -41,7 +41,7 @@ namespace TalteVan
 
 			g_characterPosX = 90;
 			g_characterPosY = 84;
-			// The mouth sits 12 px below the centre, as on the menu character (12.cs:735).
+			// The mouth sits 12 px below the centre, as on the menu character (menu_DrawCharacter).
 			g_characterYOffSmall = 12;
 			g_eyeBehaviour = 0;
 			g_mouthBehaviour = 1;
@@ -57,7 +57,7 @@ namespace TalteVan
 			g_lastCharacterIndex = 1;
 			g_playCharacterSound = -1;
 
-			// 512 is a finished shake (16.cs:223 restarts it from 0 when a dial lands hard).
+			// 512 is a finished shake (dial_UpdateDropping restarts it from 0 when a dial lands hard).
 			g_bounceValue = 512;
 			g_screenBounceX = 0;
 			g_screenBounceY = 0;
@@ -77,7 +77,7 @@ namespace TalteVan
 
 		public void board_Update()
 		{
-			// With a single dropper only columns -2..0 are shown (16.cs:188), so the board moves
+			// With a single dropper only columns -2..0 are shown (dial_Paint), so the board moves
 			// one column right to keep its dropper (column -1) in the middle of the 360 px board
 			// that game_PaintBackground leaves between its side fills. Story mode can switch.
 			g_boardCenX = 240;
@@ -264,7 +264,7 @@ namespace TalteVan
 
 		/// <summary>
 		/// Drawn over the balls: the bottom edge of the board (balls leave through the bottom row
-		/// under it), the pool (balls leave it from under the pool, 16.cs:1290-1300), the
+		/// under it), the pool (balls leave it from under the pool, ball_Drop), the
 		/// direction, fast-forward and hint buttons, and the message banner. The pause button is
 		/// drawn by game_Paint.
 		/// </summary>

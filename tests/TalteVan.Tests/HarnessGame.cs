@@ -5,7 +5,7 @@ namespace TalteVan.Tests
 {
 	public partial class Harness
 	{
-		// Ends the intro with a tap, as a player may (any key ends it, 5.cs:1176-1183), and waits
+		// Ends the intro with a tap, as a player may (any key ends it, menu_keyPressed), and waits
 		// for the main menu. beforeMenu runs once the options are loaded, before the menus read
 		// them (to stand for what an earlier session saved).
 		public void SkipIntro(Action beforeMenu = null)

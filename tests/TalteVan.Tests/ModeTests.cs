@@ -10,7 +10,7 @@ namespace TalteVan.Tests
 	/// </summary>
 	public class ModeTests
 	{
-		// Whether the path hint is drawn now (the condition of DrawDialEGFX, 15.cs:1356-1357).
+		// Whether the path hint is drawn now (the condition in DrawDialBodyEGFX).
 		static bool HintShown(Harness h)
 		{
 			TalteVan g = h.game;
@@ -223,7 +223,7 @@ namespace TalteVan.Tests
 				h.StartMode(54);
 				Assert.Equal(213, h.game.g_gameMode);
 				h.ToPlay();
-				// Without the score panel the pause button moves up (15.cs:180-188).
+				// Without the score panel the pause button moves up (board_DrawPause).
 				Assert.Equal(78, h.game.g_pauseY);
 				Assert.True(h.PlayUntil(() => h.BallsInPlay(false) > 0, 300));
 				Assert.Equal(14, h.game.gameData.ballsInPool);

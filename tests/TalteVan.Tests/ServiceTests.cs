@@ -90,7 +90,7 @@ namespace TalteVan.Tests
 				h.StartMode(44);
 				Assert.True(h.game.gameData.inDemoMode);
 				h.ClosePopups();
-				// Stage 5, as Continue Story sets it up from a saved stage of 5 (12.cs:1402-1415),
+				// Stage 5, as Continue Story sets it up from a saved stage of 5 (game_InitGameData),
 				// which the trial's menu does not offer.
 				h.game.gameData.storyStage = 5;
 				h.game.gameData.storyDialStage = 4;
