@@ -241,7 +241,7 @@ tutorial_map = ints_from(tut[0], 61, [12] + [x for d in range(20) for x in (d % 
 chain_map = ints_from(tut[1], 200, [x for c in range(5) for i in range(20) for x in ((c + i) % 5, i % 6)])
 highscores = [v for t in range(5) for v in range(8000, 0, -1000)]
 image_idx = [36, 37, 38, 39, 40, 41, 28, 42, 43, 44, 45, 46, 47, 48, 49, 74, 75, 76, 77]
-# dialDescripton: (image, transform) per type 0..5 and direction 0..5; three frames a type,
+# dialDescription: (image, transform) per type 0..5 and direction 0..5; three frames a type,
 # turned half a circle for directions 3..5 (pairs 18..23 double as the dropper's frames).
 dials = [x for t in range(6) for d in range(6) for x in (1017 + 3 * t + d % 3, 2 if d >= 3 else 0)]
 thresholds = [500 * (k + 1) + 50 * k * k for k in range(40)]

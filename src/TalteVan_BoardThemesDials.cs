@@ -1181,7 +1181,7 @@ namespace TalteVan {
 	        dialWeights 	= null;
 	        g_dialCloseTo	= null;
 	        g_dialPaths 	= null;
-	        dialDescripton  = null;
+	        dialDescription  = null;
         }
         public void dial_DoAllocs()
         {
@@ -1206,7 +1206,7 @@ namespace TalteVan {
 		        g_dialCloseTo[i] = -1;
 		        g_dialPaths[i] = -1;
 	        }
-	        dialDescripton = p_getFile_int(0, 236, 288, null);
+	        dialDescription = p_getFile_int(0, 236, 288, null);
 	        // Start at 1 so the first dropper's timer is halved and the next one's is not.
 	        g_dropperToggle = 1;
 	        g_tutorialHighlightDial1 = -1;

@@ -106,13 +106,13 @@ namespace TalteVan
                 // = 0.
                 int t = (rot >> 10) % 6;
 
-                // Dropper frames start at pair 18 of dialDescripton, whatever the dropper's own
+                // Dropper frames start at pair 18 of dialDescription, whatever the dropper's own
                 // direction is.
                 frame = (18 + t) * 2;
             }
 
-            image = dialDescripton[frame];
-            anchor = dialDescripton[frame + 1];
+            image = dialDescription[frame];
+            anchor = dialDescription[frame + 1];
 
             if (g_dialArray[i].pathMade && !gameData.areDialsMoving)
             {

@@ -180,7 +180,7 @@ namespace TalteVan {
 		public int p_tb_boxSizeHeight;
 		public int p_tb_stuffHeight;
 		public int p_tb_avgLinesPerPage;
-		public int p_tb_currenBoxId;
+		public int p_tb_currentBoxId;
 		public bool p_tb_oldBehavior;
 		public int p_tbBackupId;
 		public int p_tb_lastVisibleLine;
@@ -221,14 +221,14 @@ namespace TalteVan {
 		public int[] p_bmfont_charindextbl;
 		private Random rand_randomi;
 		public int[] g_highscores;
-		public bool gUpdateScores;
+		public bool g_updateScores;
 		public int p_savedClipX;
 		public int p_savedClipY;
 		public int p_savedClipW;
 		public int p_savedClipH;
-		public CyrerioString g_popup_interuptedText;
-		public int g_popup_interuptedType;
-		public bool g_popup_interuptedOk;
+		public CyrerioString g_popup_interruptedText;
+		public int g_popup_interruptedType;
+		public bool g_popup_interruptedOk;
 		public bool g_popup_recreate;
 		public bool g_popup_show;
 		public CyrerioString g_popup_lastText;
@@ -242,7 +242,7 @@ namespace TalteVan {
 		public bool g_popup_okButton;
 		public int g_popup_startTime;
 		public int g_popup_blendx2;
-		public int g_tutoralClashDelay;
+		public int g_tutorialClashDelay;
 		public int sweeper_frameHandle;
 		public int sweeper_top;
 		public int sweeper_bottom;
@@ -392,7 +392,7 @@ namespace TalteVan {
 		public int g_tutorialHighlightDial1;
 		public int g_tutorialHighlightDial2;
 		public int g_selectedDialScale;
-		public int[] dialDescripton;
+		public int[] dialDescription;
 		public bool g_snapBallsToTarget;
 		public bool g_snapBallsWasWidescreen;
 		public int g_ballSpeed;
@@ -402,7 +402,7 @@ namespace TalteVan {
 		public int autoPlayMoveTimer;
 		public int g_tutorialStage;
 		public bool g_requestToSkipTutorial;
-		public bool gtrophySyncedWithXBLA;
+		public bool g_trophySyncedWithXBLA;
 		public int g_lastLoadingTime;
 		public void egfx_reset(){
 			// Identity for both sets of axes with no offset. Both determinants are 1, so the

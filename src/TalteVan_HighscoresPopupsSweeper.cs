@@ -44,12 +44,12 @@ namespace TalteVan
 		{
 			// Only raises a flag. The leaderboards are reloaded later, from
 			// highscore_checkUpdateXBLAscores, instead of inside the sign-in callback.
-			gUpdateScores = true;
+			g_updateScores = true;
 		}
 		
 		public void  highscore_checkUpdateXBLAscores()
 		{
-			if (gUpdateScores)
+			if (g_updateScores)
 			{
 				highscore_loadAllXBLAscores();
 			}
@@ -59,7 +59,7 @@ namespace TalteVan
 		{
 			// The flag is cleared before loading. A failed load is therefore not retried until
 			// another sign-in sets the flag again.
-			gUpdateScores = false;
+			g_updateScores = false;
 			// Requests leaderboards 0..4, 20 rows each. The loop stops at the first table whose
 			// load returns -1, so the later tables are not requested in that pass.
 			for (int i = 0; i < 5; i++)
@@ -368,9 +368,9 @@ namespace TalteVan
 		public void  popup_Init()
 		{
 			g_popup_recreate = false;
-			g_popup_interuptedText = null;
-			g_popup_interuptedType = - 1;
-			g_popup_interuptedOk = false;
+			g_popup_interruptedText = null;
+			g_popup_interruptedType = - 1;
+			g_popup_interruptedOk = false;
 			g_popup_show = false;
 			g_popup_lastText = null;
 			g_popup_lastType = - 1;
@@ -383,7 +383,7 @@ namespace TalteVan
 			g_popup_okButton = false;
 			g_popup_startTime = - 1;
 			g_popup_blendx2 = - 1;
-			g_tutoralClashDelay = - 1;
+			g_tutorialClashDelay = - 1;
 		}
 		
 		public void  popup_create(TalteVan.CyrerioString txt, bool okButton)
@@ -499,7 +499,7 @@ namespace TalteVan
 		/// </summary>
 		public void  popup_drawBackground()
 		{
-			if (g_inTutorial && g_tutoralClashDelay > 0)
+			if (g_inTutorial && g_tutorialClashDelay > 0)
 				return ;
 			if (g_inTutorial || g_gameOverMessageShown)
 			{
@@ -545,14 +545,14 @@ namespace TalteVan
 		}
 		
 		/// <summary>
-		/// Paints the popup. While g_tutoralClashDelay is positive in the tutorial, the delay
+		/// Paints the popup. While g_tutorialClashDelay is positive in the tutorial, the delay
 		/// counts down and nothing is drawn.
 		/// </summary>
 		public void  popup_draw()
 		{
-			if (g_inTutorial && g_tutoralClashDelay > 0)
+			if (g_inTutorial && g_tutorialClashDelay > 0)
 			{
-				g_tutoralClashDelay -= timedelta;
+				g_tutorialClashDelay -= timedelta;
 				return ;
 			}
 			int up_down = 0;

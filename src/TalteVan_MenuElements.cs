@@ -681,9 +681,9 @@ public partial class TalteVan
             // recreate is already pending.
             if(menuId == 2 && g_popup_show && g_previousMenuElement != 26 && !g_popup_recreate)
             {
-                g_popup_interuptedText = g_popup_lastText;
-                g_popup_interuptedType = g_popup_lastType;
-                g_popup_interuptedOk = g_popup_okButton;
+                g_popup_interruptedText = g_popup_lastText;
+                g_popup_interruptedType = g_popup_lastType;
+                g_popup_interruptedOk = g_popup_okButton;
                 g_popup_recreate = true;
             }
             if(em_getMenuType(menuId) == 1 || em_getMenuType(menuId) == 4)
@@ -1029,7 +1029,7 @@ public partial class TalteVan
         {
             debug_text("game_hideNotify");
             // Waits 100 ticks after the game is hidden, before a tutorial may clash with it again.
-            g_tutoralClashDelay = 100;
+            g_tutorialClashDelay = 100;
         }
 
         public void emi_event(int menuId, int _event, int param)
@@ -1057,9 +1057,9 @@ public partial class TalteVan
                         g_restartMusic = true;
                         if(g_popup_recreate)
                         {
-                            debug_text("recreating2 " + g_popup_interuptedText);
+                            debug_text("recreating2 " + g_popup_interruptedText);
                             g_popup_recreate = false;
-                            popup_create(g_popup_interuptedText, g_popup_interuptedType, g_popup_interuptedOk, true);
+                            popup_create(g_popup_interruptedText, g_popup_interruptedType, g_popup_interruptedOk, true);
                             return;
                         }
                     }

@@ -1050,7 +1050,7 @@ namespace TalteVan
 
 			p_em_initCurrentMenu();
 
-            gUpdateScores = true;
+            g_updateScores = true;
 		}
 
 

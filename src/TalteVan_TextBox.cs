@@ -282,7 +282,7 @@ namespace TalteVan
 				p_tbBackupHeight = h;
 				p_tbBackupEmulateOld = emulateOld;
 			}
-			p_tb_currenBoxId = id;
+			p_tb_currentBoxId = id;
 			p_tbFont = font;
 			p_tb_text = text;
 			p_tb_oldBehavior = emulateOld;
@@ -586,7 +586,7 @@ namespace TalteVan
 					int colour = p_tb_stuff[b + 5] >> 8;
 					if (colour != 0)
 					{
-						gfx_setColor(tbi_getFontColor(p_tb_currenBoxId, colour - 1));
+						gfx_setColor(tbi_getFontColor(p_tb_currentBoxId, colour - 1));
 					}
 					gfx_drawString(itemFont, p_tb_text.substring(p_tb_stuff[b + 1], p_tb_stuff[b + 2]), x + p_tb_stuff[b + 3], itemY, 20);
 				}
@@ -597,7 +597,7 @@ namespace TalteVan
 					{
 						continue;
 					}
-					tbi_drawImage(p_tb_currenBoxId, p_tb_images[img], x + p_tb_stuff[b + 3], itemY);
+					tbi_drawImage(p_tb_currentBoxId, p_tb_images[img], x + p_tb_stuff[b + 3], itemY);
 				}
 			}
 			gfx_setClip(clipX, clipY, clipW, clipH);

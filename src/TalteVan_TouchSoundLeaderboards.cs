@@ -1059,7 +1059,7 @@ namespace TalteVan
             {}
         }
 
-        public System.Boolean xbla_achievments_isReady()
+        public System.Boolean xbla_achievements_isReady()
         {
             if (null != p_Achievements)
                 return true;

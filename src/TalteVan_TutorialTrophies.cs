@@ -646,11 +646,11 @@ public partial class TalteVan {
     }
     /// <summary>
     /// A trophy is recorded by ORing value into one of eight option bytes, p_options[6] to [13],
-    /// chosen by catagory 0 to 7. The even categories are the first batch and the odd ones the
+    /// chosen by category 0 to 7. The even categories are the first batch and the odd ones the
     /// second batch of each tier. Each value is a single bit, and callers check the bit first so an
     /// award is not repeated.
     /// </summary>
-    public void trophies_Award(int catagory, int value, int titleIndex, int messageIndex) {
+    public void trophies_Award(int category, int value, int titleIndex, int messageIndex) {
         if (trophies_isSupported(titleIndex)) {
             // The online award is requested before the local flag and popup.
             xbla_AwardAchievement(xbla_getAchievementkey(titleIndex));
@@ -661,7 +661,7 @@ public partial class TalteVan {
         this.p_playSound(21, 128, 1);
         this.cyrerio_vibrate(300);
         debug_text("/vibrate!/trophy awarded!======");
-        switch(catagory) {
+        switch(category) {
         case 0:
             debug_text("awarded bronze " + value);
             // The (sbyte) cast would make value 128 negative. Because of sign extension, ORing it
@@ -728,10 +728,10 @@ public partial class TalteVan {
     // trophy
     //
     public void trophy_SyncWithXBLA() {
-        if (gtrophySyncedWithXBLA) {
+        if (g_trophySyncedWithXBLA) {
             return;
         }
-        if (!xbla_achievments_isReady()) {
+        if (!xbla_achievements_isReady()) {
             return;
         }
         // Orders 1 to 15 are the cases handled in trophy_setOptionIfAchieved. Adding an
@@ -741,16 +741,16 @@ public partial class TalteVan {
             trophy_setOptionIfAchieved(a + 1);
         }
         cyrerio_saveOptions();
-        gtrophySyncedWithXBLA = true;
+        g_trophySyncedWithXBLA = true;
     }
     /// <summary>
-    /// For each order the catagory and value must match what trophies_Award uses for the same
+    /// For each order the category and value must match what trophies_Award uses for the same
     /// titleIndex. Otherwise the local flag and the award check disagree, and the award can fire
     /// again.
     /// </summary>
     public void trophy_setOptionIfAchieved(int order) {
         int titleIndex = 0;
-        int catagory = 0;
+        int category = 0;
         int value = 0;
         bool gottenTheTrophy = false;
 
@@ -760,91 +760,91 @@ public partial class TalteVan {
                 case 1:
                     //Great_Start
                     titleIndex = 144;
-                    catagory = 0;
+                    category = 0;
                     value = 2;
                     break;
                 case 2:
                     //Amazing_Start
                     titleIndex = 145;
-                    catagory = 2;
+                    category = 2;
                     value = 1;
                     break;
                 case 3:
                     //Super_Start
                     titleIndex = 146;
-                    catagory = 4;
+                    category = 4;
                     value = 1;
                     break;
                 case 4:
                     //10000_Beginner
                     titleIndex = 150;
-                    catagory = 4;
+                    category = 4;
                     value = 2;
                     break;
                 case 5:
                     //8000_Normal
                     titleIndex = 154;
-                    catagory = 4;
+                    category = 4;
                     value = 4;
                     break;
                 case 6:
                     //6000_Insane
                     titleIndex = 161;
-                    catagory = 6;
+                    category = 6;
                     value = 8;
                     break;
                 case 7:
                     //Chain_3
                     titleIndex = 174;
-                    catagory = 1;
+                    category = 1;
                     value = 2;
                     break;
                 case 8:
                     //10x_Multiplier
                     titleIndex = 179;
-                    catagory = 1;
+                    category = 1;
                     value = 16;
                     break;
                 case 9:
                     //20x_Multiplier
                     titleIndex = 180;
-                    catagory = 3;
+                    category = 3;
                     value = 128;
                     break;
                 case 10:
                     //Droplitz_Freed
                     titleIndex = 182;
-                    catagory = 7;
+                    category = 7;
                     value = 2;
                     break;
                 case 11:
                     //Level_5_Passed
                     titleIndex = 183;
-                    catagory = 1;
+                    category = 1;
                     value = 4;
                     break;
                 case 12:
                     //Level_15_Passed
                     titleIndex = 184;
-                    catagory = 1;
+                    category = 1;
                     value = 8;
                     break;
                 case 13:
                     //Level_25_Passed
                     titleIndex = 185;
-                    catagory = 3;
+                    category = 3;
                     value = 1;
                     break;
                 case 14:
                     //Level_30_Passed
                     titleIndex = 186;
-                    catagory = 5;
+                    category = 5;
                     value = 2;
                     break;
                 case 15:
                     //Level_35_Passed
                     titleIndex = 187;
-                    catagory = 5;
+                    category = 5;
                     value = 4;
                     break;
         }
@@ -852,7 +852,7 @@ public partial class TalteVan {
         if (!gottenTheTrophy) {
             return;
         }
-        switch (catagory) {
+        switch (category) {
             case 0:
                 p_options[6] |= (sbyte)value;
                 break;
