@@ -33,7 +33,7 @@ namespace TalteVan
 			IsMouseVisible = true;
 			game = new TalteVan();
 			game.xnagame = this;
-			game.p_startTimeMS = DateTime.Now.Ticks;
+			game.p_startTimeTicks = DateTime.Now.Ticks;
 			game.mrp_preinits();
 		}
 

@@ -1192,7 +1192,7 @@ namespace TalteVan {
 	        for (i = 0; i < g_dialArray.Length; i++) {
 		        g_dialArray[i] = new DialObject();
 	        }
-	        // The weights sum to 1024, matching rand() & 1023 in GetRandomDial, so a type is
+	        // The weights sum to 1024, matching rand() & 1023 in GetRandomDialType, so a type is
 	        // always chosen.
 	        dialWeights = new int[5];
 	        dialWeights[0] = 142;
@@ -1288,7 +1288,7 @@ namespace TalteVan {
 			        g_dialArray[dialID].type = 7;
 		        }
 	        } else {
-		        g_dialArray[dialID].type      = GetRandomDial();
+		        g_dialArray[dialID].type      = GetRandomDialType();
 		        g_dialArray[dialID].direction = rand() % 6;
 		        // The first neighbour slot is checked. A dial next to a dropper is forced to
 		        // direction 0.
@@ -1303,7 +1303,7 @@ namespace TalteVan {
         /// Weighted pick. Example: r 400 skips type 0 (400 - 142 = 258) and type 1 (258 - 239 =
         /// 19), then 19 &lt; 286 picks type 2.
         /// </summary>
-        public sbyte GetRandomDial() {
+        public sbyte GetRandomDialType() {
 	        int r = rand() & 1023;
 	        sbyte type = 0;
 	        for (sbyte i = 0; i < 5; i++) {

@@ -67,7 +67,7 @@ namespace TalteVan {
 		public bool repaintAll;
 		public bool repaintScreen;
 		public bool p_initializingState;
-		public long p_startTimeMS;
+		public long p_startTimeTicks;
 		public int frameNum;
 		public int smoothtime;
 		public int gametime;

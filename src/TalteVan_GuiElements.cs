@@ -821,14 +821,14 @@ public partial class TalteVan
             return;
 
         GuiElement el = p_eg_elementContainer[p_eg_getContainerId(handle)];
-        el.removalTime = delay;
+        el.removalDelay = delay;
         if (-2 != delay)
         {
-            el.requestedRemoval = smoothtime;
+            el.removalRequestTime = smoothtime;
         }
         else
         {
-            el.requestedRemoval = -2;
+            el.removalRequestTime = -2;
         }
 
         p_eg_setStateRecursively(handle, 4);
@@ -855,7 +855,7 @@ public partial class TalteVan
     public void eg_setRemovalTime(int elementHandle, int t)
     {
         GuiElement el = p_eg_elementContainer[p_eg_getContainerId(elementHandle)];
-        el.removalTime = t;
+        el.removalDelay = t;
     }
 
     public GuiElement p_eg_addDummyElement(int id, int parentHandle)
@@ -906,12 +906,12 @@ public partial class TalteVan
         el.elType = 0;
         el.caption = null;
         el.x = el.y = el.w = el.h = el.layer = 0;
-        el.removalTime = 0;
+        el.removalDelay = 0;
         el.flags = 831;
 
         el.listenEvents = 12520575;
 
-        el.requestedRemoval = -1;
+        el.removalRequestTime = -1;
         el.scrollParams = null;
         el.privFlags = 0;
         el.childHandles = null;

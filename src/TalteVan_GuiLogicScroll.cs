@@ -193,14 +193,14 @@ namespace TalteVan
         public void p_eg_removeRequested()
         {
             // At most one element is removed per call, and the scan stops after the first one. A
-            // removal of -2 means "now", with no wait for removalTime. Other pending removals are
+            // removal of -2 means "now", with no wait for removalDelay. Other pending removals are
             // handled on later frames.
             for (int i = 0; i < 250; i++)
             {
                 GuiElement el = p_eg_elementContainer[i];
-                if (el.removed == false && el.requestedRemoval != -1)
+                if (el.removed == false && el.removalRequestTime != -1)
                 {
-                    if (smoothtime - el.requestedRemoval >= el.removalTime || el.requestedRemoval == -2)
+                    if (smoothtime - el.removalRequestTime >= el.removalDelay || el.removalRequestTime == -2)
                     {
                         p_eg_removeElement(el.handle, false);
                         break;

@@ -154,9 +154,9 @@ namespace TalteVan
 
         public System.Int32 p_xna_getCurrentMS()
         {
-            // Milliseconds since p_startTimeMS. The Int32 result wraps after about 24.8 days of
+            // Milliseconds since p_startTimeTicks. The Int32 result wraps after about 24.8 days of
             // uptime.
-            return (System.Int32)((DateTime.Now.Ticks - p_startTimeMS) / TimeSpan.TicksPerMillisecond);
+            return (System.Int32)((DateTime.Now.Ticks - p_startTimeTicks) / TimeSpan.TicksPerMillisecond);
         }
 
         public System.Int32 p_xna_getCalendarTime()

@@ -702,8 +702,8 @@ namespace TalteVan
 			public int state;
 			public int stateTime;
 			public int listenEvents;
-			public int removalTime;
-			public int requestedRemoval;
+			public int removalDelay;
+			public int removalRequestTime;
 			public int[] eventTimeList;
 			public int[] childHandles;
 			public int childHandles_size;

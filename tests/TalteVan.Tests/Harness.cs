@@ -43,7 +43,7 @@ namespace TalteVan.Tests
 		// Each frame moves the game's clock on by one frame at 30 a second, without waiting for it.
 		public void Frame()
 		{
-			game.p_startTimeMS -= 333333;
+			game.p_startTimeTicks -= 333333;
 			host.RunOneFrame();
 		}
 
