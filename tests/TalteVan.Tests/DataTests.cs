@@ -67,12 +67,12 @@ namespace TalteVan.Tests
 						if(e == -1)
 							continue;
 						int er = 2763 + 4 * e;
-						Assert.InRange((int)t2[er], 1, 6);
+						Assert.InRange(t2[er], 1, 6);
 						Assert.True(g.p_allTexts[t2[er + 3]] != null, "text of element " + e + " in menu " + menu);
 						if(t2[er] == 1)
-							Assert.InRange((int)t2[er + 1], 0, 29);
+							Assert.InRange(t2[er + 1], 0, 29);
 						if(t2[er] == 3 && e != 11)
-							Assert.Contains((int)t2[er + 3], actionTexts);
+							Assert.Contains(t2[er + 3], actionTexts);
 					}
 				}
 
@@ -87,7 +87,7 @@ namespace TalteVan.Tests
 					Assert.Equal(g.p_allTexts[t2[2763 + 4 * e + 3]].toString(), g.eg_getCaption(el.handle).toString());
 					if(t2[2763 + 4 * e] == 3)
 					{
-						Assert.InRange((int)t2[2763 + 4 * e + 3], 203, 213);
+						Assert.InRange(t2[2763 + 4 * e + 3], 203, 213);
 						modes++;
 					}
 				}
