@@ -87,7 +87,7 @@ public partial class TalteVan
 			for(int i=0; i<len; i++)
 			{
 				Color c = new Color();
-				UInt32 argb = 0;
+				UInt32 packed = 0;
 				UInt32 src = (UInt32)colors[i];
 				// if transforming tex and coloring -- color modulates tex
 				if(texcoords != null)
@@ -101,45 +101,45 @@ public partial class TalteVan
 							// (alpha+1) and shifted down 8 bits, and the 0xFF0000 OR-ed into the
 							// shifted word keeps the alpha byte itself. Example: alpha 0x80 gives
 							// factor 129, so red 0xFF becomes 0xFF*129>>8 = 0x80.
-							argb = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
+							packed = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
 						break;
 						case 17:
-							argb = src;
+							packed = src;
 						break;
 						default:
 							// Any other blend mode with texture coordinates draws with opaque
 							// white, so the texture shows unmodulated.
-							argb = unchecked((uint)~0);
+							packed = unchecked((uint)~0);
 						break;
 					}
 				} else
 				switch(p_blendmode)
 				{
 					case 0:
-						argb = src | 0xFF000000;
+						packed = src | 0xFF000000;
 					break;
 					case 2:
 						UInt32 alpha = (src>>24 & 0xFF)+1;
-						argb = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
+						packed = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
 					break;
 					case 1:
-						argb = src;
+						packed = src;
 					break;
 					case 18:
 						alpha = (src>>24 & 0xFF)+1;
-						argb = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
+						packed = ((src & 0xFF00FF ) * alpha >> 8 & 0xFF00FF) | ((src >> 8 & 0xFF | 0xFF0000 ) * alpha & 0xFF00FF00);
 					break;
 					case 17:
-						argb = src;
+						packed = src;
 					break;
 					case 3:
 						// Inverts the RGB bytes and keeps alpha 0xFF; for example 0x00FF0000
 						// becomes 0xFF00FFFF before the channel swap.
-						argb = unchecked((uint)~0) - (src & 0xFFFFFF);
+						packed = unchecked((uint)~0) - (src & 0xFFFFFF);
 					break;
 				}			
 				
-				c.PackedValue = argb;
+				c.PackedValue = packed;
 				// swap red and blue channels
 				c.PackedValue ^= (((c.PackedValue       & 0xFF) ^ (c.PackedValue >> 16 & 0xFF)) << 16) ^ (((c.PackedValue       & 0xFF) ^ (c.PackedValue >> 16 & 0xFF)));
 				xnaCoords[i].Color = c;
