@@ -21,7 +21,7 @@ namespace TalteVan
                 int col_y = el.scrollParams[3];
                 int keyScrollX = el.scrollParams[28];
                 int keyScrollY = el.scrollParams[29];
-                int snap = el.scrollParams[12];
+                int touchGainX = el.scrollParams[12];
                 int scrollGX = el.scrollParams[13];
                 int scrollGY = el.scrollParams[14];
                 int scrollGY_multiplier = el.scrollParams[15];
@@ -64,17 +64,17 @@ namespace TalteVan
                 // scrollGX scales the Y touch force. Change a slot index only together with its
                 // partner.
                 long force_yf = scrollGY_multiplier * scrollForceY;
-                long force_xf = snap * t_vis_x;
+                long force_xf = touchGainX * t_vis_x;
                 long force_x = scrollGY * scrollForceX;
                 long force_y = scrollGX * t_vis_y;
-                int damping_amount = el.scrollParams[21];
-                bool damping = damping_amount != 0;
+                int snapMode = el.scrollParams[21];
+                bool snapping = snapMode != 0;
                 int so_x = 0;
                 int so_y = 0;
-                if (damping)
+                if (snapping)
                 {
-                    int divN = el.scrollParams[26];
-                    int divD = el.scrollParams[25];
+                    int snapAnchorY = el.scrollParams[26];
+                    int snapAnchorX = el.scrollParams[25];
                     long velocity_x_s2 = velocity_x - ((velocity_x == 0) ? 0 : ((velocity_x < 0) ? -1 : 1)) * scroll_damper;
                     long velocity_y_s2 = velocity_y - ((velocity_y == 0) ? 0 : ((velocity_y < 0) ? -1 : 1)) * scroll_damper_y;
                     // Stopping distance v²/(2·damper) keeps the sign of v. scroll_damper and
@@ -101,13 +101,13 @@ namespace TalteVan
                     {
                         dampDivY = el.scrollParams[33] << 8;
                     }
-                    if (damping_amount == 1)
+                    if (snapMode == 1)
                     {
-                        int dampDestX2 = (divD << 8) - (int)sqr_dx;
-                        int dampDestY2 = (divN << 8) - (int)sqr_dy;
-                        int dampDir2 = el.scrollParams[24];
-                        int nearestA = p_eg_findNearestElement(el.handle, (dampDivX + dampDestX2) >> 8, (dampDivY + dampDestY2) >> 8, dampDir2);
-                        int nearestB = p_eg_findNearestElement(el.handle, (dampDivX >> 8) + divD, (dampDivY >> 8) + divN, dampDir2);
+                        int dampDestX2 = (snapAnchorX << 8) - (int)sqr_dx;
+                        int dampDestY2 = (snapAnchorY << 8) - (int)sqr_dy;
+                        int snapAlign = el.scrollParams[24];
+                        int nearestA = p_eg_findNearestElement(el.handle, (dampDivX + dampDestX2) >> 8, (dampDivY + dampDestY2) >> 8, snapAlign);
+                        int nearestB = p_eg_findNearestElement(el.handle, (dampDivX >> 8) + snapAnchorX, (dampDivY >> 8) + snapAnchorY, snapAlign);
                         // The predicted resting spot and the current spot must pick the same
                         // element before a snap is applied. Otherwise the element coasts on.
                         if (nearestA != -1 && nearestB != -1 && nearestA == nearestB)
@@ -130,37 +130,37 @@ namespace TalteVan
                                 int snapY = nearestElement.y + (col_u >> 8);
                                 // The bits of slot 24 select the anchor point: 1 centres on X, 8
                                 // right edge, 2 centres on Y, 32 bottom edge.
-                                if ((dampDir2 & 1) != 0)
+                                if ((snapAlign & 1) != 0)
                                 {
                                     snapX = snapX + (nearestElement.w >> 1);
                                 }
-                                if ((dampDir2 & 8) != 0)
+                                if ((snapAlign & 8) != 0)
                                 {
                                     snapX = snapX + nearestElement.w;
                                 }
-                                if ((dampDir2 & 2) != 0)
+                                if ((snapAlign & 2) != 0)
                                 {
                                     snapY = snapY + (nearestElement.h >> 1);
                                 }
-                                if ((dampDir2 & 32) != 0)
+                                if ((snapAlign & 32) != 0)
                                 {
                                     snapY = snapY + nearestElement.h;
                                 }
-                                so_x = (divD - snapX) << 8;
-                                so_y = (divN - snapY) << 8;
+                                so_x = (snapAnchorX - snapX) << 8;
+                                so_y = (snapAnchorY - snapY) << 8;
                             }
                         }
                     }
-                    if (damping_amount == 2 || damping_amount == 3)
+                    if (snapMode == 2 || snapMode == 3)
                     {
-                        int dampDir3 = el.scrollParams[24];
-                        if (damping_amount == 2)
+                        int snapSpacing = el.scrollParams[24];
+                        if (snapMode == 2)
                         {
                             // Mode 2 ignores the predicted stop distance, so "a" and "b" both come
                             // from the current position.
                             sqr_dx = 0;
-                            long divCom_x_a = eg_nearestDivisible(-dampDivX + col_l + (int)sqr_dx, dampDir3);
-                            long divCom_x_b = eg_nearestDivisible(-dampDivX + col_l, dampDir3);
+                            long divCom_x_a = eg_nearestDivisible(-dampDivX + col_l + (int)sqr_dx, snapSpacing);
+                            long divCom_x_b = eg_nearestDivisible(-dampDivX + col_l, snapSpacing);
                             if ((divCom_x_a >> 8) < boundMinX)
                             {
                                 divCom_x_a = boundMinX << 8;
@@ -183,7 +183,7 @@ namespace TalteVan
                             {
                                 // The event parameter is the division index, the position divided
                                 // by the step in slot 24 and rounded.
-                                p_eg_setEventParam(0, (int)((divCom_x_a + (dampDir3 / 2)) / dampDir3));
+                                p_eg_setEventParam(0, (int)((divCom_x_a + (snapSpacing / 2)) / snapSpacing));
                                 p_eg_event(el.handle, 1 << 16);
                                 divider_preferred = (int)((divCom_x_a + 128) >> 8);
                             }
@@ -197,10 +197,10 @@ namespace TalteVan
                                 }
                             }
                         }
-                        if (damping_amount == 3)
+                        if (snapMode == 3)
                         {
-                            long divCom_y_a = eg_nearestDivisible(-dampDivY + col_u + (int)sqr_dy, dampDir3);
-                            long divCom_y_b = eg_nearestDivisible(-dampDivY + col_u, dampDir3);
+                            long divCom_y_a = eg_nearestDivisible(-dampDivY + col_u + (int)sqr_dy, snapSpacing);
+                            long divCom_y_b = eg_nearestDivisible(-dampDivY + col_u, snapSpacing);
                             if ((divCom_y_a >> 8) < boundMinY)
                             {
                                 divCom_y_a = boundMinY << 8;
@@ -221,7 +221,7 @@ namespace TalteVan
                             // unlike the X branch.
                             if (divider_preferred != (int)(divCom_y_a >> 8))
                             {
-                                p_eg_setEventParam(0, (int)(divCom_y_a / dampDir3));
+                                p_eg_setEventParam(0, (int)(divCom_y_a / snapSpacing));
                                 p_eg_event(el.handle, 1 << 16);
                                 divider_preferred = (int)(divCom_y_a >> 8);
                             }
@@ -345,9 +345,10 @@ namespace TalteVan
                         }
                     }
                 }
-                // Same balance check as for Y. The divisor always contains snap, so it is nonzero
-                // only while snap, or one of the active gains, keeps the sum away from zero.
-                int totalAccelX = (int)((ko_force_x + dir_g_x + force_x + force_xf) / ((scrollForceX != 0 ? scrollGY : 0) + snap + (so_x != 0 ? gravityX : 0) + (cpold_x != 0 ? gravityX : 0)));
+                // Same balance check as for Y. The divisor always contains touchGainX, so it is
+                // nonzero only while touchGainX, or one of the active gains, keeps the sum away from
+                // zero.
+                int totalAccelX = (int)((ko_force_x + dir_g_x + force_x + force_xf) / ((scrollForceX != 0 ? scrollGY : 0) + touchGainX + (so_x != 0 ? gravityX : 0) + (cpold_x != 0 ? gravityX : 0)));
                 if (xVelocity != 0)
                 {
                     int directionVelocity = ((newVelocityX + (xVelocity >> 1)) == 0) ? 0 : ((newVelocityX + (xVelocity >> 1)) < 0) ? -1 : 1;
